@@ -1,0 +1,61 @@
+using Autofac;
+using VALNOTEC.Client.Views;
+using VALNOTEC.Core.Models;
+
+namespace VALNOTEC.Client
+{
+    /// <summary>
+    /// Builds the view model for a material from its MaterialType through the lifetime scope.
+    /// </summary>
+    public class MaterialFactory
+    {
+        private readonly ILifetimeScope lifetimeScope;
+
+        public MaterialFactory(ILifetimeScope lifetimeScope)
+        {
+            this.lifetimeScope = lifetimeScope;
+        }
+
+        public MaterialViewModel CreateMaterialViewModel(MaterialDto material, MosaicMaterial mosaic = null)
+        {
+            if (material is null)
+            {
+                throw new System.ArgumentNullException(nameof(material));
+            }
+            MaterialViewModel ViewModel;
+            switch (material.Type)
+            {
+                case MaterialType.HikRealplay:
+                    ViewModel = this.lifetimeScope.Resolve<HikRealplayMaterialViewModel>();
+                    break;
+                case MaterialType.HikPlayback:
+                    ViewModel = this.lifetimeScope.Resolve<HikPlaybackMaterialViewModel>();
+                    break;
+                case MaterialType.LocalVideo:
+                    ViewModel = this.lifetimeScope.Resolve<LocalPlaybackMaterialViewModel>();
+                    break;
+                case MaterialType.Text:
+                    ViewModel = this.lifetimeScope.Resolve<TextMaterialViewModel>();
+                    break;
+                case MaterialType.Image:
+                    ViewModel = this.lifetimeScope.Resolve<ImageMaterialViewModel>();
+                    break;
+                case MaterialType.PACS:
+                    ViewModel = this.lifetimeScope.Resolve<DicomMaterialViewModel>();
+                    break;
+                case MaterialType.StreamMedia:
+                    ViewModel = this.lifetimeScope.Resolve<VideoMaterialViewModel>();
+                    break;
+                default:
+                    // Any type not listed here, new ones included, throws; add a case when adding
+                    // a material type.
+                    throw new System.NotImplementedException($"无法识别的素材类型：{material.Type}");
+            }
+            // Material is assigned after resolution, so constructor defaults such as
+            // ImageMaterialViewModel's empty FileMaterial are replaced.
+            ViewModel.Material = material;
+            if (mosaic != null) { ViewModel.SetMosicMaterial(mosaic); }
+            return ViewModel;
+        }
+    }
+}

@@ -1,0 +1,149 @@
+using Autofac.Features.OwnedInstances;
+using Caliburn.Micro;
+using VALNOTEC.Client.Models;
+using VALNOTEC.Models;
+using LiteDB;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Timers;
+using System.Windows.Controls;
+using Timer = System.Timers.Timer;
+namespace VALNOTEC.Client
+{
+    /// <summary>
+    /// Lists merged video files, lets the user tick or delete them and choose the save folder.
+    /// </summary>
+    public class MergeVideoViewModel : Screen
+    {
+        private static readonly NLog.ILogger logger = NLog.LogManager.GetCurrentClassLogger();
+        private readonly IEventAggregator eventAggregator;
+        private BindableCollection<MegerVideoRack> videoRacks;
+        private string processText;
+        private string mergeVideoPath;
+        public MergeVideoViewModel(IEventAggregator eventAggregator)
+        {
+            this.eventAggregator = eventAggregator;
+            DisplayName = "视频合成";
+        }
+        public BindableCollection<MegerVideoRack> VideoRacks
+        {
+            get { return videoRacks; }
+            set
+            {
+                if (Equals(VideoRacks, value))
+                    return;
+                videoRacks = value;
+                NotifyOfPropertyChange(() => VideoRacks);
+            }
+        }
+        public string ProcessText
+        {
+            get { return processText; }
+            set
+            {
+                if (string.Equals(processText, value, System.StringComparison.Ordinal))
+                    return;
+                processText = value;
+                NotifyOfPropertyChange(() => ProcessText);
+            }
+        }
+        public string MergeVideoPath
+        {
+            get { return mergeVideoPath; }
+            set
+            {
+                if (string.Equals(mergeVideoPath, value, System.StringComparison.Ordinal))
+                    return;
+                mergeVideoPath = value;
+                NotifyOfPropertyChange(() => MergeVideoPath);
+            }
+        }
+        protected override async Task OnActivateAsync(CancellationToken cancellationToken)
+        {
+            await base.OnActivateAsync(cancellationToken);
+            // Clears any earlier list; VideoRacks is never assigned here, so it stays null and the
+            // clear is skipped.
+            GetVideoList();
+            // The folder shown is read from the saved configuration each time the window
+            // activates.
+            MergeVideoPath = Setting.Config.MergeVideoSaveDir;
+        }
+
+        private void GetVideoList()
+        {
+            VideoRacks?.Clear();
+        }
+
+        protected override Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
+        {
+            return base.OnDeactivateAsync(close, cancellationToken);
+        }
+
+        /// <summary>
+        /// Toggles the tick on the selected row; a null grid or an empty selection does nothing.
+        /// </summary>
+        public void GetCurrentVideo(DataGrid megerVideoRack)
+        {
+            if (megerVideoRack == null)
+                return;
+            var rack = megerVideoRack.SelectedItem as MegerVideoRack;
+            if (rack != null)
+            {
+                rack.IsChecked = !rack.IsChecked;
+            }
+        }
+        /// <summary>
+        /// 取消
+        /// </summary>
+        public void Cancel()
+        {
+            TryCloseAsync();
+        }
+        /// <summary>
+        /// 确定
+        /// </summary>
+        public void Confirm()
+        {
+
+        }
+
+        public void OpenDialog()
+        {
+            System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog();
+            if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            {
+                var setting = Setting.Config;
+                // The chosen folder is written to both the bound property and the configuration,
+                // then saved at once so it survives a restart.
+                setting.MergeVideoSaveDir = MergeVideoPath = dialog.SelectedPath;
+                setting.Save();
+            }
+        }
+
+        /// <summary>
+        /// 删除
+        /// </summary>
+        public void Delete(MegerVideoRack Rack)
+        {
+            // Only racks in the list are removed; the file delete is logged on failure and not
+            // retried, so the row disappears even if the file stays.
+            if (VideoRacks.Contains(Rack))
+            {
+                VideoRacks.Remove(Rack);
+                try
+                {
+                    File.Delete(Rack.FilePath);
+                }
+                catch (Exception ex)
+                {
+                    logger.Error(ex);
+                }
+
+            }
+        }
+    }
+}

@@ -1,0 +1,74 @@
+using VALNOTEC.Core.Models.Dto;
+
+using ObvoDex;
+using NLog;
+using System;
+
+namespace VALNOTEC.Client.Models {
+    /// <summary>
+    /// Each node represents a local patient case
+    /// </summary>
+    public class LocalPatientcaseNode : CaseDirNode {
+
+        /// <summary>
+        /// The base setter still runs and notifies, but the overriding getter reads
+        /// Patientcase.Name, so the stored value is never returned.
+        /// </summary>
+        public LocalPatientcaseNode(PatientcaseTiny patientcase) {
+            Patientcase = patientcase;
+            DisplayName = patientcase?.Name;
+        }
+
+        /// <summary>
+        /// Id and DisplayName throw if the node was built with a null case, although the
+        /// constructor tolerates null.
+        /// </summary>
+        public override Guid Id => Patientcase.Id;
+
+        public PatientcaseTiny Patientcase { get; }
+
+        public override bool IsPatientcase => true;
+
+        public override string DisplayName => Patientcase.Name;
+    }
+
+    /// <summary>
+    /// This class helps to locate the current folder
+    /// </summary>
+    public class LocateNodeRack : Caliburn.Micro.PropertyChangedBase {
+        public LocateNodeRack(RemoteDirNodeItem dir) {
+            DirNode = dir;
+        }
+        public RemoteDirNodeItem DirNode { get; }
+        /// <summary>
+        /// Both values are read from the wrapped directory each time, so they never raise change
+        /// notifications.
+        /// </summary>
+        public Guid Id => DirNode.DirectoryId;
+        public string DisplayName => DirNode.Name;
+
+        private bool _isExpanded;
+
+        public bool IsExpanded {
+            get => _isExpanded;
+            set {
+                if (_isExpanded == value) return;
+                _isExpanded = value;
+                NotifyOfPropertyChange(() => IsExpanded);
+            }
+        }
+
+        private Caliburn.Micro.BindableCollection<LocateNodeRack> _items;
+
+        public Caliburn.Micro.BindableCollection<LocateNodeRack> Items {
+            get => _items;
+            set {
+                // Equality is by reference; changes inside the same collection are reported by the
+                // collection itself.
+                if (Equals(Items, value)) return;
+                _items = value;
+                NotifyOfPropertyChange(() => Items);
+            }
+        }
+    }
+}

@@ -1,0 +1,62 @@
+using VALNOTEC.Widgets;
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using VALNOTEC.Widgets;
+
+namespace VALNOTEC.Client
+{
+    /// <summary>
+    /// 工作界面
+    /// </summary>
+    public partial class RealtimeView : UserControl
+    {
+
+        private readonly Caliburn.Micro.IEventAggregator eventAggregator = Caliburn.Micro.IoC.Get<Caliburn.Micro.IEventAggregator>();
+        public RealtimeView()
+        {
+            this.InitializeComponent();
+        }
+
+
+        private void StopCommand_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            if (this.Items != null)
+            {
+                // An index of -1 clears the selection.
+                this.Items.SelectedIndex = -1;
+            }
+        }
+
+
+        /// <summary>
+        /// 获取录像区域
+        /// </summary>
+        /// <returns></returns>
+        internal Tuple<int, int, int, int> GetRecordArea()
+        {
+            var _current = this.top_grid.PointToScreen(new Point(0, 0));
+
+            // The origin comes from PointToScreen, but the size is ActualWidth/ActualHeight scaled
+            // by the DPI rates.
+            Point _bottomRight = new Point(this.top_grid.ActualWidth * NativeMethods.DpiXRate, this.top_grid.ActualHeight * NativeMethods.DpiYRate);
+
+            // Odd values step down by one so all four stay even, e.g. X 101.7 truncates to 101,
+            // then becomes 100. The last two items are the scaled width and height, not a corner
+            // position.
+            return Tuple.Create((int)_current.X % 2 == 0 ? (int)_current.X : (int)_current.X - 1, (int)_current.Y % 2 == 0 ? (int)_current.Y : (int)_current.Y - 1,
+                        (int)_bottomRight.X % 2 == 0 ? (int)_bottomRight.X : (int)_bottomRight.X - 1, (int)_bottomRight.Y % 2 == 0 ? (int)_bottomRight.Y : (int)_bottomRight.Y - 1);
+        }
+
+
+        private void PastMaterialItem_Execute(object sender, ExecutedRoutedEventArgs e)
+        {
+            // The paste is ignored unless the DataContext is a RealtimeViewModel.
+            if (this.DataContext is RealtimeViewModel _owner)
+            {
+                _owner.PastMaterialCommand();
+            }
+        }
+    }
+}

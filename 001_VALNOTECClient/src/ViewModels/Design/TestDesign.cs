@@ -1,0 +1,13 @@
+namespace VALNOTEC.Client.ViewModels.Design
+{
+    /// <summary>
+    /// Holds no state or behaviour.
+    /// </summary>
+    class TestDesign
+    {
+        public TestDesign()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace ObvoDex.HikLibrary.Wpf
+{
+    /// <summary>
+    /// Resolved as one shared instance; the constructor takes no services.
+    /// </summary>
+    public class AlphaChannelModule : IAlphaChannelModule
+    {
+        public AlphaChannelModule()
+        {
+        }
+    }
+}

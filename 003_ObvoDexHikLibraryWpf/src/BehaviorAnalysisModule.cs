@@ -1,0 +1,14 @@
+namespace ObvoDex.HikLibrary.Wpf
+{
+    /// <summary>
+    /// Resolved as one shared instance; the constructor takes no services.
+    /// </summary>
+    public class BehaviorAnalysisModule : IBehaviorAnalysisModule
+
+
+    {
+        public BehaviorAnalysisModule()
+        {
+        }
+    }
+}

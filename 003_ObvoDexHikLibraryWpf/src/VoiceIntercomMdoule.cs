@@ -1,0 +1,43 @@
+using System;
+using System.Threading.Tasks;
+
+namespace ObvoDex.HikLibrary.Wpf
+{
+
+    /// <summary>
+    /// 语音对讲模块
+    /// </summary>
+    public class VoiceIntercomMdoule : VoiceModule
+    {
+        public VoiceIntercomMdoule(IErrorService errorService, IParamsConfigModule paramsConfigModule) : base(errorService, paramsConfigModule) { }
+
+        public override async Task<HikDoResult> OpenVoice(int loginId, uint channel)
+        {
+            return await Task.Run(() =>
+            {
+                try
+                {
+                    // The callback passed here ignores all data, so this session receives no
+                    // audio; on success the handle itself is returned as the result data.
+                    voiceHandle = CHCNetSDK.NET_DVR_StartVoiceCom_V30(loginId, channel, false, new CHCNetSDK.VOICEDATACALLBACKV30((handle, buffer, size, flag, user) => { }), IntPtr.Zero);
+                    if (voiceHandle < 0)
+                    {
+                        // Any negative SDK return is normalised to -1, the value the rest of
+                        // VoiceModule treats as closed.
+                        voiceHandle = -1;
+                        var error = errorService.GetError();
+                        return error;
+                    }
+                    else
+                    {
+                        return new HikDoResult(voiceHandle);
+                    }
+                }
+                catch (Exception _)
+                {
+                    return new HikDoResult(false, _.Message);
+                }
+            });
+        }
+    }
+}
