@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-using static ObvoDex.HikLibrary.Sdk.CHCNetSDK;
+using static ObvoDex.HikLibrary.CHCNetSDK;
 
 namespace ObvoDex.HikLibrary.Sdk
 {

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 namespace ObvoDex.HikLibrary.Sdk
 {
     using ObvoDex.HikLibrary.Sdk.Utils;
-    using static ObvoDex.HikLibrary.Sdk.CHCNetSDK;
+    using static ObvoDex.HikLibrary.CHCNetSDK;
     /// <summary>
     /// Base for live preview: receives raw stream data from the SDK, stores the system header, and
     /// forwards each chunk to registered listeners.

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 namespace ObvoDex.HikLibrary.Sdk
 {
     using ObvoDex.HikLibrary.Sdk.Utils;
-    using static ObvoDex.HikLibrary.Sdk.CHCNetSDK;
+    using static ObvoDex.HikLibrary.CHCNetSDK;
     /// <summary>
     /// Live preview over NET_DVR_RealPlay_V40 with no render window; frames reach listeners only
     /// through DataCallBack.

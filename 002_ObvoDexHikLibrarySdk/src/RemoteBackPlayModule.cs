@@ -1,7 +1,3 @@
-using CHCNetSDKWarper;
-using ObvoDex.HikLibrary.Sdk.Extensions;
-using ObvoDex.HikLibrary.Sdk.Models;
-using ObvoDex.HikLibrary.Sdk.Services;
 using System;
 using System.Runtime.InteropServices;
 using System.Threading;

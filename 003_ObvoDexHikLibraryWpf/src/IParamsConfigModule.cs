@@ -1,4 +1,4 @@
-using CHCNetSDK;
+using static ObvoDex.HikLibrary.CHCNetSDK;
 
 namespace ObvoDex.HikLibrary.Wpf
 {

@@ -1,0 +1,100 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Autofac;
+using ObvoDex.HikLibrary.Wpf;
+using Xunit;
+
+namespace VALNOTEC.Tests.Hik
+{
+    /// <summary>
+    /// The preview modules' Dispose reaches WPF types, which cannot load here, so containers that
+    /// resolved one are left undisposed.
+    /// </summary>
+    [Collection("Hik")]
+    public class HikWpfTests
+    {
+        [Fact]
+        public async Task Login_reuses_the_session_and_logout_ends_it()
+        {
+            using var container = HikDevice.Container();
+            var account = container.Resolve<IHikAccountService>();
+            Assert.Same(account, container.Resolve<IHikAccountService>());
+
+            var first = await account.TryLoginAsync(HikDevice.Address, HikDevice.Port, HikDevice.User, HikDevice.Password);
+            var again = await account.TryLoginAsync(HikDevice.Address, HikDevice.Port, HikDevice.User, HikDevice.Password);
+            Assert.True(first.Success);
+            Assert.Equal(first.Data, again.Data);
+
+            Assert.True((await account.TryLoginOutAsync((int)first.Data)).Success);
+            var work = container.Resolve<IParamsConfigModule>().GetDeviceWorkState((int)first.Data);
+            Assert.False(work.Success);
+            Assert.Equal("用户不存在", work.Message);
+
+            var next = await account.TryLoginAsync(HikDevice.Address, HikDevice.Port, HikDevice.User, HikDevice.Password);
+            Assert.NotEqual(first.Data, next.Data);
+        }
+
+        [Fact]
+        public async Task A_wrong_password_or_address_gives_the_sdk_error()
+        {
+            using var container = HikDevice.Container();
+            var account = container.Resolve<IHikAccountService>();
+
+            var wrong = await account.TryLoginAsync(HikDevice.Address, HikDevice.Port, HikDevice.User, "wrong");
+            Assert.False(wrong.Success);
+            Assert.Equal("用户名或密码错误", wrong.Message);
+
+            var offline = await account.TryLoginAsync(HikDevice.Address, HikDevice.Port + 1, HikDevice.User, HikDevice.Password);
+            Assert.Equal("连接设备失败，设备不在线或网络原因引起的连接超时", offline.Message);
+        }
+
+        [Fact]
+        public async Task Clean_up_logs_out_every_session()
+        {
+            using var container = HikDevice.Container();
+            var account = container.Resolve<IHikAccountService>();
+            var login = await account.TryLoginAsync(HikDevice.Address, HikDevice.Port, HikDevice.User, HikDevice.Password);
+
+            Assert.True((await account.CleanUpAsync()).Success);
+
+            Assert.False(container.Resolve<IParamsConfigModule>().GetDeviceWorkState((int)login.Data).Success);
+        }
+
+        [Fact]
+        public async Task Download_by_time_writes_the_file_and_climbs_to_100()
+        {
+            var container = HikDevice.Container();
+            var login = await container.Resolve<IHikAccountService>().TryLoginAsync(HikDevice.Address, HikDevice.Port, HikDevice.User, HikDevice.Password);
+            var module = container.Resolve<IRemoteBackPlayModule>();
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".mp4");
+
+            var download = await module.DownloadFileByTimeAsync((int)login.Data, 1, file, HikDevice.Recorded, HikDevice.Recorded.AddMinutes(1));
+            Assert.True(download.Success, download.Message);
+            var position = 0;
+            for (var i = 0; i < 100 && position < 100; i++)
+            {
+                await Task.Delay(50);
+                position = (int)(await module.GetDownloadPosAsync((int)download.Data)).Data;
+            }
+            Assert.Equal(100, position);
+            Assert.True((await module.StopDownloadFileAsync((int)download.Data)).Success);
+
+            Assert.Equal(16 + 60 * 25 * 16, new FileInfo(file).Length);
+            File.Delete(file);
+        }
+
+        [Fact]
+        public async Task Playback_outside_the_recording_is_refused()
+        {
+            var container = HikDevice.Container();
+            var login = await container.Resolve<IHikAccountService>().TryLoginAsync(HikDevice.Address, HikDevice.Port, HikDevice.User, HikDevice.Password);
+            var module = container.Resolve<IRemoteBackPlayModule>();
+
+            var none = await module.DownloadFileByTimeAsync((int)login.Data, 1, Path.GetTempFileName(), new DateTime(2020, 1, 1), new DateTime(2020, 1, 2));
+
+            Assert.False(none.Success);
+            Assert.Equal("回放时设备没有指定的文件", none.Message);
+        }
+    }
+}
