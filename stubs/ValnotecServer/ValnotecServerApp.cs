@@ -9,6 +9,7 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text.Json.Nodes;
+using System.Text.Json.Serialization;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -39,7 +40,7 @@ namespace ValnotecServer
         /// </summary>
         public static WebApplication Build(string url, string dataFile, string storeFolder)
         {
-            if (!IPAddress.TryParse(new Uri(url).Host.Trim('[', ']'), out var ip) || !IPAddress.IsLoopback(ip))
+            if (!new Uri(url).IsLoopback)
                 throw new ArgumentException("The stand-in listens on a loopback address only: " + url);
             var store = ValnotecStore.Load(dataFile);
             var objects = Path.GetFullPath(storeFolder);
@@ -49,7 +50,12 @@ namespace ValnotecServer
             builder.WebHost.UseUrls(url);
             builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
             builder.Services.AddSingleton(store);
-            builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
+            // PascalCase names as the client's DTOs; nulls left out, so a client value type keeps its default.
+            builder.Services.ConfigureHttpJsonOptions(o =>
+            {
+                o.SerializerOptions.PropertyNamingPolicy = null;
+                o.SerializerOptions.DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull;
+            });
             var app = builder.Build();
 
             var open = app.MapGroup("/api/server");
