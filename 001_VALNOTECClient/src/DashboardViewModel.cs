@@ -84,7 +84,7 @@ namespace VALNOTEC.Client
                 if (toolButtonTypes == value)
                     return;
                 toolButtonTypes = value;
-                OnPropertyChanged(() => ToolButtonTypes);
+                this.OnPropertyChanged(() => ToolButtonTypes);
             }
         }
         public bool IsTimeBarEnabled
@@ -95,7 +95,7 @@ namespace VALNOTEC.Client
                 if (isTimeBarEnabled == value)
                     return;
                 isTimeBarEnabled = value;
-                OnPropertyChanged(() => IsTimeBarEnabled);
+                this.OnPropertyChanged(() => IsTimeBarEnabled);
             }
         }
 
@@ -117,7 +117,7 @@ namespace VALNOTEC.Client
                 if (Object.Equals(ToggleButtonRacks, value))
                     return;
                 toggleButtonRacks = value;
-                OnPropertyChanged(() => ToggleButtonRacks);
+                this.OnPropertyChanged(() => ToggleButtonRacks);
             }
         }
 
@@ -163,7 +163,7 @@ namespace VALNOTEC.Client
                 if (canSaveCourseware != value)
                 {
                     canSaveCourseware = value;
-                    OnPropertyChanged(() => CanSaveCourseware);
+                    this.OnPropertyChanged(() => CanSaveCourseware);
                 }
             }
         }
@@ -571,7 +571,7 @@ namespace VALNOTEC.Client
                 if (canOpenDisplayWindow == value)
                     return;
                 canOpenDisplayWindow = value;
-                OnPropertyChanged(() => CanOpenDisplayWindow);
+                this.OnPropertyChanged(() => CanOpenDisplayWindow);
             }
         }
         public async Task OpenDisplayWindow()
@@ -612,7 +612,7 @@ namespace VALNOTEC.Client
                 if (isPlaying == value)
                     return;
                 isPlaying = value;
-                OnPropertyChanged(() => IsPlaying);
+                this.OnPropertyChanged(() => IsPlaying);
             }
         }
 
@@ -624,7 +624,7 @@ namespace VALNOTEC.Client
                 if (canPlayPauseTimeBar == value)
                     return;
                 canPlayPauseTimeBar = value;
-                OnPropertyChanged(() => CanPlayPauseTimeBar);
+                this.OnPropertyChanged(() => CanPlayPauseTimeBar);
             }
         }
 
@@ -734,7 +734,7 @@ namespace VALNOTEC.Client
                 if (selectedBrushTarget == value)
                     return;
                 selectedBrushTarget = value;
-                OnPropertyChanged(() => SelectedBrushTarget);
+                this.OnPropertyChanged(() => SelectedBrushTarget);
             }
         }
 
@@ -746,7 +746,7 @@ namespace VALNOTEC.Client
                 if (Object.Equals(SelectedBrush, value))
                     return;
                 realtimeScreen.SelectedBrush = value;
-                OnPropertyChanged(() => SelectedBrush);
+                this.OnPropertyChanged(() => SelectedBrush);
             }
         }
 
@@ -758,7 +758,7 @@ namespace VALNOTEC.Client
                 if (SelectedFontSize == value)
                     return;
                 realtimeScreen.SelectedFontSize = value;
-                OnPropertyChanged(() => SelectedFontSize);
+                this.OnPropertyChanged(() => SelectedFontSize);
             }
         }
 
@@ -831,7 +831,7 @@ namespace VALNOTEC.Client
                 if (isEditingMosaic == value)
                     return;
                 isEditingMosaic = value;
-                OnPropertyChanged(() => IsEditingMosaic);
+                this.OnPropertyChanged(() => IsEditingMosaic);
             }
         }
         private System.Windows.Controls.InkCanvasEditingMode mosaicEditingMode = InkCanvasEditingMode.Ink;
@@ -844,7 +844,7 @@ namespace VALNOTEC.Client
                 if (mosaicEditingMode == value)
                     return;
                 mosaicEditingMode = value;
-                OnPropertyChanged(() => MosaicEditingMode);
+                this.OnPropertyChanged(() => MosaicEditingMode);
             }
         }
         private Color mosaicColor = Colors.Gray;
@@ -856,7 +856,7 @@ namespace VALNOTEC.Client
                 if (Color.Equals(mosaicColor, value))
                     return;
                 mosaicColor = value;
-                OnPropertyChanged(() => MosaicColor);
+                this.OnPropertyChanged(() => MosaicColor);
             }
         }
 

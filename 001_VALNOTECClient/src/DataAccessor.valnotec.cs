@@ -179,11 +179,11 @@ namespace VALNOTEC.Client
 			{
 				valnotecLocker.Wait();
 
-				// The archive lives two folders deep under the work folder, both named after the
-				// case. For name "A" the file is WorkFolder\A\A plus the archive extension, so a
-				// name already in use fails here instead of overwriting.
+				// The archive lives in a folder under the work folder named after the case, beside
+				// its materials folder of the same name. For name "A" the file is WorkFolder\A\A plus
+				// the archive extension, so a name already in use fails here instead of overwriting.
 				var ebsxFolder = Path.Combine(Path.Combine(WorkFolder, name), name);
-                var ebsxFile = Path.Combine(ebsxFolder, name + VALNOTEC.Core.Properties.Resources.valnotec_file_extension);
+                var ebsxFile = Path.Combine(Path.Combine(WorkFolder, name), name + VALNOTEC.Core.Properties.Resources.valnotec_file_extension);
 				if (File.Exists(ebsxFile))
 				{
 					throw new InvalidOperationException(VALNOTEC.Core.Properties.Resources.SPcaseDuplicateFile);

@@ -23,7 +23,7 @@ namespace VALNOTEC.Client
                 // The base setter is used so both the base and the typed property stay on one
                 // field.
                 base.Material = value;
-                OnPropertyChanged();
+                this.OnPropertyChanged();
             }
         }
     }

@@ -100,7 +100,7 @@ namespace VALNOTEC.Client
             {
                 if (_isBusy == value) return;
                 _isBusy = value;
-                OnPropertyChanged(nameof(IsBusy));
+                this.OnPropertyChanged(nameof(IsBusy));
             }
         }
 
@@ -112,7 +112,7 @@ namespace VALNOTEC.Client
             {
                 if (string.Equals(_name, value, StringComparison.Ordinal)) return;
                 _name = value;
-                OnPropertyChanged(nameof(Name));
+                this.OnPropertyChanged(nameof(Name));
             }
         }
         public string RemoteName
@@ -122,7 +122,7 @@ namespace VALNOTEC.Client
             {
                 if (string.Equals(_remoteName, value, StringComparison.Ordinal)) return;
                 _remoteName = value;
-                OnPropertyChanged(nameof(RemoteName));
+                this.OnPropertyChanged(nameof(RemoteName));
             }
         }
         public string SaveFolder
@@ -132,7 +132,7 @@ namespace VALNOTEC.Client
             {
                 if (string.Equals(_saveFolder, value, StringComparison.Ordinal)) return;
                 _saveFolder = value;
-                OnPropertyChanged(nameof(SaveFolder));
+                this.OnPropertyChanged(nameof(SaveFolder));
             }
         }
         public RemoteDirNodeItem RemoteSaveFolder
@@ -142,7 +142,7 @@ namespace VALNOTEC.Client
             {
                 if (Equals(_remoteSaveFolder, value)) return;
                 _remoteSaveFolder = value;
-                OnPropertyChanged(nameof(RemoteSaveFolder));
+                this.OnPropertyChanged(nameof(RemoteSaveFolder));
             }
         }
         

@@ -5,7 +5,7 @@ using VALNOTEC.Client.Views;
 using VALNOTEC.Core;
 using VALNOTEC.Core.Models;
 using VALNOTEC.Core.Utility;
-using VALNOTEC.Models.Setting;
+using VALNOTEC.Models;
 using VALNOTEC.Widgets.Controls;
 using VALNOTEC.Widgets.Interactivity;
 using NLog;
@@ -81,7 +81,7 @@ namespace VALNOTEC.Client
                     return;
 
                 this.selectedMaterial = value;
-                OnPropertyChanged(() => this.SelectedMaterial);
+                this.OnPropertyChanged(() => this.SelectedMaterial);
             }
         }
 
@@ -111,7 +111,7 @@ namespace VALNOTEC.Client
                     return;
 
                 this.realtimeViewBackground = value;
-                OnPropertyChanged(() => this.RealtimeViewBackground);
+                this.OnPropertyChanged(() => this.RealtimeViewBackground);
             }
         }
 
@@ -127,7 +127,7 @@ namespace VALNOTEC.Client
                     return;
 
                 this.isEdit = value;
-                OnPropertyChanged(() => this.IsEdit);
+                this.OnPropertyChanged(() => this.IsEdit);
             }
         }
 
@@ -141,7 +141,7 @@ namespace VALNOTEC.Client
             {
                 if (object.Equals(this.markPanel, value)) return;
                 markPanel = value;
-                OnPropertyChanged(() => MarkPanel);
+                this.OnPropertyChanged(() => MarkPanel);
             }
         }
 
@@ -157,7 +157,7 @@ namespace VALNOTEC.Client
                     return;
 
                 this.selectedBrush = value;
-                OnPropertyChanged(() => this.SelectedBrush);
+                this.OnPropertyChanged(() => this.SelectedBrush);
             }
         }
 
@@ -173,7 +173,7 @@ namespace VALNOTEC.Client
                     return;
 
                 this.selectedLineThickness = value;
-                OnPropertyChanged(() => this.SelectedLineThickness);
+                this.OnPropertyChanged(() => this.SelectedLineThickness);
             }
         }
 
@@ -189,7 +189,7 @@ namespace VALNOTEC.Client
                     return;
 
                 this.selectedFontSize = value;
-                OnPropertyChanged(() => this.SelectedFontSize);
+                this.OnPropertyChanged(() => this.SelectedFontSize);
             }
         }
 
@@ -650,7 +650,7 @@ namespace VALNOTEC.Client
                 , recordArea.Item2
                 , recordArea.Item3
                 , recordArea.Item4
-                , Config.VideoSaveDir
+                , Setting.Config.VideoSaveDir
                 , filePath);
         }
 

@@ -28,8 +28,8 @@ namespace VALNOTEC.Client
                 if (DateTime.Equals(_selectedtime, value))
                     return;
                 _selectedtime = value;
-                OnPropertyChanged(nameof(CanSubmit));
-                OnPropertyChanged(nameof(SelectedTime));
+                this.OnPropertyChanged(nameof(CanSubmit));
+                this.OnPropertyChanged(nameof(SelectedTime));
 
             }
         }

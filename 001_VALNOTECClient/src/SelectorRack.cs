@@ -47,7 +47,7 @@ namespace VALNOTEC.Client
                 if(Equals(selectedItem, value))
                     return;
                 selectedItem = value;
-                OnPropertyChanged();
+                this.OnPropertyChanged();
             }
         }
     }

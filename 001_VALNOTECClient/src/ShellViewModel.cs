@@ -89,7 +89,7 @@ namespace VALNOTEC.Client
                 if (_isLogined == value)
                     return;
                 _isLogined = value;
-                OnPropertyChanged(nameof(IsLogined));
+                this.OnPropertyChanged(nameof(IsLogined));
             }
         }
 
@@ -104,7 +104,7 @@ namespace VALNOTEC.Client
                 if (_showUserDetails == value)
                     return;
                 _showUserDetails = value;
-                OnPropertyChanged(nameof(ShowUserDetails));
+                this.OnPropertyChanged(nameof(ShowUserDetails));
             }
         }
 
@@ -119,7 +119,7 @@ namespace VALNOTEC.Client
                 if (String.Equals(_patientcaseName, value, StringComparison.Ordinal))
                     return;
                 _patientcaseName = value;
-                OnPropertyChanged(nameof(PatientcaseName));
+                this.OnPropertyChanged(nameof(PatientcaseName));
             }
         }
 
@@ -134,7 +134,7 @@ namespace VALNOTEC.Client
                 if (Equals(_loginUser, value))
                     return;
                 _loginUser = value;
-                OnPropertyChanged(nameof(LoginUser));
+                this.OnPropertyChanged(nameof(LoginUser));
             }
         }
 
@@ -146,7 +146,7 @@ namespace VALNOTEC.Client
                 if (Equals(_workScreen, value))
                     return;
                 _workScreen = value;
-                OnPropertyChanged(nameof(WorkScreen));
+                this.OnPropertyChanged(nameof(WorkScreen));
             }
         }
         private bool _MP4DownloadVisibility;
@@ -158,7 +158,7 @@ namespace VALNOTEC.Client
                 if (_MP4DownloadVisibility == value)
                     return;
                 _MP4DownloadVisibility = value;
-                OnPropertyChanged(nameof(MP4DownloadVisibility));
+                this.OnPropertyChanged(nameof(MP4DownloadVisibility));
             }
         }
 
@@ -178,7 +178,7 @@ namespace VALNOTEC.Client
                 if (Equals(DownloadProgress, value))
                     return;
                 _DownloadProgress = value;
-                OnPropertyChanged(nameof(DownloadProgress));
+                this.OnPropertyChanged(nameof(DownloadProgress));
             }
         }
         /// <summary>
@@ -229,8 +229,8 @@ namespace VALNOTEC.Client
                 if (_IsBusyShowMyPatientcases == value)
                     return;
                 _IsBusyShowMyPatientcases = value;
-                OnPropertyChanged(nameof(CanShowMyPatientcases));
-                OnPropertyChanged(nameof(IsBusyShowMyPatientcases));
+                this.OnPropertyChanged(nameof(CanShowMyPatientcases));
+                this.OnPropertyChanged(nameof(IsBusyShowMyPatientcases));
             }
         }
         public bool CanShowMyPatientcases

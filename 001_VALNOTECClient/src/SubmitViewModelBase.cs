@@ -23,7 +23,7 @@ namespace VALNOTEC.Client
                 if(Equals(SubmitTask, value))
                     return;
                 submitTask = value;
-                OnPropertyChanged();
+                this.OnPropertyChanged();
             }
         }
 

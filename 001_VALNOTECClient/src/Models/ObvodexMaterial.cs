@@ -1,4 +1,4 @@
-using VALNOTEC.Core.Enum.Old;
+using MaterialType = VALNOTEC.Core.Enum.Old.MaterialType;
 using VALNOTEC.Client.Models.Data;
 using System;
 

@@ -5,7 +5,7 @@ using System.IO;
 using Autofac;
 using Caliburn.Micro;
 using VALNOTEC.Core.Properties;
-using VALNOTEC.Models.Setting;
+using VALNOTEC.Models;
 using System.Windows;
 using Newtonsoft.Json;
 
@@ -171,7 +171,7 @@ namespace VALNOTEC.Client.ViewModels
         {
             // Each activation resets the folder to the configured default, replacing any earlier
             // pick.
-            Folder = Config.PatientcaseSaveDir;
+            Folder = Setting.Config.PatientcaseSaveDir;
             return base.OnActivateAsync(cancellationToken);
         }
 

@@ -3,7 +3,6 @@ using SunTaiLibrary.Controls;
 using SunTaiLibrary.Media;
 using System.Windows;
 using SunTaiLibrary;
-using VALNOTEC.Models.Setting;
 using VALNOTEC.DataPacket.System;
 using DynamicData;
 using System.Windows.Controls;

@@ -13,7 +13,7 @@ using VALNOTEC.Core.Models.Dto;
 
 using ObvoDex;
 
-using VALNOTEC.Models.Setting;
+using VALNOTEC.Models;
 using VALNOTEC.Widgets;
 
 using NLog;
@@ -358,7 +358,7 @@ namespace VALNOTEC.Client.Views
             // The name is sanitised with "_" replacing invalid characters. An empty or null name
             // still yields a path ending in ".mp4".
             var fileName = FileHelper.ToValidFileName(SaveName, "_") + ".mp4";
-            var filePath = Path.Combine(Config.VideoSaveDir, fileName);
+            var filePath = Path.Combine(Setting.Config.VideoSaveDir, fileName);
 
             // The time shown before recording is captured so the time bar can be put back to it
             // afterwards, whatever happens.

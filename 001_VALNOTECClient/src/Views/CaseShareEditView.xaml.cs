@@ -12,7 +12,7 @@ using VALNOTEC.Core.Models;
 using VALNOTEC.Client.Views.ResourceRepository;
 using System.Net.Http;
 using System.Reactive.Disposables;
-using VALNOTEC.Models.Setting;
+using VALNOTEC.Models;
 using VALNOTEC.Widgets;
 
 namespace VALNOTEC.Client.Views

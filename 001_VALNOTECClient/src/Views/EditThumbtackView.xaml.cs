@@ -53,7 +53,7 @@ namespace VALNOTEC.Client.Views
                 }
 
                 _submitTask = value;
-                OnPropertyChanged(nameof(SubmitTask));
+                this.OnPropertyChanged(nameof(SubmitTask));
             }
         }
         /// <summary>
@@ -76,7 +76,7 @@ namespace VALNOTEC.Client.Views
                 }
 
                 time = value;
-                OnPropertyChanged(nameof(Time));
+                this.OnPropertyChanged(nameof(Time));
             }
         }
         /// <summary>
@@ -99,7 +99,7 @@ namespace VALNOTEC.Client.Views
                 }
 
                 message = value;
-                OnPropertyChanged(nameof(Message));
+                this.OnPropertyChanged(nameof(Message));
             }
         }
         #endregion

@@ -55,7 +55,7 @@ namespace VALNOTEC.Client.Views
                 if (isBusy == value)
                     return;
                 isBusy = value;
-                OnPropertyChanged(nameof(IsBusy));
+                this.OnPropertyChanged(nameof(IsBusy));
             }
         }
         public string BusyContent
@@ -66,7 +66,7 @@ namespace VALNOTEC.Client.Views
                 if (string.Equals(busyContent, value, StringComparison.Ordinal))
                     return;
                 busyContent = value;
-                OnPropertyChanged(nameof(BusyContent));
+                this.OnPropertyChanged(nameof(BusyContent));
             }
         }
         public BindableCollection<AssetResourceNode> AssetResourceNodes
@@ -77,7 +77,7 @@ namespace VALNOTEC.Client.Views
                 if (Equals(AssetResourceNodes, value))
                     return;
                 assetResourceNodes = value;
-                OnPropertyChanged(nameof(AssetResourceNodes));
+                this.OnPropertyChanged(nameof(AssetResourceNodes));
             }
         }
         public AssetResourceNode ActiveAssetResourceNode
@@ -88,7 +88,7 @@ namespace VALNOTEC.Client.Views
                 if (Equals(activeAssetResourceNode, value))
                     return;
                 activeAssetResourceNode = value;
-                OnPropertyChanged(nameof(ActiveAssetResourceNode));
+                this.OnPropertyChanged(nameof(ActiveAssetResourceNode));
             }
         }
         public BindableCollection<AssetResourceNode> AssetNavigates
@@ -99,7 +99,7 @@ namespace VALNOTEC.Client.Views
                 if (Equals(AssetNavigates, value))
                     return;
                 assetNavigates = value;
-                OnPropertyChanged(nameof(AssetNavigates));
+                this.OnPropertyChanged(nameof(AssetNavigates));
             }
         }
         public BindableCollection<SearchAsset> AssetResourceTypes
@@ -110,7 +110,7 @@ namespace VALNOTEC.Client.Views
                 if (Equals(AssetResourceTypes, value))
                     return;
                 assetResourceTypes = value;
-                OnPropertyChanged(nameof(AssetResourceTypes));
+                this.OnPropertyChanged(nameof(AssetResourceTypes));
             }
         }
         public Func<AssetFileResourceNode, Task> SubmitContinue
@@ -124,7 +124,7 @@ namespace VALNOTEC.Client.Views
                 if (Equals(SubmitContinue, value))
                     return;
                 submitContinue = value;
-                OnPropertyChanged(nameof(SubmitContinue));
+                this.OnPropertyChanged(nameof(SubmitContinue));
             }
         }
         private IDisposable searchByNameIDisposable;
@@ -139,7 +139,7 @@ namespace VALNOTEC.Client.Views
                 if (Equals(searchByNameIDisposable, value))
                     return;
                 searchByNameIDisposable = value;
-                OnPropertyChanged(nameof(SearchByNameIDisposable));
+                this.OnPropertyChanged(nameof(SearchByNameIDisposable));
             }
         }
         protected override Task OnInitializeAsync(CancellationToken cancellationToken)

@@ -12,7 +12,7 @@ using Autofac;
 using Caliburn.Micro;
 using VALNOTEC.Client.Models;
 using VALNOTEC.Core.Models;
-using VALNOTEC.Models.Setting;
+using VALNOTEC.Models;
 using VALNOTEC.Widgets.Controls;
 using VALNOTEC.Widgets.Interactivity;
 using AutofacLifetimeScope = Autofac.ILifetimeScope;
@@ -272,7 +272,7 @@ namespace VALNOTEC.Client.Views
         {
             new ScreenShotWin
             {
-                baseSaveImageDir = Config.PhotoSaveDir,
+                baseSaveImageDir = Setting.Config.PhotoSaveDir,
                 SaveAsAction = PhotoSaveAsCallaback,
                 CompleteAction = PhotoSaveAsCallaback
             }.ShowDialog();

@@ -74,7 +74,7 @@ namespace VALNOTEC.Client.Views
                 }
 
                 _isLoop = value;
-                OnPropertyChanged(nameof(IsLoop));
+                this.OnPropertyChanged(nameof(IsLoop));
             }
         }
 
@@ -110,7 +110,7 @@ namespace VALNOTEC.Client.Views
                 }
 
                 errorInfo = value;
-                OnPropertyChanged(nameof(ErrorInfo));
+                this.OnPropertyChanged(nameof(ErrorInfo));
             }
         }
 

@@ -12,7 +12,7 @@ namespace Caliburn.Micro
 {
     public class WindowAccessor : WindowManager,ISingleInstanceModule
     {
-        protected static readonly ILogger logger = LogManager.GetCurrentClassLogger();
+        protected static readonly ILogger logger = NLog.LogManager.GetCurrentClassLogger();
         readonly ILifetimeScope lifetimeScope;
 
         public WindowAccessor(ILifetimeScope lifetimeScope)
