@@ -25,5 +25,17 @@ namespace VALNOTEC.Client
             builder.RegisterType<DataAccessor>().SingleInstance();
             return builder;
         }
+
+        /// <summary>
+        /// 注册服务端访问：单例的HttpAccessor、MaterialSyncAccessor和云存储访问CosAccessor。
+        /// HttpClientBase在第一次使用时读取Config.ValnotecApi_Address，之前要先调用ConfigHelper.Settings()。
+        /// </summary>
+        public static ContainerBuilder TryAddServerAccessor(this ContainerBuilder builder)
+        {
+            builder.RegisterType<HttpAccessor>().SingleInstance();
+            builder.RegisterType<MaterialSyncAccessor>().SingleInstance();
+            builder.RegisterType<VALNOTEC.Widgets.CosAccessor>().SingleInstance();
+            return builder;
+        }
     }
 }

@@ -14,7 +14,6 @@ using VALNOTEC.Client.Shared.Models;
 using VALNOTEC.Client.Properties;
 using VALNOTEC.Client.Accessors;
 using VALNOTEC.Client.Views;
-using VALNOTEC.Events;
 using VALNOTEC.Models;
 
 namespace VALNOTEC.Client

@@ -9,7 +9,7 @@ namespace VALNOTEC.Client
         /// </summary>
         /// <exception cref="HttpResposeStatusException"></exception>
         /// <param name="response"></param>
-        public static void EnsureStatusCode(this ValnotecResponse response)
+        public static void EnsureSuccessStatusCode(this ValnotecResponse response)
         {
             // Only the exact code "000000" counts as success. FailedCode and any other value
             // throw, carrying the server's code and message.
@@ -24,7 +24,7 @@ namespace VALNOTEC.Client
         /// </summary>
         /// <exception cref="HttpResposeStatusException"></exception>
         /// <param name="response"></param>
-        public static void EnsureStatusCode<T>(this ValnotecResponse<T> response)
+        public static void EnsureSuccessStatusCode<T>(this ValnotecResponse<T> response)
         {
             // Same rule as the non-generic overload; the payload is not inspected.
             if (response.StatusCode != ConstValue.SuccessCode)

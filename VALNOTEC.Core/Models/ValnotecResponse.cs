@@ -19,17 +19,6 @@ namespace VALNOTEC.Core.Models
         public string StatusMessage { get; set; }
 
         public bool IsSuccessCode => StatusCode == "000000";
-
-        /// <summary>
-        /// 不成功时抛出 HttpResposeStatusException
-        /// </summary>
-        public void EnsureSuccessStatusCode()
-        {
-            if (!IsSuccessCode)
-            {
-                throw new HttpResposeStatusException(StatusCode, StatusMessage);
-            }
-        }
     }
 
     /// <summary>

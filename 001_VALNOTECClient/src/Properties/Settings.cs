@@ -174,5 +174,31 @@ namespace VALNOTEC.Client.Properties
                 return ((bool)(this["NeedAuth"]));
             }
         }
+
+        /// <summary>
+        /// 服务端接口地址
+        /// </summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:5999/")]
+        public string ValnotecApi_Address
+        {
+            get
+            {
+                return ((string)(this["ValnotecApi_Address"]));
+            }
+        }
+
+        /// <summary>
+        /// 云存储对象地址，对象key接在后面
+        /// </summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:5999/cos/")]
+        public string CosBaseAddress
+        {
+            get
+            {
+                return ((string)(this["CosBaseAddress"]));
+            }
+        }
     }
 }

@@ -9,6 +9,7 @@ namespace VALNOTEC.Core.Models.Dto
     {
         public Guid DirectoryId { get; set; }
         public string Name { get; set; }
+        public Guid? ParentDirectoryId { get; set; }
         public PatientDirDto[] SubDirectorys { get; set; }
         public PatientDirPatientcase[] Patientcases { get; set; }
     }
