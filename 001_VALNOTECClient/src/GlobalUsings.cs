@@ -16,6 +16,8 @@ global using Autofac;
 global using Caliburn.Micro;
 global using SunTaiLibrary;
 global using VALNOTEC.Core.Models;
+global using VALNOTEC.Widgets;
+global using VALNOTEC.Widgets.Controls;
 
 // NLog和Caliburn.Micro都有LogManager；本程序的日志都用NLog。
 global using LogManager = NLog.LogManager;

@@ -1,6 +1,5 @@
 using VALNOTEC.DiagnosisRecords;
 using SunTaiLibrary.Controls;
-using SunTaiLibrary.Media;
 using System.Windows;
 using SunTaiLibrary;
 using VALNOTEC.DataPacket.System;
@@ -19,7 +18,6 @@ using VALNOTEC.Widgets;
 using VALNOTEC.Models;
 using VALNOTEC.Client.PanoramicCharacteristics;
 using Caliburn.Micro;
-using VALNOTEC.Widgets.Native;
 using Autofac;
 using CefSharp;
 using System.Windows.Interop;

@@ -1,7 +1,6 @@
 using VALNOTEC.Client.Helpers;
 using VALNOTEC.Client.Models;
 using VALNOTEC.Client.Views;
-using VALNOTEC.Widgets.Events;
 using System;
 using System.Windows;
 using System.Windows.Controls;
