@@ -18,8 +18,8 @@ namespace ObvoDex.HikLibrary
         private static int nextCodec = 1;
 
         /// <summary>
-        /// Opens a voice talk on an audio channel. The device speaks a 440 Hz tone every 40 ms,
-        /// encoded as its audio compression config says; what the client sends is counted.
+        /// Opens a voice talk on an audio channel. The device speaks a 440 Hz tone in G711 A-law
+        /// every 40 ms; what the client sends is counted.
         /// </summary>
         private static int StartVoice(int loginId, uint channel, VOICEDATACALLBACKV30 callback)
         {
@@ -45,23 +45,16 @@ namespace ObvoDex.HikLibrary
                 device.BusyVoiceChannels.Add(channel);
             }
             session.Callback = callback;
-            var encoding = AudioCompression(device).byAudioEncType;
             session.Start(() =>
             {
                 for (var frame = 0; !session.Stopped; frame++)
                 {
-                    var pcm = new short[encoding == 0 ? G722PcmBytes / 2 : G711PcmBytes / 2];
-                    var rate = encoding == 0 ? 16000 : 8000;
+                    var pcm = new short[G711PcmBytes / 2];
                     for (var i = 0; i < pcm.Length; i++)
                     {
-                        pcm[i] = (short)(8000 * Math.Sin(2 * Math.PI * 440 * (frame * pcm.Length + i) / rate));
+                        pcm[i] = (short)(8000 * Math.Sin(2 * Math.PI * 440 * (frame * pcm.Length + i) / 8000));
                     }
-                    session.Send(1, encoding switch
-                    {
-                        0 => EncodeG722(pcm),
-                        1 => Array.ConvertAll(pcm, MuLawEncoder.LinearToMuLawSample),
-                        _ => Array.ConvertAll(pcm, ALawEncoder.LinearToALawSample)
-                    });
+                    session.Send(1, Array.ConvertAll(pcm, ALawEncoder.LinearToALawSample));
                     Thread.Sleep(40);
                 }
             });

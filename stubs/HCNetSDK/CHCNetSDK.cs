@@ -142,7 +142,7 @@ namespace ObvoDex.HikLibrary
             public byte[] byAudioInChanStatus;
         }
 
-        /// <summary>byAudioEncType: 0 G722, 1 G711 u-law, 2 G711 A-law.</summary>
+        /// <summary>byAudioEncType: 0 G722, 1 G711 u-law, 2 G711 A-law (the stand-in's devices talk in A-law).</summary>
         [StructLayout(LayoutKind.Sequential)]
         public struct NET_DVR_COMPRESSION_AUDIO
         {
@@ -371,21 +371,6 @@ namespace ObvoDex.HikLibrary
             Marshal.Copy(bytes, 0, buffer, (int)returned);
         }
 
-        /// <summary>
-        /// Audio compression of a device: what was set, else G711 A-law.
-        /// </summary>
-        internal static NET_DVR_COMPRESSION_AUDIO AudioCompression(StubDevice device)
-        {
-            lock (sync)
-            {
-                if (device.Configs.TryGetValue((NET_DVR_GET_COMPRESSCFG_AUD, 0xFF), out var data))
-                {
-                    return MemoryMarshal.Read<NET_DVR_COMPRESSION_AUDIO>(data);
-                }
-                return new NET_DVR_COMPRESSION_AUDIO { byAudioEncType = 2 };
-            }
-        }
-
         public static bool NET_DVR_GetDVRConfig(int lUserID, uint dwCommand, int lChannel, IntPtr lpOutBuffer, uint dwOutBufferSize, ref uint lpBytesReturned)
         {
             var device = Device(lUserID);
@@ -415,7 +400,7 @@ namespace ObvoDex.HikLibrary
                     }, lpOutBuffer, dwOutBufferSize, ref lpBytesReturned);
                     return true;
                 case NET_DVR_GET_COMPRESSCFG_AUD:
-                    Write(AudioCompression(device), lpOutBuffer, dwOutBufferSize, ref lpBytesReturned);
+                    Write(new NET_DVR_COMPRESSION_AUDIO { byAudioEncType = 2 }, lpOutBuffer, dwOutBufferSize, ref lpBytesReturned);
                     return true;
             }
             lock (sync)
@@ -435,7 +420,7 @@ namespace ObvoDex.HikLibrary
                 return false;
             }
             var key = ConfigKey(dwCommand);
-            if (key == null || key == dwCommand && dwCommand != NET_DVR_GET_COMPRESSCFG_AUD)
+            if (key == null || key == dwCommand)
             {
                 return Fail(NET_DVR_NOSUPPORT);
             }

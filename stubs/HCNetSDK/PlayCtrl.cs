@@ -155,7 +155,9 @@ namespace ObvoDex.HikLibrary
             return With(nPort, p =>
             {
                 p.Queue.Clear();
-                return p.Opened && !(p.Opened = false);
+                var wasOpen = p.Opened;
+                p.Opened = false;
+                return wasOpen;
             });
         }
 
@@ -232,9 +234,26 @@ namespace ObvoDex.HikLibrary
             });
         }
 
-        public static bool PlayM4_Fast(int nPort) => With(nPort, p => p.Playing && p.SpeedLevel < 4 && ++p.SpeedLevel > 0);
+        public static bool PlayM4_Fast(int nPort) => ChangeSpeed(nPort, 1);
 
-        public static bool PlayM4_Slow(int nPort) => With(nPort, p => p.Playing && p.SpeedLevel > -4 && --p.SpeedLevel < 4);
+        public static bool PlayM4_Slow(int nPort) => ChangeSpeed(nPort, -1);
+
+        /// <summary>
+        /// Doubles (step 1) or halves (step -1) the play speed, between 1/16 and 16 times.
+        /// </summary>
+        private static bool ChangeSpeed(int nPort, int step)
+        {
+            return With(nPort, p =>
+            {
+                var level = p.SpeedLevel + step;
+                if (!p.Playing || Math.Abs(level) > 4)
+                {
+                    return false;
+                }
+                p.SpeedLevel = level;
+                return true;
+            });
+        }
 
         /// <summary>
         /// Pauses and decodes the next frame.
