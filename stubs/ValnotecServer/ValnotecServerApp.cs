@@ -50,6 +50,7 @@ namespace ValnotecServer
             builder.WebHost.UseUrls(url);
             builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
             builder.Services.AddSingleton(store);
+            builder.Services.AddSignalR();
             // PascalCase names as the client's DTOs; nulls left out, so a client value type keeps its default.
             builder.Services.ConfigureHttpJsonOptions(o =>
             {
@@ -76,6 +77,7 @@ namespace ValnotecServer
             MapOthers(open, api, vc, store);
             MapCommunity(app, store);
             MapObjects(app, objects);
+            app.MapHub<CaseMakerHub>(CaseMakerHub.Path);
             return app;
         }
 
