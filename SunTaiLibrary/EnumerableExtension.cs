@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace SunTaiLibrary
 {
@@ -35,6 +36,64 @@ namespace SunTaiLibrary
                 action(item);
             }
             return source;
+        }
+
+        /// <summary>
+        /// 集合没有元素
+        /// </summary>
+        public static bool IsEmpty<T>(this IEnumerable<T> source)
+        {
+            return !source.Any();
+        }
+
+        /// <summary>
+        /// 对第一个元素执行操作，集合为空时什么也不做
+        /// </summary>
+        public static void ForFirst<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (var item in source)
+            {
+                action(item);
+                return;
+            }
+        }
+
+        /// <summary>
+        /// 对第一个元素执行异步操作，集合为空时什么也不做
+        /// </summary>
+        public static async Task ForFirstAsync<T>(this IEnumerable<T> source, Func<T, Task> action)
+        {
+            foreach (var item in source)
+            {
+                await action(item);
+                return;
+            }
+        }
+
+        /// <summary>
+        /// 按下标取元素，下标越界或集合为null时返回false
+        /// </summary>
+        public static bool TryGetElement<T>(this IList<T> source, int index, out T element)
+        {
+            if (source != null && index >= 0 && index < source.Count)
+            {
+                element = source[index];
+                return true;
+            }
+            element = default;
+            return false;
+        }
+
+        /// <summary>
+        /// 清空集合后放入新的元素
+        /// </summary>
+        public static void Reset<T>(this ICollection<T> source, IEnumerable<T> items)
+        {
+            source.Clear();
+            foreach (var item in items)
+            {
+                source.Add(item);
+            }
         }
     }
 }

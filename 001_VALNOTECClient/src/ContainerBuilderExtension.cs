@@ -1,5 +1,6 @@
 using Autofac;
 using AutoMapper;
+using ObvoDex.HikLibrary.Wpf;
 using VALNOTEC.Client.Models;
 
 namespace VALNOTEC.Client
@@ -35,6 +36,35 @@ namespace VALNOTEC.Client
             builder.RegisterType<HttpAccessor>().SingleInstance();
             builder.RegisterType<MaterialSyncAccessor>().SingleInstance();
             builder.RegisterType<VALNOTEC.Widgets.CosAccessor>().SingleInstance();
+            return builder;
+        }
+
+        /// <summary>
+        /// 注册对话框：单例的WindowAccessor（也作IWindowManager），和每次新建的对话框视图模型。
+        /// </summary>
+        public static ContainerBuilder TryAddDialogs(this ContainerBuilder builder)
+        {
+            builder.RegisterType<Caliburn.Micro.WindowAccessor>().AsSelf().As<Caliburn.Micro.IWindowManager>().SingleInstance();
+            builder.RegisterType<EntryViewModel>();
+            builder.RegisterType<MessageViewModel>();
+            builder.RegisterType<ModifyConfigViewModel>();
+            builder.RegisterType<ProcessorViewModel>();
+            builder.RegisterType<ViewModels.NewCoursewareViewModel>();
+            builder.RegisterType<Views.LocateCaseDirectoryViewModel>();
+            builder.RegisterType<Views.CaseShareEditViewModel>();
+            builder.RegisterType<Views.SquareViewModel>();
+            return builder;
+        }
+
+        /// <summary>
+        /// 注册素材：MaterialFactory、单例的海康回放池HikPlaybackPool，以及回放池用到的海康服务。
+        /// 各素材的视图模型由引导程序按程序集注册（它们的类型含WPF类型）。
+        /// </summary>
+        public static ContainerBuilder TryAddMaterials(this ContainerBuilder builder)
+        {
+            builder.TryAddHikService();
+            builder.RegisterType<MaterialFactory>();
+            builder.RegisterType<HikPlaybackPool>().SingleInstance();
             return builder;
         }
     }

@@ -32,10 +32,10 @@ namespace VALNOTEC.Client
             DisplayName = "图片";
             Commands = new BindableCollection<ICommand>
             {
-                new MaterialCommand(() => { this.ImageIndex--; }){Text = "上一张",PathData=this.TryFindGeometry("LeftGeometry")},
-                new MaterialCommand(() => { this.ImageIndex++; }){Text = "下一张",PathData=this.TryFindGeometry("RightGeometry")},
-                new MaterialCommand(AddImage){Text = "添加",PathData=this.TryFindGeometry("Add")},
-                new MaterialCommand(() => RemoveImageAsync()){Text = "删除",PathData=this.TryFindGeometry("Remove")},
+                new MaterialCommand(() => { this.ImageIndex--; }){Text = "上一张",PathData=this.GetGeometry("LeftGeometry")},
+                new MaterialCommand(() => { this.ImageIndex++; }){Text = "下一张",PathData=this.GetGeometry("RightGeometry")},
+                new MaterialCommand(AddImage){Text = "添加",PathData=this.GetGeometry("Add")},
+                new MaterialCommand(() => RemoveImageAsync()){Text = "删除",PathData=this.GetGeometry("Remove")},
             };
         }
 

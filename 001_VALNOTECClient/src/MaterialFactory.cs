@@ -32,19 +32,32 @@ namespace VALNOTEC.Client
                     ViewModel = this.lifetimeScope.Resolve<HikPlaybackMaterialViewModel>();
                     break;
                 case MaterialType.LocalVideo:
+                case MaterialType.离线回放:
+                case MaterialType.VideoBack:
                     ViewModel = this.lifetimeScope.Resolve<LocalPlaybackMaterialViewModel>();
                     break;
                 case MaterialType.Text:
+                case MaterialType.TextMaterial:
                     ViewModel = this.lifetimeScope.Resolve<TextMaterialViewModel>();
                     break;
                 case MaterialType.Image:
                     ViewModel = this.lifetimeScope.Resolve<ImageMaterialViewModel>();
                     break;
                 case MaterialType.PACS:
+                case MaterialType.DICOM:
                     ViewModel = this.lifetimeScope.Resolve<DicomMaterialViewModel>();
                     break;
                 case MaterialType.StreamMedia:
+                case MaterialType.视频:
+                case MaterialType.音乐:
+                case MaterialType.Disease:
                     ViewModel = this.lifetimeScope.Resolve<VideoMaterialViewModel>();
+                    break;
+                case MaterialType.Office:
+                case MaterialType.Word:
+                case MaterialType.PPT:
+                case MaterialType.Excel:
+                    ViewModel = this.lifetimeScope.Resolve<OfficeMaterialViewModel>();
                     break;
                 default:
                     // Any type not listed here, new ones included, throws; add a case when adding

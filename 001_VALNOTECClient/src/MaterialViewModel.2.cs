@@ -250,7 +250,7 @@ namespace VALNOTEC.Client
                 this.OnPropertyChanged(nameof(IsSelected));
             }
         }
-        public override string DisplayName { get => Material?.Name; }
+        public override string DisplayName { get => Material?.Name; set { if (Material is null) return; Material.Name = value; this.OnPropertyChanged(nameof(DisplayName)); } }
         /// <summary>
         /// Throws if Material is null. DisplayName tolerates a null Material, but this property
         /// does not.

@@ -2,7 +2,6 @@ using AutoMapper;
 using DynamicData;
 using DynamicData.Binding;
 using VALNOTEC.Client.Models;
-using VALNOTEC.Client.Services;
 using VALNOTEC.Models;
 using System;
 using System.Collections.Generic;
@@ -14,7 +13,6 @@ using Caliburn.Micro;
 using System.Windows.Controls;
 using VALNOTEC.Client.Views;
 using System.Windows;
-using VALNOTEC.Client.Core;
 
 namespace VALNOTEC.Client
 {

@@ -1,4 +1,3 @@
-using VALNOTEC.Models.UIHelper;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using Microsoft.WindowsAPICodePack.Shell;
 using System.Windows.Media.Imaging;

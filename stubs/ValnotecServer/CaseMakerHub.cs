@@ -34,7 +34,9 @@ namespace ValnotecServer
             var job = Guid.NewGuid();
             var caseId = patientcase.TryGetProperty("id", out var id) && id.TryGetGuid(out var g) ? g : Guid.Empty;
             var name = patientcase.TryGetProperty("caseName", out var n) ? n.GetString() : null;
-            var user = patientcase.TryGetProperty("authorId", out var a) ? a.GetString() : null;
+            // The maker reports the author by the numeric user id behind the case's hash id.
+            var author = patientcase.TryGetProperty("authorId", out var a) ? new HashidsNet.Hashids().Decode(a.GetString() ?? "") : [];
+            var user = author.Length > 0 ? author[0].ToString() : null;
             var output = patientcase.TryGetProperty("outputPath", out var o) ? o.GetString() : null;
             var client = hub.Clients.Client(Context.ConnectionId);
             var cancel = jobs[job] = new CancellationTokenSource();

@@ -9,7 +9,6 @@ using VALNOTEC.Client.Shared.Models;
 using System.Reactive.Linq;
 using System.Windows.Controls;
 using VALNOTEC.Core.Models;
-using VALNOTEC.Client.Views.ResourceRepository;
 using System.Net.Http;
 using System.Reactive.Disposables;
 using VALNOTEC.Models;

@@ -1,3 +1,6 @@
+using ObvoDex;
+using System.ComponentModel;
+using System.IO;
 using VALNOTEC.Widgets;
 
 namespace VALNOTEC.Client.Views;

@@ -1,3 +1,4 @@
+using System.IO;
 using FellowOakDicom.Imaging;
 
 namespace VALNOTEC.Client.Views;

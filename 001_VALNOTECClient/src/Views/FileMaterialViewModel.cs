@@ -1,3 +1,6 @@
+using System.IO;
+using ObvoDex;
+
 namespace VALNOTEC.Client.Views;
 
 /// <summary>

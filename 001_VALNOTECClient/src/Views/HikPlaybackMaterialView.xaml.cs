@@ -1,3 +1,5 @@
+using System.Diagnostics;
+
 namespace VALNOTEC.Client.Views;
 
 /// <summary>

@@ -15,8 +15,6 @@ using System.Windows.Media;
 
 namespace VALNOTEC.Client.Views
 {
-    using static ExceptionExtension;
-    using static ObjectExtensions;
 
     /// <summary>
     /// View model for recorded camera playback: borrows a player from the shared pool, mirrors its

@@ -2,7 +2,6 @@ using Autofac;
 using AutoMapper;
 using Caliburn.Micro;
 using VALNOTEC.Core.Models;
-using VALNOTEC.Messages;
 using NLog;
 using System;
 using System.Collections;

@@ -1,6 +1,5 @@
 using Autofac;
 using Caliburn.Micro;
-using VALNOTEC.Client.ChatHub;
 using VALNOTEC.Core;
 using VALNOTEC.Core.Models;
 using VALNOTEC.Core.Models.Dto;

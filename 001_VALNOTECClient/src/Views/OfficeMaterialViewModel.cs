@@ -14,7 +14,6 @@ using System.Windows.Input;
 
 namespace VALNOTEC.Client.Views
 {
-    using static ExceptionExtension;
 
     /// <summary>
     /// Office document material: shown through a browser URL when the file is an object key, or

@@ -2,8 +2,6 @@ using Autofac;
 using AutoMapper;
 using Caliburn.Micro;
 using VALNOTEC.Core;
-using VALNOTEC.Core.Events;
-using VALNOTEC.Core.Messages;
 using VALNOTEC.Core.Models;
 using NLog;
 using System;
