@@ -95,5 +95,38 @@ namespace SunTaiLibrary
                 source.Add(item);
             }
         }
+
+        /// <summary>
+        /// 移除指定元素之后的所有元素；includeItem为true时连同该元素一起移除。元素不在集合中时什么也不做
+        /// </summary>
+        public static void RemoveTail<T>(this IList<T> source, T item, bool includeItem = false)
+        {
+            var index = source.IndexOf(item);
+            if (index < 0)
+            {
+                return;
+            }
+            var from = includeItem ? index : index + 1;
+            for (int i = source.Count - 1; i >= from; i--)
+            {
+                source.RemoveAt(i);
+            }
+        }
+        /// <summary>
+        /// 取指定元素的下一个元素，元素不在集合中或已是最后一个时返回false
+        /// </summary>
+        public static bool TryGetNext<T>(this IList<T> source, T item, out T next)
+        {
+            var index = source.IndexOf(item);
+            return source.TryGetElement(index < 0 ? -1 : index + 1, out next);
+        }
+
+        /// <summary>
+        /// 取指定元素的上一个元素，元素不在集合中或已是第一个时返回false
+        /// </summary>
+        public static bool TryGetPrev<T>(this IList<T> source, T item, out T prev)
+        {
+            return source.TryGetElement(source.IndexOf(item) - 1, out prev);
+        }
     }
 }

@@ -271,6 +271,30 @@ namespace VALNOTEC
             });
         }
 
+        /// <summary>
+        /// 把 <paramref name="videoFiles"/> 按顺序首尾相接合成为 <paramref name="destFile"/>（concat，不重新编码，
+        /// 各视频的编码参数须相同，如同一程序的录屏）
+        /// </summary>
+        public static FFmpegResult MergeVideos(IEnumerable<string> videoFiles, string destFile)
+        {
+            var listFile = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllLines(listFile, videoFiles.Select(f => "file '" + Path.GetFullPath(f).Replace("'", "'\\''") + "'"));
+                var code = Run(new[] { "-hide_banner", "-nostdin", "-y", "-f", "concat", "-safe", "0", "-i", listFile, "-c", "copy", destFile }, out var output);
+                if (code != 0)
+                {
+                    logger.Error("合成视频失败。dest = {0}\r\n{1}", destFile, Tail(output));
+                    return new FFmpegResult(false, Tail(output));
+                }
+                return new FFmpegResult(true, null);
+            }
+            finally
+            {
+                File.Delete(listFile);
+            }
+        }
+
         private static bool TryGetPicture(string videoFile, string imageFile, string second)
         {
             var code = Run(new[] { "-hide_banner", "-nostdin", "-y", "-ss", second, "-i", videoFile, "-frames:v", "1", "-f", "image2", "-update", "1", "-c:v", "mjpeg", imageFile }, out _);

@@ -127,7 +127,7 @@ namespace VALNOTEC.Client
         private async Task DownLoadHikMaterial()
         {
             var totalCount = VideoBackPlayMaterials.Count;
-            PublicPackStatus downResult = PublicPackStatus.Success;
+            PublicPackStatus downResult = PublicPackStatus.Ok;
             for (int i = 0; i < totalCount; i++)
             {
                 var item = VideoBackPlayMaterials[i];
@@ -183,6 +183,11 @@ namespace VALNOTEC.Client
                         downResult = PublicPackStatus.Fail;
                         this._windowAccessor.Toast("下载失败:" + _download.Message);
                     }
+                }
+                else
+                {
+                    logger.Warn("登录设备失败:" + loginresult.Message);
+                    downResult = PublicPackStatus.Fail;
                 }
                 // The next item's progress starts from what has been reached so far.
                 tempProcess = ValueText;

@@ -67,5 +67,59 @@ namespace VALNOTEC.Client
             builder.RegisterType<HikPlaybackPool>().SingleInstance();
             return builder;
         }
+
+        /// <summary>
+        /// 注册设备相关：信号列表、日期选择、本地设备管理的对话框、回放下载进度，和单例的视频合成
+        /// （保存本次录制的视频列表）。回放下载用到的海康服务由TryAddMaterials注册。
+        /// </summary>
+        public static ContainerBuilder TryAddDevices(this ContainerBuilder builder)
+        {
+            builder.RegisterType<SelectDateWinViewModel>();
+            builder.RegisterType<SignalListViewModel>();
+            builder.RegisterType<LocalSignalManagerViewModel>();
+            builder.RegisterType<AddOrModifyNewLocalDeviceViewModel>();
+            builder.RegisterType<ImportLocalDeviceViewModel>();
+            builder.RegisterType<CircularProgressBarViewModel>();
+            builder.RegisterType<MergeVideoViewModel>().SingleInstance();
+            return builder;
+        }
+
+        /// <summary>
+        /// 注册病例库、另存为（生成）和病例录制的视图模型，每次新建。
+        /// 用到的访问器、对话框、素材和设备下载由TryAddDataAccessor、TryAddServerAccessor、TryAddDialogs、
+        /// TryAddMaterials、TryAddDevices注册。
+        /// </summary>
+        public static ContainerBuilder TryAddCaseLibrary(this ContainerBuilder builder)
+        {
+            builder.RegisterType<Views.MyPatientcasesViewModel>();
+            builder.RegisterType<PublishPackViewModel>();
+            builder.RegisterType<Views.CaseRecordViewModel>();
+            return builder;
+        }
+        /// <summary>
+        /// 注册工作区：单例的WorkViewModel（也作IShellModule）和它主持的资源架、场景、仪表盘、实时舞台，
+        /// 以及资源库。用到的访问器、对话框、素材和设备由前面的方法注册。
+        /// 仪表盘和实时舞台的类型含WPF类型，不能在没有WPF的地方调用本方法。
+        /// </summary>
+        public static ContainerBuilder TryAddWorkArea(this ContainerBuilder builder)
+        {
+            builder.TryAddAssetLibrary();
+            builder.RegisterType<Views.WorkViewModel>().AsSelf().As<IShellModule>().SingleInstance();
+            builder.RegisterType<SceneViewModel>().SingleInstance();
+            builder.RegisterType<DashboardViewModel>().SingleInstance();
+            builder.RegisterType<RealtimeViewModel>().SingleInstance();
+            builder.RegisterType<Views.ToolboardViewModel>().SingleInstance();
+            return builder;
+        }
+
+        /// <summary>
+        /// 注册资源库：每次新建的MyAssetsViewModel和资源架ResourceShelfViewModel（单例）。
+        /// </summary>
+        public static ContainerBuilder TryAddAssetLibrary(this ContainerBuilder builder)
+        {
+            builder.RegisterType<ResourceShelfViewModel>().SingleInstance();
+            builder.RegisterType<Views.MyAssetsViewModel>();
+            return builder;
+        }
     }
 }

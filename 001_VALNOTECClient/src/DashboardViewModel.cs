@@ -17,7 +17,6 @@ using VALNOTEC.Core.Models;
 using VALNOTEC.Widgets.Controls;
 using ObvoDex;
 using NLog;
-using ObnoDex.Collections;
 using ObnoDex.ObjectExtension;
 using VALNOTEC.Client.Models;
 using Screen = Caliburn.Micro.Screen;
@@ -369,7 +368,7 @@ namespace VALNOTEC.Client
                         });
                     };
 
-                    MegerVideoRack.Of(videoFilePath, fileName, this.sceneViewModel.Name);
+                    this.lifetimeScope.Resolve<MergeVideoViewModel>().AddVideo(MegerVideoRack.Of(videoFilePath, fileName, this.sceneViewModel.Name));
                 }
                 return Task.FromResult(result);
             };
@@ -457,7 +456,7 @@ namespace VALNOTEC.Client
 
         public async Task BtnSynthesis()
         {
-            await Task.CompletedTask;
+            await this.windowManager.ShowDialogAsync(this.lifetimeScope.Resolve<MergeVideoViewModel>());
         }
 
 
@@ -586,7 +585,7 @@ namespace VALNOTEC.Client
                 await eventAggregator.PublishOnUIThreadAsync(new SaveCoursewareMsg());
 
 
-                await ((Application.Current.FindResource("bootstrapper") as AppBootstrapper)).DisplayXPlayerAsync(dataAccessor.CurrentEbsx.ValnotecFile, true);
+                // issue 13 (AppBootstrapper not yet in the build): await ((Application.Current.FindResource("bootstrapper") as AppBootstrapper)).DisplayXPlayerAsync(dataAccessor.CurrentEbsx.ValnotecFile, true);
             }
             catch (System.Exception E)
             {

@@ -17,13 +17,17 @@ namespace VALNOTEC.Client
     /// <summary>
     /// Lists merged video files, lets the user tick or delete them and choose the save folder.
     /// </summary>
-    public class MergeVideoViewModel : Screen
+    public class MergeVideoViewModel : Screen, ISingleInstanceModule
     {
         private static readonly NLog.ILogger logger = NLog.LogManager.GetCurrentClassLogger();
         private readonly IEventAggregator eventAggregator;
         private BindableCollection<MegerVideoRack> videoRacks;
         private string processText;
         private string mergeVideoPath;
+        /// <summary>
+        /// 本次运行录制的视频，按录制先后
+        /// </summary>
+        private readonly List<MegerVideoRack> recordedVideos = new List<MegerVideoRack>();
         public MergeVideoViewModel(IEventAggregator eventAggregator)
         {
             this.eventAggregator = eventAggregator;
@@ -65,8 +69,7 @@ namespace VALNOTEC.Client
         protected override async Task OnActivateAsync(CancellationToken cancellationToken)
         {
             await base.OnActivateAsync(cancellationToken);
-            // Clears any earlier list; VideoRacks is never assigned here, so it stays null and the
-            // clear is skipped.
+            // Clears any earlier list and lists the recorded videos whose files still exist.
             GetVideoList();
             // The folder shown is read from the saved configuration each time the window
             // activates.
@@ -76,6 +79,16 @@ namespace VALNOTEC.Client
         private void GetVideoList()
         {
             VideoRacks?.Clear();
+            VideoRacks = new BindableCollection<MegerVideoRack>(this.recordedVideos.Where(t => File.Exists(t.FilePath)));
+        }
+
+        /// <summary>
+        /// 录屏完成后把视频加入合成列表，下次打开时列出
+        /// </summary>
+        public void AddVideo(MegerVideoRack rack)
+        {
+            rack.Sort = this.recordedVideos.Count;
+            this.recordedVideos.Add(rack);
         }
 
         protected override Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
@@ -106,9 +119,19 @@ namespace VALNOTEC.Client
         /// <summary>
         /// 确定
         /// </summary>
-        public void Confirm()
+        public async Task Confirm()
         {
-
+            var files = VideoRacks?.Where(t => t.IsChecked).Select(t => t.FilePath).ToList();
+            if (files == null || files.Count == 0)
+            {
+                ProcessText = "请勾选要合成的视频";
+                return;
+            }
+            Directory.CreateDirectory(MergeVideoPath);
+            var destFile = Path.Combine(MergeVideoPath, $"合成视频_{DateTime.Now:yyyyMMddHHmmss}.mp4");
+            ProcessText = $"正在合成{files.Count}个视频...";
+            var result = await Task.Run(() => FFmpegHelper.MergeVideos(files, destFile));
+            ProcessText = result.Success ? "合成完成：" + destFile : "合成失败：" + result.Message;
         }
 
         public void OpenDialog()

@@ -113,6 +113,14 @@ namespace VALNOTEC.Client
         }
 
         /// <summary>
+        /// 打开本地信号管理
+        /// </summary>
+        public async Task LocalSignalManager()
+        {
+            await this.lifetimeScope.Resolve<IWindowManager>().ShowDialogAsync(this.lifetimeScope.Resolve<LocalSignalManagerViewModel>());
+        }
+
+        /// <summary>
         /// 保存到配置文件并关闭；空目录保留原配置
         /// </summary>
         public async Task Submit()

@@ -7,7 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
 using Caliburn.Micro;
-using Valnotec.Ttp.Extensions;
 using ObvoDex;
 using ObvoDex.Widgets;
 using VALNOTEC.Client.Models;

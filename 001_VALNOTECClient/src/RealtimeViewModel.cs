@@ -4,7 +4,6 @@ using VALNOTEC.Client.Models;
 using VALNOTEC.Client.Views;
 using VALNOTEC.Core;
 using VALNOTEC.Core.Models;
-using VALNOTEC.Core.Utility;
 using VALNOTEC.Models;
 using VALNOTEC.Widgets.Controls;
 using VALNOTEC.Widgets.Interactivity;

@@ -92,8 +92,8 @@ namespace VALNOTEC.Client
 			}
 			else
 			{
-				LoginViewModel li = lifetimeScope.Resolve<LoginViewModel>();
-				await windowAccessor.ShowDialogAsync(li);
+				// issue 13 (LoginViewModel not yet in the build): LoginViewModel li = lifetimeScope.Resolve<LoginViewModel>();
+				// issue 13: await windowAccessor.ShowDialogAsync(li);
 			}
 		}
 
@@ -171,7 +171,6 @@ namespace VALNOTEC.Client
 
 			DicomMaterialViewModel ? mvm;
 
-			var windowAccessor = lifetimeScope.Resolve<WindowAccessor>();
 
 			//choose one File
 			var fs = windowAccessor.OpenFileDialog();
@@ -295,7 +294,6 @@ namespace VALNOTEC.Client
 				return;
 			}
 
-			var windowAccessor = lifetimeScope.Resolve<WindowAccessor>();
 			//choose one File
 			var fs = FileHelper.OpenFileDialog("Office文件|*.docx;*.pptx;*.xlsx");
 			if (fs.HaveItems())

@@ -7,7 +7,7 @@ namespace VALNOTEC.Client
     /// </summary>
     public class SaveCoursewareMsg : IMessenger
     {
-        public SaveCoursewareMsg(bool needSync, bool needToastMessage)
+        public SaveCoursewareMsg(bool needSync, bool needToastMessage = false)
         {
             NeedSync = needSync;
             NeedToast = needToastMessage;

@@ -7,7 +7,7 @@ namespace VALNOTEC.Client
     /// <summary>
     /// Receives the chosen date when Submit is confirmed.
     /// </summary>
-    public delegate void SelectDateCallBackEventDelegate(DateTime? dateTime);//回调委托
+    public delegate Task SelectDateCallBackEventDelegate(DateTime? dateTime);//回调委托
 
     public class SelectDateWinViewModel : Conductor<IScreen>
     {
@@ -45,7 +45,7 @@ namespace VALNOTEC.Client
         {
             if (!CanSubmit)
                 return;
-            SelectDateCallBackEvent?.Invoke(SelectedTime);//返回回调的值
+            await (SelectDateCallBackEvent?.Invoke(SelectedTime) ?? Task.CompletedTask);//返回回调的值
             // Cleared after one call so handlers run at most once and no reference to them is
             // kept.
             SelectDateCallBackEvent = null;//清空

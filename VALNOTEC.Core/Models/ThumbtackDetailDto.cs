@@ -6,7 +6,7 @@ namespace VALNOTEC.Core.Models
     /// <summary>
     /// 图钉：时间轴上的一个时刻，记着各素材在这一刻的位置
     /// </summary>
-    public class ThumbtackDetailDto
+    public class ThumbtackDetailDto : IHaveGuidId
     {
         /// <summary>
         /// 图钉Id

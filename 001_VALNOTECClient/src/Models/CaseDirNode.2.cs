@@ -11,8 +11,7 @@ namespace VALNOTEC.Client.Models {
     public class LocalPatientcaseNode : CaseDirNode {
 
         /// <summary>
-        /// The base setter still runs and notifies, but the overriding getter reads
-        /// Patientcase.Name, so the stored value is never returned.
+        /// The name shown starts as Patientcase.Name; a rename sets DisplayName.
         /// </summary>
         public LocalPatientcaseNode(PatientcaseTiny patientcase) {
             Patientcase = patientcase;
@@ -20,16 +19,14 @@ namespace VALNOTEC.Client.Models {
         }
 
         /// <summary>
-        /// Id and DisplayName throw if the node was built with a null case, although the
-        /// constructor tolerates null.
+        /// Id throws if the node was built with a null case, although the constructor tolerates
+        /// null.
         /// </summary>
         public override Guid Id => Patientcase.Id;
 
         public PatientcaseTiny Patientcase { get; }
 
         public override bool IsPatientcase => true;
-
-        public override string DisplayName => Patientcase.Name;
     }
 
     /// <summary>

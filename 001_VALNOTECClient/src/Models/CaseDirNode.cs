@@ -19,8 +19,6 @@ namespace VALNOTEC.Client.Models {
         /// Display Name
         /// </summary>
         public virtual string DisplayName {
-            // Derived nodes override this getter to read from their wrapped data, which makes
-            // values assigned here unreadable through the property on them.
             get => _displayName;
             set {
                 if (string.Equals(_displayName, value, StringComparison.Ordinal)) return;

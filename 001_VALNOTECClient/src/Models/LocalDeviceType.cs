@@ -18,9 +18,9 @@ namespace VALNOTEC.Client.Models
         [Description("DVR")]
         DVR,
         /// <summary>
-        /// 回放
+        /// 回放：新增设备对话框提供的类型，与本地同值，回放信号列表显示
         /// </summary>
         [Description("回放")]
-        Playback,
+        Playback = LOCAL,
     }
 }

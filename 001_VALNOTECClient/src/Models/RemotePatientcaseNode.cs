@@ -11,8 +11,7 @@ namespace VALNOTEC.Client.Models {
     public class RemotePatientcaseNode : CaseDirNode {
 
         /// <summary>
-        /// Throws on a null case. The name assigned below is ignored when read, because DisplayName
-        /// is overridden to return CaseName.
+        /// Throws on a null case. The name shown starts as CaseName; a rename sets DisplayName.
         /// </summary>
         public RemotePatientcaseNode(PatientDirPatientcase patientcase) {
             Patientcase = patientcase;
@@ -48,7 +47,5 @@ namespace VALNOTEC.Client.Models {
                 NotifyOfPropertyChange(() => IsSynchronized);
             }
         }
-
-        public override string DisplayName => Patientcase.CaseName;
     }
 }

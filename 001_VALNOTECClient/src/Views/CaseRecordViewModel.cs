@@ -30,7 +30,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.TextFormatting;
 
-using ValueType = VALNOTEC.Core.Models.ValueType;
+using ValueType = VALNOTEC.Core.Models.MaterialType;
 
 namespace VALNOTEC.Client.Views
 {

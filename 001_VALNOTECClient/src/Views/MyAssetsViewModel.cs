@@ -202,7 +202,7 @@ namespace VALNOTEC.Client.Views
         }
         private void CreateAssetFileResourceNode(List<AssetFileInfo> fileInfos)
         {
-            var ls = fileInfos?.Select(f => new AssetFileResourceNode(cosAccessor, f.Url, f.FileSize, f.ResourceId, f.DirectoryId, f.Name, (AssetResourceType?)f.FileType, cosAccessor.CorrectAbsoluteUrl(f.Thumbnail)));
+            var ls = fileInfos?.Select(f => new AssetFileResourceNode(cosAccessor, f.Url, f.FileSize, f.ResourceId, f.DirectoryId, f.Name, (AssetResourceType)f.FileType, cosAccessor.CorrectAbsoluteUrl(f.Thumbnail)));
             AssetResourceNodes = new BindableCollection<AssetResourceNode>(ls);
             AssetNavigates.RemoveTail(AssetNavigates.FirstOrDefault(), false);
         }
@@ -294,7 +294,7 @@ namespace VALNOTEC.Client.Views
                         f.FileSize,
                         f.ResourceId,
                         res.Data.DirectoryId,
-                        f.Name, (AssetResourceType?)f.FileType,
+                        f.Name, (AssetResourceType)f.FileType,
                         cosAccessor.CorrectAbsoluteUrl(f.Thumbnail)));
 
                     if (subdirectories != null)
@@ -413,8 +413,7 @@ namespace VALNOTEC.Client.Views
                         var res = await httpAccessor.CreateMaterialLibraryDir(entry.Text, item.DirectoryId);
                         if (res.StatusCode == "000000")
                         {
-                            // The new node keeps the parent's DirectoryId, not an id of its own.
-                            AssetResourceNodes.Add(new AssetResourceNode(item.DirectoryId, res.Data.Name, AssetResourceType.Folder));
+                            AssetResourceNodes.Add(new AssetResourceNode(res.Data.DirectoryId, res.Data.Name, AssetResourceType.Folder));
                         }
                         else
                         {

@@ -1,6 +1,5 @@
 using System.Windows;
 using VALNOTEC.Client.Shared.Models;
-using VALNOTEC.Services;
 
 namespace VALNOTEC.Client.Views {
     /// <summary>

@@ -4,6 +4,7 @@ using Caliburn.Micro;
 using DynamicData;
 using DynamicData.Binding;
 using VALNOTEC.Client.Models;
+using VALNOTEC.Client.ViewModels;
 using VALNOTEC.Core.Models;
 using VALNOTEC.Core.Models.Dto;
 using System;
@@ -384,7 +385,7 @@ namespace VALNOTEC.Client.Views
             if (!this.CanSharePatientcase) return;
             // Starting a URL opens it with the system's default handler. The returned Process,
             // which may be null, is disposed right away.
-            using (Process.Start(share_base_address + $"?patientcaseId={item.Id}"))
+            using (Process.Start(new ProcessStartInfo(share_base_address + $"?patientcaseId={item.Id}") { UseShellExecute = true }))
             {
             }
         }
