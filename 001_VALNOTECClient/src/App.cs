@@ -8,7 +8,7 @@ using System.Windows;
 
 namespace VALNOTEC.Client
 {
-    public class App : Application, ISingleInstanceApp
+    public partial class App : Application, ISingleInstanceApp
     {
         public static readonly AppData Data = new AppData();
         internal static readonly AppDataCaptureWriter AppDataCaptureWriter = new AppDataCaptureWriter();

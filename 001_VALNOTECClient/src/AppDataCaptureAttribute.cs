@@ -7,6 +7,7 @@ namespace VALNOTEC.Client
     /// 标在操作方法上，方法执行时记录一次操作采集
     /// </summary>
     [AttributeUsage(AttributeTargets.Method)]
+    [AspectInjector.Broker.Injection(typeof(AppDataCaptureAspect))]
     public class AppDataCaptureAttribute : Attribute, IMethodDecorator
     {
         private static readonly NLog.ILogger logger = LogManager.GetCurrentClassLogger();
@@ -30,6 +31,21 @@ namespace VALNOTEC.Client
         public void OnEntry()
         {
             logger.Info($"{this.OperationType} {this.method?.Name}");
+            try
+            {
+                this.Record();
+            }
+            catch (Exception ex)
+            {
+                // 没有WPF的地方App不能加载，采集不影响操作本身
+                logger.Error(ex);
+            }
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void Record()
+        {
+            App.AppDataCaptureWriter.Write(this.OperationType, this.method?.Name);
         }
 
         public void OnExit()

@@ -1,3 +1,7 @@
+using NLog;
+using System.IO;
+using VALNOTEC.Models;
+
 namespace VALNOTEC.Client
 {
     /// <summary>
@@ -12,6 +16,26 @@ namespace VALNOTEC.Client
         {
             Config.ValnotecApi_Address = Properties.Settings.Default.ValnotecApi_Address;
             Config.CosBaseAddress = Properties.Settings.Default.CosBaseAddress;
+        }
+
+        /// <summary>
+        /// 日志写到数据目录下的logs文件夹，每天一个文件
+        /// </summary>
+        public static void Logger()
+        {
+            var file = Path.Combine(Setting.DataDirectory.FullName, "logs", "${shortdate}.log");
+            LogManager.Setup()
+                .SetupExtensions(e => e.RegisterLayoutRenderer<BuildConfigLayoutRenderer>("buildConfiguration"))
+                .LoadConfiguration(c => c.ForLogger().WriteToFile(file,
+                    layout: "${longdate} ${level:uppercase=true} [${buildConfiguration}] ${logger} ${message} ${exception:format=tostring}"));
+        }
+
+        /// <summary>
+        /// 播放器（FFME）和录屏用同一个ffmpeg：程序目录下有ffmpeg时用它，否则用PATH中的
+        /// </summary>
+        public static void FFMPEG()
+        {
+            Unosquare.FFME.Library.FFmpegDirectory = Path.GetDirectoryName(VALNOTEC.FFmpegHelper.FFmpegPath);
         }
     }
 }

@@ -1,5 +1,6 @@
 using Autofac;
 using AutoMapper;
+using Microsoft.AspNetCore.SignalR.Client;
 using ObvoDex.HikLibrary.Wpf;
 using VALNOTEC.Client.Models;
 
@@ -40,7 +41,7 @@ namespace VALNOTEC.Client
         }
 
         /// <summary>
-        /// 注册对话框：单例的WindowAccessor（也作IWindowManager），和每次新建的对话框视图模型。
+        /// 注册对话框：单例的WindowAccessor（也作IWindowManager），和每次新建的对话框视图模型（含播放窗口的留言板）。
         /// </summary>
         public static ContainerBuilder TryAddDialogs(this ContainerBuilder builder)
         {
@@ -53,6 +54,7 @@ namespace VALNOTEC.Client
             builder.RegisterType<Views.LocateCaseDirectoryViewModel>();
             builder.RegisterType<Views.CaseShareEditViewModel>();
             builder.RegisterType<Views.SquareViewModel>();
+            builder.RegisterType<Views.MessageBoardViewModel>();
             return builder;
         }
 
@@ -99,6 +101,8 @@ namespace VALNOTEC.Client
         /// <summary>
         /// 注册工作区：单例的WorkViewModel（也作IShellModule）和它主持的资源架、场景、仪表盘、实时舞台，
         /// 以及资源库。用到的访问器、对话框、素材和设备由前面的方法注册。
+        /// 播放窗口RealtimeWrapViewModel每个生命周期范围一个：每个播放窗口在自己的子范围里解析，它的留言板
+        /// 从同一范围解析到的就是这个窗口自己的实例。
         /// 仪表盘和实时舞台的类型含WPF类型，不能在没有WPF的地方调用本方法。
         /// </summary>
         public static ContainerBuilder TryAddWorkArea(this ContainerBuilder builder)
@@ -109,6 +113,7 @@ namespace VALNOTEC.Client
             builder.RegisterType<DashboardViewModel>().SingleInstance();
             builder.RegisterType<RealtimeViewModel>().SingleInstance();
             builder.RegisterType<Views.ToolboardViewModel>().SingleInstance();
+            builder.RegisterType<Views.RealtimeWrapViewModel>().InstancePerLifetimeScope();
             return builder;
         }
 
@@ -119,6 +124,34 @@ namespace VALNOTEC.Client
         {
             builder.RegisterType<ResourceShelfViewModel>().SingleInstance();
             builder.RegisterType<Views.MyAssetsViewModel>();
+            return builder;
+        }
+
+        /// <summary>
+        /// 注册外壳和它依赖的部件（引导程序从这里开始）：按接口扫描本程序集（ISingleInstanceModule单例，
+        /// IPerRequestModule每次新建），前面各方法的注册（工作区除外），单例的事件聚合器、外壳（也作IShell），
+        /// 登录，以及连到MP4生成程序的HubConnection（地址来自设置）。
+        /// 工作区含WPF类型，由引导程序另外调用TryAddWorkArea注册。
+        /// </summary>
+        public static ContainerBuilder TryAddShell(this ContainerBuilder builder)
+        {
+            var assemblies = new[] { typeof(ContainerBuilderExtension).Assembly };
+            builder.RegisterAssignableAssemblyTypes<ISingleInstanceModule>(assemblies).AsSelf().SingleInstance();
+            builder.RegisterAssignableAssemblyTypes<IPerRequestModule>(assemblies).AsSelf().InstancePerDependency();
+            builder.RegisterType<EventAggregator>().As<IEventAggregator>().SingleInstance();
+            builder.TryAddDataAccessor();
+            builder.TryAddServerAccessor();
+            builder.TryAddDialogs();
+            builder.TryAddMaterials();
+            builder.TryAddDevices();
+            builder.TryAddCaseLibrary();
+            builder.RegisterType<ShellViewModel>().AsSelf().As<IShell>().SingleInstance();
+            builder.RegisterType<LoginViewModel>();
+            builder.Register(c => new HubConnectionBuilder()
+                    .WithUrl(Properties.Settings.Default.CaseMakerHub_Address)
+                    .WithAutomaticReconnect()
+                    .Build())
+                .SingleInstance();
             return builder;
         }
     }

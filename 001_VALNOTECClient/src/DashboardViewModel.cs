@@ -585,7 +585,7 @@ namespace VALNOTEC.Client
                 await eventAggregator.PublishOnUIThreadAsync(new SaveCoursewareMsg());
 
 
-                // issue 13 (AppBootstrapper not yet in the build): await ((Application.Current.FindResource("bootstrapper") as AppBootstrapper)).DisplayXPlayerAsync(dataAccessor.CurrentEbsx.ValnotecFile, true);
+                await ((Application.Current.FindResource("bootstrapper") as AppBootstrapper)).DisplayXPlayerAsync(dataAccessor.CurrentEbsx.ValnotecFile, true);
             }
             catch (System.Exception E)
             {

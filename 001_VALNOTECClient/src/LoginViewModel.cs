@@ -1,6 +1,6 @@
 using Caliburn.Micro;
 using VALNOTEC.Core.Models;
-using RENRILIO.Widgets;
+using EMC.Widgets;
 using NLog;
 using System;
 using System.Threading.Tasks;

@@ -92,8 +92,8 @@ namespace VALNOTEC.Client
 			}
 			else
 			{
-				// issue 13 (LoginViewModel not yet in the build): LoginViewModel li = lifetimeScope.Resolve<LoginViewModel>();
-				// issue 13: await windowAccessor.ShowDialogAsync(li);
+				LoginViewModel li = lifetimeScope.Resolve<LoginViewModel>();
+				await windowAccessor.ShowDialogAsync(li);
 			}
 		}
 

@@ -623,8 +623,7 @@ namespace VALNOTEC.Client
             if (this.CurrentPatientcase == null)
                 return;
             // Packed cases are not autosaved unless the app-wide keep-edit switch is on.
-            // issue 13 (App not yet in the build): if (!App.Data.EbsxKeepEdit && this.currentCourseware != null && this.currentCourseware.IsPacked)
-            if (this.currentCourseware != null && this.currentCourseware.IsPacked)
+            if (!App.Data.EbsxKeepEdit && this.currentCourseware != null && this.currentCourseware.IsPacked)
                 return;   // 已封包的病例不做自动保存
 
             var ework = this.dataAccessor.CurrentEbsx.Worker;

@@ -3,6 +3,7 @@ using AutoMapper;
 using Caliburn.Micro;
 using VALNOTEC.Client.Models;
 using VALNOTEC.Client.Views;
+using VALNOTEC.Client.ViewModels;
 using VALNOTEC.Core;
 using VALNOTEC.Core.Models;
 using VALNOTEC.Core.Models.Dto;

@@ -1,5 +1,8 @@
 using System;
+using System.IO;
 using System.Runtime.InteropServices;
+using System.Security.AccessControl;
+using System.Security.Principal;
 
 namespace SunTaiLibrary.Helpers
 {
@@ -26,6 +29,35 @@ namespace SunTaiLibrary.Helpers
                 return;
             }
             SetThreadExecutionState(keepAwake ? ES_CONTINUOUS | ES_SYSTEM_REQUIRED | ES_DISPLAY_REQUIRED : ES_CONTINUOUS);
+        }
+
+        /// <summary>
+        /// 当前进程是否以管理员身份运行；非Windows上为false
+        /// </summary>
+        public static bool IsUserAnAdmin()
+        {
+            if (!OperatingSystem.IsWindows())
+            {
+                return false;
+            }
+            using var identity = WindowsIdentity.GetCurrent();
+            return new WindowsPrincipal(identity).IsInRole(WindowsBuiltInRole.Administrator);
+        }
+
+        /// <summary>
+        /// 给本机Users组加上文件夹（含子文件夹和文件）的完全控制权限
+        /// </summary>
+        public static void AddUsersAccessRuleAllow(DirectoryInfo directory)
+        {
+            if (!OperatingSystem.IsWindows())
+            {
+                return;
+            }
+            var users = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
+            var security = directory.GetAccessControl();
+            security.AddAccessRule(new FileSystemAccessRule(users, FileSystemRights.FullControl,
+                InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.None, AccessControlType.Allow));
+            directory.SetAccessControl(security);
         }
     }
 }

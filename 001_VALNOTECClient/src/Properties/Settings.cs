@@ -200,5 +200,18 @@ namespace VALNOTEC.Client.Properties
                 return ((string)(this["CosBaseAddress"]));
             }
         }
+
+        /// <summary>
+        /// MP4生成程序的SignalR中心地址
+        /// </summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:5999/hubs/casemaker")]
+        public string CaseMakerHub_Address
+        {
+            get
+            {
+                return ((string)(this["CaseMakerHub_Address"]));
+            }
+        }
     }
 }

@@ -5,7 +5,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using VALNOTEC.Client.ext;
 using System.Windows.Media.Animation;
 using NLog;
 using VALNOTEC.Client.ViewModels;

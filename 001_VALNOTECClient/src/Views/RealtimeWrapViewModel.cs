@@ -41,6 +41,7 @@ namespace VALNOTEC.Client.Views
             dataAccessor = lifetimeScope.Resolve<DataAccessor>();
             windowAccessor = lifetimeScope.Resolve<WindowAccessor>();
             CtrlAndUpCommand = new ObvodexCommand(CtrlAndUpAction);
+            CtrlAndDownCommand = new ObvodexCommand(CtrlAndDown);
             Trace.TraceInformation("+RealtimeWrapViewModel() " + GetHashCode().ToString());
         }
 
@@ -180,6 +181,11 @@ namespace VALNOTEC.Client.Views
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(CtrlAndUpCommand)));
             }
         }
+
+        /// <summary>
+        /// 向右切换图钉
+        /// </summary>
+        public ObvodexCommand CtrlAndDownCommand { get; }
 
         async Task CtrlAndUpAction()
         {

@@ -5,6 +5,7 @@ using ObvoDex.HikLibrary.Wpf;
 using ObvoDex.Widgets;
 using VALNOTEC.Models;
 using NLog;
+using SunTaiLibrary.Helpers;
 
 namespace VALNOTEC.Client.Workers;
 
