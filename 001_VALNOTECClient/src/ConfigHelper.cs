@@ -10,12 +10,14 @@ namespace VALNOTEC.Client
     public static class ConfigHelper
     {
         /// <summary>
-        /// 从客户端设置读出服务端接口地址和云存储地址，写到Config
+        /// 从客户端设置读出服务端接口地址、云存储地址、office预览模板和社区页地址，写到Config
         /// </summary>
         public static void Settings()
         {
             Config.ValnotecApi_Address = Properties.Settings.Default.ValnotecApi_Address;
             Config.CosBaseAddress = Properties.Settings.Default.CosBaseAddress;
+            Config.OfficeMaterialUrlTemplate = Properties.Settings.Default.OfficeMaterialUrlTemplate;
+            Config.SquareUrl = Properties.Settings.Default.SquareUrl;
         }
 
         /// <summary>

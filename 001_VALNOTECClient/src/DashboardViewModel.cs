@@ -903,6 +903,14 @@ namespace VALNOTEC.Client
         }
 
         /// <summary>
+        /// 画笔/箭头：选中时舞台的涂鸦层按该工具画标记，取消时不再接收鼠标
+        /// </summary>
+        public void BtnMark(CancelableRadioButton radioButton, ToolType toolType)
+        {
+            this.realtimeScreen.ToolType = radioButton.FinalChecked == true ? toolType : ToolType.None;
+        }
+
+        /// <summary>
         /// Choosing a mode also turns mosaic editing on and applies the mode to every item, not
         /// only the selected one.
         /// </summary>

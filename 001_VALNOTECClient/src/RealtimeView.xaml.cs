@@ -50,6 +50,18 @@ namespace VALNOTEC.Client
         }
 
 
+        /// <summary>
+        /// 涂鸦层交给舞台，画笔和箭头在它上面画
+        /// </summary>
+        private void MarkPanel_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (this.DataContext is RealtimeViewModel _owner)
+            {
+                _owner.MarkPanel = this.mark_panel;
+            }
+        }
+
+
         private void PastMaterialItem_Execute(object sender, ExecutedRoutedEventArgs e)
         {
             // The paste is ignored unless the DataContext is a RealtimeViewModel.

@@ -43,8 +43,8 @@ namespace VALNOTEC.Client
         #region 涂鸦参数
 
         private Point startPoint;
-        private SolidColorBrush selectedBrush;
-        private double selectedLineThickness;
+        private SolidColorBrush selectedBrush = Brushes.Red;
+        private double selectedLineThickness = 5;
 
         private int selectedFontSize = 32;
         private TextMaterialViewModel TextMaterial;

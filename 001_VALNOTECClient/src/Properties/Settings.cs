@@ -202,6 +202,32 @@ namespace VALNOTEC.Client.Properties
         }
 
         /// <summary>
+        /// office素材预览url模板：{0}为云存储中的对象键
+        /// </summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:5999/cos/{0}")]
+        public string OfficeMaterialUrlTemplate
+        {
+            get
+            {
+                return ((string)(this["OfficeMaterialUrlTemplate"]));
+            }
+        }
+
+        /// <summary>
+        /// 社区页地址（服务端配置没有给出时用）
+        /// </summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:5999/community")]
+        public string SquareUrl
+        {
+            get
+            {
+                return ((string)(this["SquareUrl"]));
+            }
+        }
+
+        /// <summary>
         /// MP4生成程序的SignalR中心地址
         /// </summary>
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
