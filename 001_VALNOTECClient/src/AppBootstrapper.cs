@@ -1,6 +1,7 @@
 using Autofac.Core;
 using NLog;
 using System.IO;
+using System.Windows.Threading;
 using VALNOTEC.Client.Workers;
 using VALNOTEC.Core.Properties;
 
@@ -14,6 +15,7 @@ namespace VALNOTEC.Client
     {
         private static readonly ILogger logger = LogManager.GetCurrentClassLogger();
         private IContainer container;
+        private InitializeWorker initializeWorker;
 
         public AppBootstrapper()
         {
@@ -60,7 +62,7 @@ namespace VALNOTEC.Client
         {
             try
             {
-                new InitializeWorker();
+                this.initializeWorker = new InitializeWorker();
                 var startupWorker = new StartupWorker(this.container);
                 startupWorker.Work();
                 await startupWorker.CheckVersion();
@@ -77,6 +79,14 @@ namespace VALNOTEC.Client
             }
         }
 
+        /// <summary>
+        /// 界面线程上未处理的异常交给初始化时的全局异常处理：记录并提示，程序继续运行。
+        /// </summary>
+        protected override void OnUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
+        {
+            e.Handled = this.initializeWorker?.OnUnhandledException(e.Exception) == true;
+        }
+
         protected override void OnExit(object sender, EventArgs e)
         {
             new ExitWorker(this.container).Work();
@@ -85,11 +95,24 @@ namespace VALNOTEC.Client
         }
 
         /// <summary>
-        /// 打开参数里的病例文件：已封包的病例用播放窗口演示（除非App.Data.EbsxKeepEdit），其余打开编辑。
-        /// 没有病例文件参数时什么也不做。
+        /// 打开参数里的病例：分享链接（最后一个参数带PatientcaseId=）像病例库里的云端病例一样下载后演示；
+        /// 病例文件中已封包的用播放窗口演示（除非App.Data.EbsxKeepEdit），其余打开编辑。
+        /// 没有分享链接或病例文件参数时什么也不做。
         /// </summary>
         public async Task EditOrShowEbsxAsync(IList<string> args)
         {
+            if (Guid.TryParse(CommandArgsHelper.MachingShareArgs(args), out var patientcaseId))
+            {
+                //先打包下载拿回病例,然后播放
+                var playFile = await new RemotePackedPatientcaseWorker(this.container, patientcaseId).PullAsync();
+                if (string.IsNullOrEmpty(playFile))
+                {
+                    this.container.Resolve<WindowAccessor>().Toast("数据已经丢失");
+                    return;
+                }
+                await this.DisplayXPlayerAsync(playFile, true);
+                return;
+            }
             var file = args?.FirstOrDefault(d => string.Equals(Path.GetExtension(d), Resources.valnotec_file_extension, StringComparison.OrdinalIgnoreCase));
             if (string.IsNullOrEmpty(file))
             {

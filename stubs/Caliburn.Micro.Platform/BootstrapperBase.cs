@@ -1,11 +1,13 @@
 // Stand-in for Caliburn.Micro's WPF platform part (not served): the application's bootstrapper base.
 // Initialize installs the WPF platform provider, fills AssemblySource from SelectAssemblies, points IoC
-// at GetInstance/GetAllInstances/BuildUp, calls Configure and hooks the application's Startup and Exit.
+// at GetInstance/GetAllInstances/BuildUp, calls Configure and hooks the application's Startup, Exit and
+// the exceptions its dispatcher does not handle.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Threading;
 
 namespace Caliburn.Micro
 {
@@ -50,6 +52,7 @@ namespace Caliburn.Micro
             {
                 application.Startup += this.OnStartup;
                 application.Exit += this.OnExit;
+                application.DispatcherUnhandledException += this.OnUnhandledException;
             }
         }
 
@@ -102,6 +105,13 @@ namespace Caliburn.Micro
         /// Called on the application's Exit.
         /// </summary>
         protected virtual void OnExit(object sender, EventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// Called for an exception the application's dispatcher does not handle; setting Handled keeps the application running.
+        /// </summary>
+        protected virtual void OnUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
         }
 

@@ -71,8 +71,6 @@ namespace Caliburn.Micro
             return element switch
             {
                 ButtonBase or MenuItem => "Click",
-                TextBox => "TextChanged",
-                Selector => "SelectionChanged",
                 _ => "Loaded"
             };
         }

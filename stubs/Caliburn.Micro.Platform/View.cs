@@ -1,5 +1,5 @@
-// Stand-in for Caliburn.Micro's WPF platform part (not served): the attached properties View.Model and
-// View.Context; a ContentControl with View.Model shows the model's located view, bound to the model.
+// Stand-in for Caliburn.Micro's WPF platform part (not served): the attached property View.Model; a
+// ContentControl with View.Model shows the model's located view, bound to the model.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -7,7 +7,7 @@ using System.Windows.Media;
 namespace Caliburn.Micro
 {
     /// <summary>
-    /// Attached properties that host a view model's view.
+    /// The attached property that hosts a view model's view.
     /// </summary>
     public static class View
     {
@@ -15,14 +15,7 @@ namespace Caliburn.Micro
         /// The view model whose view a ContentControl shows.
         /// </summary>
         public static readonly DependencyProperty ModelProperty =
-            DependencyProperty.RegisterAttached("Model", typeof(object), typeof(View), new PropertyMetadata(null, OnModelOrContextChanged));
-
-        /// <summary>
-        /// The context in which the model's view is looked up: for X.AViewModel a view named X.A.{context}
-        /// (or X.Views.A.{context}) is taken before X.AView when one exists.
-        /// </summary>
-        public static readonly DependencyProperty ContextProperty =
-            DependencyProperty.RegisterAttached("Context", typeof(object), typeof(View), new PropertyMetadata(null, OnModelOrContextChanged));
+            DependencyProperty.RegisterAttached("Model", typeof(object), typeof(View), new PropertyMetadata(null, OnModelChanged));
 
         /// <summary>Gets the model.</summary>
         public static object GetModel(DependencyObject d) => d.GetValue(ModelProperty);
@@ -30,16 +23,10 @@ namespace Caliburn.Micro
         /// <summary>Sets the model.</summary>
         public static void SetModel(DependencyObject d, object value) => d.SetValue(ModelProperty, value);
 
-        /// <summary>Gets the context.</summary>
-        public static object GetContext(DependencyObject d) => d.GetValue(ContextProperty);
-
-        /// <summary>Sets the context.</summary>
-        public static void SetContext(DependencyObject d, object value) => d.SetValue(ContextProperty, value);
-
-        private static void OnModelOrContextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnModelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var model = GetModel(d);
-            if (d is not ContentControl host || (e.Property == ContextProperty && model == null))
+            if (d is not ContentControl host)
             {
                 return;
             }
@@ -48,25 +35,24 @@ namespace Caliburn.Micro
                 host.Content = model;
                 return;
             }
-            var context = GetContext(d);
-            var view = GetReusableView(model, context) ?? ViewLocator.LocateForModel(model, context);
+            var view = GetReusableView(model) ?? ViewLocator.LocateForModel(model, null);
             if (view == null)
             {
                 // No view by naming: the model is shown as plain content.
                 host.Content = model;
                 return;
             }
-            ViewModelBinder.Bind(model, view, context);
+            ViewModelBinder.Bind(model, view, null);
             host.Content = view;
         }
 
         /// <summary>
-        /// The view the model already has for the context, when it is not shown anywhere else.
+        /// The view the model already has, when it is not shown anywhere else.
         /// </summary>
-        private static UIElement GetReusableView(object model, object context)
+        private static UIElement GetReusableView(object model)
         {
             if (model is IViewAware viewAware
-                && viewAware.GetView(context) is FrameworkElement view
+                && viewAware.GetView(null) is FrameworkElement view
                 && view is not Window
                 && view.Parent == null
                 && VisualTreeHelper.GetParent(view) == null)

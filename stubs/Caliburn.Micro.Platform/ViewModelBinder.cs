@@ -76,17 +76,8 @@ namespace Caliburn.Micro
                 case TextBox:
                     SetBinding(element, TextBox.TextProperty, property, true, UpdateSourceTrigger.PropertyChanged);
                     break;
-                case ToggleButton:
-                    SetBinding(element, ToggleButton.IsCheckedProperty, property, true);
-                    break;
-                case RangeBase:
-                    SetBinding(element, RangeBase.ValueProperty, property, true);
-                    break;
                 case TextBlock:
                     SetBinding(element, TextBlock.TextProperty, property, false);
-                    break;
-                case Image:
-                    SetBinding(element, Image.SourceProperty, property, false);
                     break;
                 case ItemsControl items:
                     if (!SetBinding(items, ItemsControl.ItemsSourceProperty, property, false))

@@ -114,7 +114,8 @@ namespace Caliburn.Micro
 
         /// <summary>
         /// Closes the window that shows one of the views (with the dialog result when it is a dialog);
-        /// a view model shown in no window of its own is deactivated and closed instead.
+        /// a view model shown in no window of its own is deactivated and closed instead, unless it is no
+        /// longer active (Screen.TryCloseAsync has its conductor close a conducted screen first).
         /// </summary>
         public Func<CancellationToken, Task> GetViewCloseAction(object viewModel, ICollection<object> views, bool? dialogResult)
         {
@@ -137,7 +138,10 @@ namespace Caliburn.Micro
                     }
                     return;
                 }
-                await ScreenExtensions.TryDeactivateAsync(viewModel, true, cancellationToken);
+                if (viewModel is IActivate { IsActive: true })
+                {
+                    await ScreenExtensions.TryDeactivateAsync(viewModel, true, cancellationToken);
+                }
             };
         }
     }

@@ -1,6 +1,6 @@
 // Stand-in for CefSharp's Cef class and CefSettings (CefSharp is not served). There is no Chromium
-// here: Initialize only records the settings (once per process, as CefSharp requires) and creates
-// the cache folder they name.
+// here: Initialize only creates the cache folder the settings name (once per process, as CefSharp
+// requires).
 using System;
 using System.IO;
 
@@ -19,12 +19,7 @@ namespace CefSharp
         public static bool IsInitialized { get; private set; }
 
         /// <summary>
-        /// The settings given to Initialize.
-        /// </summary>
-        public static CefSharp.Wpf.CefSettings Settings { get; private set; }
-
-        /// <summary>
-        /// Records the settings; may be called once per process.
+        /// Creates the settings' cache folder; may be called once per process.
         /// </summary>
         public static bool Initialize(CefSharp.Wpf.CefSettings settings)
         {
@@ -38,7 +33,6 @@ namespace CefSharp
                 {
                     Directory.CreateDirectory(settings.CachePath);
                 }
-                Settings = settings;
                 IsInitialized = true;
                 return true;
             }

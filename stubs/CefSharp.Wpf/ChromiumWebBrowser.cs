@@ -14,7 +14,7 @@ namespace CefSharp.Wpf
     {
         public static readonly DependencyProperty AddressProperty =
             DependencyProperty.Register(nameof(Address), typeof(string), typeof(ChromiumWebBrowser),
-                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnAddressChanged));
+                new PropertyMetadata(null, OnAddressChanged));
 
         /// <summary>
         /// The page's address.
@@ -48,7 +48,7 @@ namespace CefSharp.Wpf
             browser.AddressChanged?.Invoke(browser, e);
             if (!string.IsNullOrEmpty(e.NewValue as string))
             {
-                browser.LoadError?.Invoke(browser, new LoadErrorEventArgs((string)e.NewValue, "No browser engine is available to show the page."));
+                browser.LoadError?.Invoke(browser, new LoadErrorEventArgs());
             }
         }
     }

@@ -8,15 +8,6 @@ namespace CefSharp
     /// </summary>
     public class LoadErrorEventArgs : EventArgs
     {
-        public LoadErrorEventArgs(string failedUrl, string errorText)
-        {
-            this.FailedUrl = failedUrl;
-            this.ErrorText = errorText;
-        }
-
-        public string FailedUrl { get; }
-
-        public string ErrorText { get; }
     }
 
     /// <summary>
@@ -24,14 +15,5 @@ namespace CefSharp
     /// </summary>
     public class FrameLoadEndEventArgs : EventArgs
     {
-        public FrameLoadEndEventArgs(string url, int httpStatusCode)
-        {
-            this.Url = url;
-            this.HttpStatusCode = httpStatusCode;
-        }
-
-        public string Url { get; }
-
-        public int HttpStatusCode { get; }
     }
 }

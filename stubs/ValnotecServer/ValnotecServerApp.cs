@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Security.Cryptography;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
@@ -75,7 +74,6 @@ namespace ValnotecServer
             MapDirectories(vc, store);
             MapAssets(vc, store);
             MapOthers(open, api, vc, store);
-            MapCommunity(app, store);
             MapObjects(app, objects);
             app.MapHub<CaseMakerHub>(CaseMakerHub.Path);
             return app;
@@ -577,7 +575,7 @@ namespace ValnotecServer
 
         #endregion
 
-        #region comments, processors, metrics, moments, community page
+        #region comments, processors, metrics, moments
 
         static void MapOthers(RouteGroupBuilder open, RouteGroupBuilder api, RouteGroupBuilder vc, ValnotecStore s)
         {
@@ -655,22 +653,6 @@ namespace ValnotecServer
                     };
                     s.Moments.Add(m);
                     return Ok(m);
-                }
-            });
-        }
-
-        /// <summary>The page CommunityWebSite names (opened with ?token=): the moments posted, newest first.</summary>
-        static void MapCommunity(WebApplication app, ValnotecStore s)
-        {
-            app.MapGet("/community", (string token = null) =>
-            {
-                lock (s)
-                {
-                    if (token == null || !s.Tokens.ContainsKey(token))
-                        return Results.Content("<html><body>未登录</body></html>", "text/html; charset=utf-8", null, 401);
-                    var items = s.Moments.OrderByDescending(m => m.CreateTime).Select(m =>
-                        $"<li><a href=\"{WebUtility.HtmlEncode(m.Video)}\">{WebUtility.HtmlEncode(m.Title)}</a> {WebUtility.HtmlEncode(m.Content)} ({WebUtility.HtmlEncode(m.UserName)})</li>");
-                    return Results.Content($"<html><body><ul>{string.Concat(items)}</ul></body></html>", "text/html; charset=utf-8");
                 }
             });
         }
