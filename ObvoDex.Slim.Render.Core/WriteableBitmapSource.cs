@@ -15,7 +15,6 @@ namespace ObvoDex.Slim.Render.Core
     {
         private WriteableBitmap bitmap;
         private Dispatcher dispatcher;
-        private int[] pixels;
 
         public bool IsInited => bitmap != null;
 
@@ -30,7 +29,6 @@ namespace ObvoDex.Slim.Render.Core
             dispatcher = Application.Current.Dispatcher;
             Width = width;
             Height = height;
-            pixels = new int[width * height];
             bitmap = dispatcher.Invoke(() => new WriteableBitmap(width, height, 96, 96, PixelFormats.Bgr32, null));
         }
 
@@ -64,7 +62,6 @@ namespace ObvoDex.Slim.Render.Core
                     result[y * width + x] = (r << 16) | (g << 8) | b;
                 }
             }
-            pixels = result;
             dispatcher.BeginInvoke(() =>
             {
                 if (bitmap == target)
@@ -77,7 +74,6 @@ namespace ObvoDex.Slim.Render.Core
         public void Dispose()
         {
             bitmap = null;
-            pixels = null;
         }
     }
 }

@@ -58,18 +58,19 @@ namespace VALNOTEC.Client
 
         private void InitDeviceTypeCollections()
         {
-            // Playback is the only device type offered and starts checked, so SaveLocalDevice
-            // always finds a checked entry.
+            // Every device type is offered (Playback is the same value as LOCAL) and Playback
+            // starts checked, so SaveLocalDevice always finds a checked entry.
             this.DeviceTypeCollections = new BindableCollection<LocalDeviceTypeCollection>
             {
                 new LocalDeviceTypeCollection{LocalDeviceType=LocalDeviceType.Playback,Content="回放",IsChecked=true},
+                new LocalDeviceTypeCollection{LocalDeviceType=LocalDeviceType.DVR,Content="DVR"},
             };
         }
 
 
         public async Task SaveLocalDevice()
         {
-            // Throws when no entry is checked, since FirstOrDefault then returns null.
+            // One entry is always checked: InitAdd checks Playback, InitUpdate the device's own type.
             this.DeviceInfo.DeviceType = this.DeviceTypeCollections.FirstOrDefault(t => t.IsChecked).LocalDeviceType;
             dataAccessor.UserData.Put(this.DeviceInfo);
             // The callback runs after the device is stored, so a caller refreshing its list sees
@@ -83,14 +84,16 @@ namespace VALNOTEC.Client
         {
             this.AddOrUpdateSuccessCallBack = successCallBack;
             this.DeviceInfo = localDeviceInfo;
-            // Unchecks every type and then checks the one matching the device; throws when the
-            // device's type is not in the list.
+            // Unchecks every type and then checks the one matching the device; every type is
+            // offered, so an imported DVR device is found and saved as DVR.
             this.DeviceTypeCollections.ForEach(t => t.IsChecked = false).FirstOrDefault(t => t.LocalDeviceType == localDeviceInfo.DeviceType).IsChecked = true;
         }
 
         internal void InitAdd(Action successCallBack)
         {
             this.DeviceInfo =new Client.Models.LocalDeviceInfo();
+            // An edit before may have left another type checked.
+            this.InitDeviceTypeCollections();
             this.AddOrUpdateSuccessCallBack = successCallBack;
         }
     }

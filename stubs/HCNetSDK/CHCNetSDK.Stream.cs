@@ -28,11 +28,9 @@ namespace ObvoDex.HikLibrary
             public DateTime From;
             public DateTime To;
             public Delegate Callback;
-            public string FilePath;
             public FileStream SaveFile;
             public volatile int Progress;
             public volatile bool Stopped;
-            public long BytesReceived;
             private Thread worker;
 
             public void Start(ThreadStart work)
@@ -161,7 +159,7 @@ namespace ObvoDex.HikLibrary
                 session.Send(NET_DVR_SYSHEAD, StubStream.Header(device.Width, device.Height));
                 for (var frame = 0; !session.Stopped; frame++)
                 {
-                    session.Send(NET_DVR_STREAMDATA, StubStream.Packet(frame, DateTime.Now + device.ClockOffset, device.Width, device.Height));
+                    session.Send(NET_DVR_STREAMDATA, StubStream.Packet(frame, DateTime.Now + device.ClockOffset, device.Port, session.Channel));
                     Thread.Sleep(1000 / StubStream.FrameRate);
                 }
             });
@@ -259,7 +257,6 @@ namespace ObvoDex.HikLibrary
             try
             {
                 session.SaveFile = File.Create(sSavedFileName);
-                session.FilePath = sSavedFileName;
             }
             catch (Exception)
             {
@@ -304,7 +301,7 @@ namespace ObvoDex.HikLibrary
                     session.Send(NET_DVR_SYSHEAD, StubStream.Header(device.Width, device.Height));
                     for (var i = 0; i < frames.Count && !session.Stopped; i++)
                     {
-                        session.Send(NET_DVR_STREAMDATA, StubStream.Packet(i, frames[i], device.Width, device.Height));
+                        session.Send(NET_DVR_STREAMDATA, StubStream.Packet(i, frames[i], device.Port, session.Channel));
                         Thread.Sleep(1000 / StubStream.FrameRate / 4);
                     }
                 });
@@ -326,7 +323,7 @@ namespace ObvoDex.HikLibrary
                         }
                         for (var i = frames.Count * (step - 1) / 100; i < frames.Count * step / 100; i++)
                         {
-                            session.SaveFile.Write(StubStream.Packet(i, frames[i], device.Width, device.Height));
+                            session.SaveFile.Write(StubStream.Packet(i, frames[i], device.Port, session.Channel));
                         }
                         if (step == 100)
                         {
@@ -356,8 +353,8 @@ namespace ObvoDex.HikLibrary
 
         #region PTZ
         /// <summary>
-        /// Starts (dwStop 0) or stops (dwStop 1) a PTZ motion on the camera of a live view; the
-        /// device adds the time moved to that command's total.
+        /// Starts (dwStop 0) or stops (dwStop 1) a PTZ motion on the camera of a live view, at a
+        /// speed of 1 to 7.
         /// </summary>
         public static bool NET_DVR_PTZControlWithSpeed(int lRealHandle, uint dwPTZCommand, uint dwStop, uint dwSpeed)
         {
@@ -369,22 +366,6 @@ namespace ObvoDex.HikLibrary
             if (dwSpeed < 1 || dwSpeed > 7 || dwStop > 1)
             {
                 return Fail(NET_DVR_PARAMETER_ERROR);
-            }
-            lock (sync)
-            {
-                if (!session.Device.Ptz.TryGetValue(session.Channel, out var ptz))
-                {
-                    session.Device.Ptz[session.Channel] = ptz = new StubPtz();
-                }
-                if (ptz.Command != 0)
-                {
-                    ptz.Moved[ptz.Command] = ptz.Moved.GetValueOrDefault(ptz.Command) + (DateTime.Now - ptz.Since).TotalSeconds * ptz.Speed;
-                    ptz.Command = 0;
-                }
-                if (dwStop == 0)
-                {
-                    (ptz.Command, ptz.Speed, ptz.Since) = (dwPTZCommand, dwSpeed, DateTime.Now);
-                }
             }
             return true;
         }

@@ -18,8 +18,9 @@ namespace ObvoDex.HikLibrary
         private static int nextCodec = 1;
 
         /// <summary>
-        /// Opens a voice talk on an audio channel. The device speaks a 440 Hz tone in G711 A-law
-        /// every 40 ms; what the client sends is counted.
+        /// Opens a voice talk on an audio channel. The device speaks a 440 Hz tone in the encoding
+        /// its device file names, a frame at a time: 160 A-law bytes for 20 ms at 8 kHz (G711), or
+        /// 80 bytes for 40 ms at 16 kHz (G722).
         /// </summary>
         private static int StartVoice(int loginId, uint channel, VOICEDATACALLBACKV30 callback)
         {
@@ -45,17 +46,19 @@ namespace ObvoDex.HikLibrary
                 device.BusyVoiceChannels.Add(channel);
             }
             session.Callback = callback;
+            var g722 = device.VoiceEncoding == StubVoiceEncoding.G722;
+            var rate = g722 ? 16000 : 8000;
             session.Start(() =>
             {
                 for (var frame = 0; !session.Stopped; frame++)
                 {
-                    var pcm = new short[G711PcmBytes / 2];
+                    var pcm = new short[(g722 ? G722PcmBytes : G711PcmBytes) / 2];
                     for (var i = 0; i < pcm.Length; i++)
                     {
-                        pcm[i] = (short)(8000 * Math.Sin(2 * Math.PI * 440 * (frame * pcm.Length + i) / 8000));
+                        pcm[i] = (short)(8000 * Math.Sin(2 * Math.PI * 440 * (frame * pcm.Length + i) / rate));
                     }
-                    session.Send(1, Array.ConvertAll(pcm, ALawEncoder.LinearToALawSample));
-                    Thread.Sleep(40);
+                    session.Send(1, g722 ? EncodeG722(pcm) : Array.ConvertAll(pcm, ALawEncoder.LinearToALawSample));
+                    Thread.Sleep(pcm.Length * 1000 / rate);
                 }
             });
             return session.Handle;
@@ -84,12 +87,11 @@ namespace ObvoDex.HikLibrary
             {
                 return Fail(NET_DVR_PARAMETER_ERROR);
             }
-            Interlocked.Add(ref session.BytesReceived, dwBufSize);
             return true;
         }
 
         /// <summary>
-        /// 160 PCM samples (320 bytes) to 160 bytes; iType 0 is u-law, 1 is A-law.
+        /// 160 PCM samples (320 bytes) to 160 A-law bytes (iType 1, the type the libraries pass).
         /// </summary>
         public static unsafe bool NET_DVR_EncodeG711Frame(uint iType, IntPtr pInBuffer, byte* pOutBuffer)
         {
@@ -97,13 +99,13 @@ namespace ObvoDex.HikLibrary
             Marshal.Copy(pInBuffer, pcm, 0, pcm.Length);
             for (var i = 0; i < pcm.Length; i++)
             {
-                pOutBuffer[i] = iType == 0 ? MuLawEncoder.LinearToMuLawSample(pcm[i]) : ALawEncoder.LinearToALawSample(pcm[i]);
+                pOutBuffer[i] = ALawEncoder.LinearToALawSample(pcm[i]);
             }
             return true;
         }
 
         /// <summary>
-        /// 160 bytes to 160 PCM samples (320 bytes); iType 0 is u-law, 1 is A-law.
+        /// 160 A-law bytes to 160 PCM samples (320 bytes); iType is 1 (A-law), as for encoding.
         /// </summary>
         public static unsafe bool NET_DVR_DecodeG711Frame(uint iType, IntPtr pInBuffer, byte* pOutBuffer)
         {
@@ -111,7 +113,7 @@ namespace ObvoDex.HikLibrary
             var input = (byte*)pInBuffer;
             for (var i = 0; i < G711PcmBytes / 2; i++)
             {
-                output[i] = iType == 0 ? MuLawDecoder.MuLawToLinearSample(input[i]) : ALawDecoder.ALawToLinearSample(input[i]);
+                output[i] = ALawDecoder.ALawToLinearSample(input[i]);
             }
             return true;
         }

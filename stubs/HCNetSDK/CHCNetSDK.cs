@@ -68,11 +68,7 @@ namespace ObvoDex.HikLibrary
         [StructLayout(LayoutKind.Sequential)]
         public struct NET_DVR_DEVICEINFO_V30
         {
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 48)]
-            public byte[] sSerialNumber;
             public byte byChanNum;
-            public byte byStartChan;
-            public byte byAudioChanNum;
             public byte byIPChanNum;
         }
 
@@ -91,7 +87,6 @@ namespace ObvoDex.HikLibrary
         [StructLayout(LayoutKind.Sequential)]
         public struct NET_DVR_STREAM_INFO
         {
-            public uint dwSize;
             public uint dwChannel;
         }
 
@@ -117,14 +112,12 @@ namespace ObvoDex.HikLibrary
         [StructLayout(LayoutKind.Sequential)]
         public struct NET_DVR_LOCAL_GENERAL_CFG
         {
-            public byte byExceptionCbDirectly;
             public byte byNotSplitRecordFile;
         }
 
         [StructLayout(LayoutKind.Sequential)]
         public struct NET_DVR_GETWORKSTATE_COND
         {
-            public uint dwSize;
             public byte byFindHardByCond;
             public byte byFindChanByCond;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = MAX_DISKNUM_V30)]
@@ -137,19 +130,15 @@ namespace ObvoDex.HikLibrary
         public struct NET_DVR_WORKSTATE_V40
         {
             public uint dwSize;
-            public uint dwDeviceStatic;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = MAX_AUDIO_V30)]
             public byte[] byAudioInChanStatus;
         }
 
-        /// <summary>byAudioEncType: 0 G722, 1 G711 u-law, 2 G711 A-law (the stand-in's devices talk in A-law).</summary>
+        /// <summary>byAudioEncType: 0 G722, 1 G711 u-law, 2 G711 A-law (each device talks in the one its device file names).</summary>
         [StructLayout(LayoutKind.Sequential)]
         public struct NET_DVR_COMPRESSION_AUDIO
         {
             public byte byAudioEncType;
-            public byte byAudioSamplingRate;
-            public byte byAudioBitRate;
-            public byte byRes;
         }
 
         [StructLayout(LayoutKind.Sequential)]
@@ -166,10 +155,7 @@ namespace ObvoDex.HikLibrary
         public struct NET_DVR_COMPRESSIONCFG_V30
         {
             public uint dwSize;
-            public byte byStreamType;
             public byte byResolution;
-            public byte byPicQuality;
-            public byte byBitrateType;
             public uint dwVideoBitrate;
             public uint dwVideoFrameRate;
         }
@@ -188,8 +174,6 @@ namespace ObvoDex.HikLibrary
         public struct NET_DVR_PICCFG_V40
         {
             public uint dwSize;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
-            public byte[] sChanName;
             public uint dwShowChanName;
         }
         #endregion
@@ -234,6 +218,19 @@ namespace ObvoDex.HikLibrary
                 lastError = NET_DVR_USERNOTEXIST;
                 return null;
             }
+        }
+
+        /// <summary>
+        /// The device when it has the channel, else null with CHANNEL_ERROR (null stays null).
+        /// </summary>
+        private static StubDevice WithChannel(StubDevice device, int channel)
+        {
+            if (device == null || device.Channels.Contains(channel))
+            {
+                return device;
+            }
+            lastError = NET_DVR_CHANNEL_ERROR;
+            return null;
         }
 
         private static DateTime ToDateTime(NET_DVR_TIME t)
@@ -294,11 +291,7 @@ namespace ObvoDex.HikLibrary
                 {
                     return FailId(NET_DVR_PASSWORD_ERROR);
                 }
-                lpDeviceInfo.sSerialNumber = new byte[48];
-                System.Text.Encoding.ASCII.GetBytes($"STUB{device.Address}:{device.Port}").CopyTo(lpDeviceInfo.sSerialNumber, 0);
                 lpDeviceInfo.byChanNum = (byte)device.Channels.Count(c => c < 33);
-                lpDeviceInfo.byStartChan = 1;
-                lpDeviceInfo.byAudioChanNum = (byte)device.AudioChannels;
                 lpDeviceInfo.byIPChanNum = (byte)device.Channels.Count(c => c >= 33);
                 var id = nextId++;
                 logins[id] = device;
@@ -355,6 +348,20 @@ namespace ObvoDex.HikLibrary
             };
         }
 
+        /// <summary>
+        /// The channel a config is kept under: compression and picture configs belong to a channel
+        /// of the device (else null, with CHANNEL_ERROR); the other commands are device-wide and
+        /// ignore the channel they are given.
+        /// </summary>
+        private static int? ConfigChannel(StubDevice device, uint key, int channel)
+        {
+            if (key is not (NET_DVR_GET_COMPRESSCFG_V30 or NET_DVR_GET_PICCFG_V40))
+            {
+                return 0;
+            }
+            return WithChannel(device, channel) == null ? null : channel;
+        }
+
         private static void Write<T>(T value, IntPtr buffer, uint size, ref uint returned) where T : struct
         {
             var bytes = new byte[Marshal.SizeOf<T>()];
@@ -383,6 +390,11 @@ namespace ObvoDex.HikLibrary
             {
                 return Fail(NET_DVR_NOSUPPORT);
             }
+            var channel = ConfigChannel(device, key.Value, lChannel);
+            if (channel == null)
+            {
+                return false;
+            }
             switch (key.Value)
             {
                 case NET_DVR_GET_TIMECFG:
@@ -400,12 +412,21 @@ namespace ObvoDex.HikLibrary
                     }, lpOutBuffer, dwOutBufferSize, ref lpBytesReturned);
                     return true;
                 case NET_DVR_GET_COMPRESSCFG_AUD:
-                    Write(new NET_DVR_COMPRESSION_AUDIO { byAudioEncType = 2 }, lpOutBuffer, dwOutBufferSize, ref lpBytesReturned);
+                    Write(new NET_DVR_COMPRESSION_AUDIO { byAudioEncType = (byte)device.VoiceEncoding }, lpOutBuffer, dwOutBufferSize, ref lpBytesReturned);
                     return true;
             }
             lock (sync)
             {
-                var data = device.Configs.TryGetValue((key.Value, lChannel), out var stored) ? stored : new byte[dwOutBufferSize];
+                if (!device.Configs.TryGetValue((key.Value, channel.Value), out var data))
+                {
+                    // Until set, the network config is the device's own address and port.
+                    if (key == NET_DVR_GET_NETCFG_V30)
+                    {
+                        Write(new NET_DVR_NETCFG_V30 { dwSize = (uint)Marshal.SizeOf<NET_DVR_NETCFG_V30>(), sIpV4 = device.Address, wDVRPort = (ushort)device.Port }, lpOutBuffer, dwOutBufferSize, ref lpBytesReturned);
+                        return true;
+                    }
+                    data = new byte[dwOutBufferSize];
+                }
                 lpBytesReturned = Math.Min(dwOutBufferSize, (uint)data.Length);
                 Marshal.Copy(data, 0, lpOutBuffer, (int)lpBytesReturned);
                 return true;
@@ -424,6 +445,11 @@ namespace ObvoDex.HikLibrary
             {
                 return Fail(NET_DVR_NOSUPPORT);
             }
+            var channel = ConfigChannel(device, key.Value, lChannel);
+            if (channel == null)
+            {
+                return false;
+            }
             var data = new byte[dwInBufferSize];
             Marshal.Copy(lpInBuffer, data, 0, data.Length);
             lock (sync)
@@ -434,7 +460,7 @@ namespace ObvoDex.HikLibrary
                 }
                 else
                 {
-                    device.Configs[(key.Value, lChannel)] = data;
+                    device.Configs[(key.Value, channel.Value)] = data;
                 }
             }
             return true;
@@ -518,12 +544,12 @@ namespace ObvoDex.HikLibrary
 
         public static bool NET_DVR_GetVideoEffect(int lUserID, int lChannel, ref uint pBrightValue, ref uint pContrastValue, ref uint pSaturationValue, ref uint pHueValue)
         {
-            return GetEffect(Device(lUserID), lChannel, 1, ref pBrightValue, ref pContrastValue, ref pSaturationValue, ref pHueValue);
+            return GetEffect(WithChannel(Device(lUserID), lChannel), lChannel, 1, ref pBrightValue, ref pContrastValue, ref pSaturationValue, ref pHueValue);
         }
 
         public static bool NET_DVR_SetVideoEffect(int lUserID, int lChannel, uint dwBrightValue, uint dwContrastValue, uint dwSaturationValue, uint dwHueValue)
         {
-            return SetEffect(Device(lUserID), lChannel, 1, dwBrightValue, dwContrastValue, dwSaturationValue, dwHueValue);
+            return SetEffect(WithChannel(Device(lUserID), lChannel), lChannel, 1, dwBrightValue, dwContrastValue, dwSaturationValue, dwHueValue);
         }
         #endregion
     }

@@ -6,11 +6,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace ObvoDex.HikLibrary
 {
     /// <summary>
-    /// One device of the device file: its address, credentials, channels and recording window.
+    /// One device of the device file: its address, credentials, channels, voice encoding and
+    /// recording window.
     /// </summary>
     internal class StubDevice
     {
@@ -20,19 +22,17 @@ namespace ObvoDex.HikLibrary
         public string Password { get; set; }
         public int[] Channels { get; set; } = [1];
         public int AudioChannels { get; set; } = 1;
+        public StubVoiceEncoding VoiceEncoding { get; set; } = StubVoiceEncoding.G711_A;
         public DateTime RecordStart { get; set; }
         public DateTime RecordEnd { get; set; }
         public int Width { get; set; } = 352;
         public int Height { get; set; } = 288;
 
-        /// <summary>Config blocks set on the device, keyed by command and channel.</summary>
+        /// <summary>Config blocks set on the device, keyed by command and channel (0 for device-wide commands).</summary>
         internal readonly Dictionary<(uint, int), byte[]> Configs = [];
         internal TimeSpan ClockOffset;
         internal readonly Dictionary<(int, uint), uint[]> VideoEffects = [];
         internal readonly HashSet<uint> BusyVoiceChannels = [];
-
-        /// <summary>PTZ state per channel: the running command (0 when stopped) and seconds moved per command.</summary>
-        internal readonly Dictionary<int, StubPtz> Ptz = [];
 
         public static List<StubDevice> Load()
         {
@@ -59,17 +59,21 @@ namespace ObvoDex.HikLibrary
         }
     }
 
-    internal class StubPtz
+    /// <summary>
+    /// The voice encodings a device talks in, named in the device file and numbered as
+    /// NET_DVR_COMPRESSION_AUDIO.byAudioEncType.
+    /// </summary>
+    [JsonConverter(typeof(JsonStringEnumConverter))]
+    internal enum StubVoiceEncoding : byte
     {
-        public uint Command;
-        public uint Speed;
-        public DateTime Since;
-        public readonly Dictionary<uint, double> Moved = [];
+        G722 = 0,
+        G711_A = 2
     }
 
     /// <summary>
     /// The stand-in's stream format. A 16-byte system header ("HKSH", width, height, frame rate)
-    /// followed by 16-byte packets ("HKSP", frame number, packed time, width, height), one per frame.
+    /// followed by 16-byte packets ("HKSP", frame number, packed time, the device's port, channel),
+    /// one per frame.
     /// </summary>
     internal static class StubStream
     {
@@ -87,14 +91,14 @@ namespace ObvoDex.HikLibrary
             return data;
         }
 
-        public static byte[] Packet(int frame, DateTime time, int width, int height)
+        public static byte[] Packet(int frame, DateTime time, int port, int channel)
         {
             var data = new byte[PacketSize];
             "HKSP"u8.CopyTo(data);
             BitConverter.TryWriteBytes(data.AsSpan(4), frame);
             BitConverter.TryWriteBytes(data.AsSpan(8), PackTime(time));
-            BitConverter.TryWriteBytes(data.AsSpan(12), (short)width);
-            BitConverter.TryWriteBytes(data.AsSpan(14), (short)height);
+            BitConverter.TryWriteBytes(data.AsSpan(12), (ushort)port);
+            BitConverter.TryWriteBytes(data.AsSpan(14), (ushort)channel);
             return data;
         }
 

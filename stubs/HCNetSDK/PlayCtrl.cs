@@ -26,10 +26,7 @@ namespace ObvoDex.HikLibrary
         {
             public int nWidth;
             public int nHeight;
-            public int nStamp;
             public int nType;
-            public int nFrameRate;
-            public uint dwFrameNum;
         }
 
         /// <summary>
@@ -53,7 +50,6 @@ namespace ObvoDex.HikLibrary
             public bool Paused;
             public int SpeedLevel;
             public int Clock;
-            public uint FrameNum;
             public byte[] Frame;
             public Thread Worker;
         }
@@ -523,7 +519,6 @@ namespace ObvoDex.HikLibrary
             {
                 var number = BitConverter.ToInt32(packet, 4);
                 p.Clock = BitConverter.ToInt32(packet, 8);
-                (p.Width, p.Height) = (BitConverter.ToInt16(packet, 12), BitConverter.ToInt16(packet, 14));
                 var lumaSize = p.Width * p.Height;
                 if (p.Frame == null || p.Frame.Length != lumaSize * 3 / 2)
                 {
@@ -531,8 +526,7 @@ namespace ObvoDex.HikLibrary
                 }
                 Array.Fill(p.Frame, (byte)(16 + number % 220), 0, lumaSize);
                 Array.Fill(p.Frame, (byte)128, lumaSize, lumaSize / 2);
-                p.FrameNum++;
-                info = new FRAME_INFO { nWidth = p.Width, nHeight = p.Height, nStamp = number * 1000 / StubStream.FrameRate, nType = T_YV12, nFrameRate = StubStream.FrameRate, dwFrameNum = p.FrameNum };
+                info = new FRAME_INFO { nWidth = p.Width, nHeight = p.Height, nType = T_YV12 };
                 (callback, frame) = (p.DecodeCallback, p.Frame);
             }
             if (callback == null)

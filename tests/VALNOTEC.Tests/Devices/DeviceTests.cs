@@ -73,7 +73,13 @@ namespace VALNOTEC.Tests.Devices
             edit.InitUpdate(null, local);
             edit.DeviceInfo.DeviceName = "导管室三";
             await edit.SaveLocalDevice();
-            manager.DeleteLocalDevice(manager.LocalDevices[1]);
+            edit.InitUpdate(null, manager.LocalDevices[1]);
+            edit.DeviceInfo.DCannel = 33;
+            await edit.SaveLocalDevice();
+            await Devices.ReopenAsync(manager);
+            var dvr = manager.LocalDevices[1];
+            Assert.Equal((LocalDeviceType.DVR, 33), (dvr.DeviceType, dvr.DCannel));
+            manager.DeleteLocalDevice(dvr);
             await Devices.ReopenAsync(manager);
 
             var kept = Assert.Single(manager.LocalDevices);

@@ -76,6 +76,12 @@ namespace VALNOTEC.Tests.Hik
             Assert.True((await config.SetTimeCfg(login, time)).Success);
             var clock = (CHCNetSDK.NET_DVR_TIME)(await config.GetTimeCfg(login)).Data;
             Assert.Equal((2026u, 3u, 1u, 8u), (clock.dwYear, clock.dwMonth, clock.dwDay, clock.dwHour));
+
+            var net = (CHCNetSDK.NET_DVR_NETCFG_V30)(await config.GetDeviceNetParams(login)).Data;
+            Assert.Equal((HikDevice.Address, (ushort)HikDevice.Port), (net.sIpV4, net.wDVRPort));
+            net.wHttpPortNo = 8080;
+            Assert.True((await config.SetDeviceNetParams(login, net)).Success);
+            Assert.Equal((ushort)8080, ((CHCNetSDK.NET_DVR_NETCFG_V30)(await config.GetDeviceNetParams(login)).Data).wHttpPortNo);
         }
     }
 }
