@@ -35,9 +35,6 @@ namespace VALNOTEC.Widgets.Controls
         public static readonly DependencyProperty SnapToTickProperty =
             DependencyProperty.Register(nameof(SnapToTick), typeof(bool), typeof(TimeBar), new PropertyMetadata(false));
 
-        public static readonly DependencyProperty TickEventProperty =
-            DependencyProperty.Register(nameof(TickEvent), typeof(EventHandler<FunctionEventArgs<DateTime>>), typeof(TimeBar), new PropertyMetadata(null));
-
         public static readonly RoutedEvent TimeChangedEvent =
             EventManager.RegisterRoutedEvent(nameof(TimeChanged), RoutingStrategy.Bubble, typeof(EventHandler<FunctionEventArgs<DateTime>>), typeof(TimeBar));
 
@@ -77,15 +74,6 @@ namespace VALNOTEC.Widgets.Controls
         }
 
         /// <summary>
-        /// 走时回调：每次 <see cref="SetShowTime"/> 改了显示时间后调用，Info 为新时间
-        /// </summary>
-        public EventHandler<FunctionEventArgs<DateTime>> TickEvent
-        {
-            get => (EventHandler<FunctionEventArgs<DateTime>>)this.GetValue(TickEventProperty);
-            set => this.SetValue(TickEventProperty, value);
-        }
-
-        /// <summary>
         /// 设置显示时间（走时）；用户拖动时间轴期间不改
         /// </summary>
         public void SetShowTime(DateTime time)
@@ -96,7 +84,6 @@ namespace VALNOTEC.Widgets.Controls
             }
             this.showTime = time;
             this.InvalidateVisual();
-            this.TickEvent?.Invoke(this, new FunctionEventArgs<DateTime>(time));
         }
 
         /// <summary>

@@ -8,11 +8,6 @@ namespace VALNOTEC.Widgets.Interactivity
     /// <typeparam name="T">值的类型</typeparam>
     public class FunctionEventArgs<T> : RoutedEventArgs
     {
-        public FunctionEventArgs(T info)
-        {
-            this.Info = info;
-        }
-
         public FunctionEventArgs(RoutedEvent routedEvent, object source) : base(routedEvent, source)
         {
         }

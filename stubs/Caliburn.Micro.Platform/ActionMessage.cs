@@ -1,7 +1,8 @@
 // Stand-in for Caliburn.Micro's WPF platform part (not served): an action attached to an element's
 // event. The target is the nearest view model bound to a view above the element (through a context
-// menu to the element it opened on) that has the method; a bool Can{Method} property there, when
-// present, enables the element and is followed through INotifyPropertyChanged.
+// menu to the element it opened on) that has the method, else the element's DataContext when it has
+// the method; a bool Can{Method} property there, when present, enables the element and is followed
+// through INotifyPropertyChanged.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -186,17 +187,22 @@ namespace Caliburn.Micro
                 {
                     continue;
                 }
-                method = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
-                    .Where(m => m.Name == this.methodName)
-                    .OrderBy(m => Math.Abs(m.GetParameters().Length - this.arguments.Length))
-                    .FirstOrDefault();
+                method = this.FindMethod(target);
                 if (method != null)
                 {
                     return target;
                 }
             }
-            method = null;
-            return null;
+            method = this.FindMethod(this.source.DataContext);
+            return method != null ? this.source.DataContext : null;
+        }
+
+        private MethodInfo FindMethod(object target)
+        {
+            return target?.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+                .Where(m => m.Name == this.methodName)
+                .OrderBy(m => Math.Abs(m.GetParameters().Length - this.arguments.Length))
+                .FirstOrDefault();
         }
 
         private static DependencyObject GetParent(DependencyObject d)

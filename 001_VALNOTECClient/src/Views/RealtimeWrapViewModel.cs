@@ -29,6 +29,7 @@ namespace VALNOTEC.Client.Views
         private readonly MaterialFactory materialFactory;
         private readonly DataAccessor dataAccessor;
         private readonly WindowAccessor windowAccessor;
+        private readonly IEventAggregator eventAggregator;
         private IEnumerable<LocalPlaybackMaterialViewModel> _locals;
         private IEnumerable<HikPlaybackMaterialViewModel> _hiks;
         private bool _isPreview;
@@ -40,6 +41,8 @@ namespace VALNOTEC.Client.Views
             materialFactory = lifetimeScope.Resolve<MaterialFactory>();
             dataAccessor = lifetimeScope.Resolve<DataAccessor>();
             windowAccessor = lifetimeScope.Resolve<WindowAccessor>();
+            eventAggregator = lifetimeScope.Resolve<IEventAggregator>();
+            eventAggregator.SubscribeOnUIThread(this);
             CtrlAndUpCommand = new ObvodexCommand(CtrlAndUpAction);
             CtrlAndDownCommand = new ObvodexCommand(CtrlAndDown);
             Trace.TraceInformation("+RealtimeWrapViewModel() " + GetHashCode().ToString());
@@ -870,6 +873,7 @@ namespace VALNOTEC.Client.Views
             if (close)
             {
                 DestroyAutoUpdateTimer();
+                eventAggregator.Unsubscribe(this);
                 this.CtrlAndUpCommand = null;
                 // Clearing the pins makes later GetNeedJumpThumbtack calls return false.
                 Thumbtacks.Clear();
