@@ -41,7 +41,7 @@ namespace VALNOTEC.Client
         }
 
         /// <summary>
-        /// 注册对话框：单例的WindowAccessor（也作IWindowManager），和每次新建的对话框视图模型（含播放窗口的留言板）。
+        /// 注册对话框：单例的WindowAccessor（也作IWindowManager），和每次新建的对话框视图模型（含播放窗口的留言板和图钉编辑）。
         /// </summary>
         public static ContainerBuilder TryAddDialogs(this ContainerBuilder builder)
         {
@@ -55,6 +55,7 @@ namespace VALNOTEC.Client
             builder.RegisterType<Views.CaseShareEditViewModel>();
             builder.RegisterType<Views.SquareViewModel>();
             builder.RegisterType<Views.MessageBoardViewModel>();
+            builder.RegisterType<Views.EditThumbtackViewModel>();
             return builder;
         }
 

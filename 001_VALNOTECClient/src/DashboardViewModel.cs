@@ -98,6 +98,11 @@ namespace VALNOTEC.Client
             }
         }
 
+        /// <summary>
+        /// 工具板，显示在仪表盘里，它的按钮作用于本仪表盘
+        /// </summary>
+        public ToolboardViewModel ToolboardScreen => lifetimeScope.Resolve<ToolboardViewModel>();
+
         public TimeBar Timebar
         {
             get
@@ -908,6 +913,22 @@ namespace VALNOTEC.Client
         public void BtnMark(CancelableRadioButton radioButton, ToolType toolType)
         {
             this.realtimeScreen.ToolType = radioButton.FinalChecked == true ? toolType : ToolType.None;
+        }
+
+        /// <summary>
+        /// 撤销舞台上最后画的画笔或箭头
+        /// </summary>
+        public void RevokeMark()
+        {
+            this.realtimeScreen.Revoke();
+        }
+
+        /// <summary>
+        /// 清空舞台上的画笔和箭头
+        /// </summary>
+        public void ClearMark()
+        {
+            this.realtimeScreen.ClearMark();
         }
 
         /// <summary>

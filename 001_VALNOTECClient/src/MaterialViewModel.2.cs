@@ -274,23 +274,15 @@ namespace VALNOTEC.Client
             set
             {
                 if (this._IsHidden == value) return;
-                // Hiding under a thumbtack creates or updates that thumbtack's location entry.
-                // Showing removes the entry completely, so any saved size and position for it are
-                // dropped as well.
+                // Hiding or showing under a thumbtack creates or updates that thumbtack's location
+                // entry, so the thumbtack keeps the material's saved size and position.
                 if (this.Set(ref _IsHidden, value))
                 {
                     if (IsReadonly == false)
                     {
                         if (CheckedThumbtack is ThumbtackRack thumbtack)
                         {
-                            if (value)
-                            {
-                                thumbtack.EnsureMaterialLocationExist(this).IsHidden = value;
-                            }
-                            else
-                            {
-                                thumbtack.RemoveMaterialLocation(this);
-                            }
+                            thumbtack.EnsureMaterialLocationExist(this).IsHidden = value;
                         }
                     }
                 }

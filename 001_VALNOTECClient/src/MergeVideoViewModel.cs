@@ -17,7 +17,7 @@ namespace VALNOTEC.Client
     /// <summary>
     /// Lists merged video files, lets the user tick or delete them and choose the save folder.
     /// </summary>
-    public class MergeVideoViewModel : Screen, ISingleInstanceModule
+    public class MergeVideoViewModel : Screen
     {
         private static readonly NLog.ILogger logger = NLog.LogManager.GetCurrentClassLogger();
         private readonly IEventAggregator eventAggregator;

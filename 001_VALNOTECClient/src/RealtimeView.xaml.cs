@@ -62,6 +62,12 @@ namespace VALNOTEC.Client
         }
 
 
+        /// <summary>
+        /// Ctrl+C 复制选中的素材
+        /// </summary>
+        private void CopyMaterialItem_Execute(object sender, ExecutedRoutedEventArgs e) => (this.DataContext as RealtimeViewModel)?.CopyMaterialCommand();
+
+
         private void PastMaterialItem_Execute(object sender, ExecutedRoutedEventArgs e)
         {
             // The paste is ignored unless the DataContext is a RealtimeViewModel.

@@ -68,8 +68,8 @@ namespace ObnoDexLibrary.Controls
 
         private void ResizeThumb_DragDelta(object sender, DragDeltaEventArgs e)
         {
-            this.Width = Math.Max(MinSize, this.ActualWidth + e.HorizontalChange);
-            this.Height = Math.Max(MinSize, this.ActualHeight + e.VerticalChange);
+            this.SetCurrentValue(WidthProperty, Math.Max(MinSize, this.ActualWidth + e.HorizontalChange));
+            this.SetCurrentValue(HeightProperty, Math.Max(MinSize, this.ActualHeight + e.VerticalChange));
             e.Handled = true;
         }
 
@@ -94,8 +94,8 @@ namespace ObnoDexLibrary.Controls
                 return;
             }
             var offset = e.GetPosition(canvas) - this.moveStart;
-            this.Left = this.positionAtStart.X + offset.X;
-            this.Top = this.positionAtStart.Y + offset.Y;
+            this.SetCurrentValue(LeftProperty, this.positionAtStart.X + offset.X);
+            this.SetCurrentValue(TopProperty, this.positionAtStart.Y + offset.Y);
         }
 
         protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)

@@ -1,7 +1,8 @@
 // Stand-in for Caliburn.Micro's WPF platform part (not served): an action attached to an element's
-// event. The target is the nearest view model bound to a view above the element (through a context
-// menu to the element it opened on) that has the method; a bool Can{Method} property there, when
-// present, enables the element and is followed through INotifyPropertyChanged.
+// event. The target is the nearest view model bound to a view above the element, or shown by a
+// View.Model host above or at it (through a context menu to the element it opened on), that has the
+// method; a bool Can{Method} property there, when present, enables the element and is followed
+// through INotifyPropertyChanged.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -181,7 +182,7 @@ namespace Caliburn.Micro
         {
             for (var d = (DependencyObject)this.source; d != null; d = GetParent(d))
             {
-                var target = d.GetValue(TargetProperty);
+                var target = d.GetValue(TargetProperty) ?? View.GetModel(d);
                 if (target == null)
                 {
                     continue;

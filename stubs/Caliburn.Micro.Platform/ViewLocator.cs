@@ -33,9 +33,13 @@ namespace Caliburn.Micro
             {
                 return null;
             }
-            return viewType.GetConstructor(Type.EmptyTypes) != null
+            var view = viewType.GetConstructor(Type.EmptyTypes) != null
                 ? (UIElement)Activator.CreateInstance(viewType)
                 : (UIElement)IoC.GetInstance(viewType, null);
+            // The view's XAML is loaded here, also for views without a constructor of their own; the
+            // generated InitializeComponent ignores a second call.
+            viewType.GetMethod("InitializeComponent", Type.EmptyTypes)?.Invoke(view, null);
+            return view;
         }
 
         private static Type LocateTypeForModelType(Type modelType, object context)

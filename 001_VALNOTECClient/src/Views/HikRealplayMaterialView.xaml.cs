@@ -11,6 +11,11 @@ namespace VALNOTEC.Client.Views
         {
             InitializeComponent();
         }
+
+        private void ZoomContentControl_MouseWheel(object sender, MouseWheelEventArgs e)
+        {
+            HikPlaybackMaterialView.Zoom((FrameworkElement)sender, e);
+        }
     }
 
     /// <summary>

@@ -46,6 +46,7 @@ namespace VALNOTEC.Tests.Startup
             Assert.Same(container.Resolve<MaterialSyncAccessor>(), container.Resolve<MaterialSyncAccessor>());
             Assert.NotSame(container.Resolve<LoginViewModel>(), container.Resolve<LoginViewModel>());
             Assert.NotNull(container.Resolve<DataAccessor>());
+            Assert.NotNull(container.Resolve<VALNOTEC.Client.Views.EditThumbtackViewModel>());
             Assert.NotNull(container.Resolve<Microsoft.AspNetCore.SignalR.Client.HubConnection>());
         }
 
