@@ -1,7 +1,7 @@
 // Stand-in for Caliburn.Micro's WPF platform part (not served): an action attached to an element's
-// event. The target is the nearest view model bound to a view above the element (through a context
-// menu to the element it opened on) that has the method, else the element's DataContext when it has
-// the method; a bool Can{Method} property there, when present, enables the element and is followed
+// event. The target is the nearest view model bound to a view above the element, or shown by a
+// View.Model host above or at it (through a context menu to the element it opened on), that has the
+// method; a bool Can{Method} property there, when present, enables the element and is followed
 // through INotifyPropertyChanged.
 using System;
 using System.Collections.Generic;
@@ -182,27 +182,22 @@ namespace Caliburn.Micro
         {
             for (var d = (DependencyObject)this.source; d != null; d = GetParent(d))
             {
-                var target = d.GetValue(TargetProperty);
+                var target = d.GetValue(TargetProperty) ?? View.GetModel(d);
                 if (target == null)
                 {
                     continue;
                 }
-                method = this.FindMethod(target);
+                method = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+                    .Where(m => m.Name == this.methodName)
+                    .OrderBy(m => Math.Abs(m.GetParameters().Length - this.arguments.Length))
+                    .FirstOrDefault();
                 if (method != null)
                 {
                     return target;
                 }
             }
-            method = this.FindMethod(this.source.DataContext);
-            return method != null ? this.source.DataContext : null;
-        }
-
-        private MethodInfo FindMethod(object target)
-        {
-            return target?.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
-                .Where(m => m.Name == this.methodName)
-                .OrderBy(m => Math.Abs(m.GetParameters().Length - this.arguments.Length))
-                .FirstOrDefault();
+            method = null;
+            return null;
         }
 
         private static DependencyObject GetParent(DependencyObject d)
