@@ -7,9 +7,15 @@ namespace VALNOTEC.Core.Models
     {
         NotStarted,
         Ready,
-        InProgress,
+        /// <summary>
+        /// 进行中（即 Ready：生成程序在进度中报告的状态）
+        /// </summary>
+        InProgress = Ready,
         Completed,
-        Succeed,
+        /// <summary>
+        /// 已成功（即 Completed）
+        /// </summary>
+        Succeed = Completed,
         Failed,
         /// <summary>
         /// 已取消（记录保留）

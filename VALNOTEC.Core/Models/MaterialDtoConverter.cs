@@ -23,7 +23,7 @@ namespace VALNOTEC.Core.Models
             var json = JObject.Load(reader);
             var material = objectType != typeof(MaterialDto) ? (MaterialDto)Activator.CreateInstance(objectType) : (json.GetValue("Type", StringComparison.OrdinalIgnoreCase)?.ToObject<MaterialType>() ?? default) switch
             {
-                MaterialType.HikRealplay or MaterialType.HikPlayback or MaterialType.IPCameraHik => new HikMaterial(),
+                MaterialType.HikRealplay or MaterialType.HikPlayback => new HikMaterial(),
                 MaterialType.LocalVideo or MaterialType.离线回放 or MaterialType.VideoBack => new VideoBackPlayMaterial(),
                 MaterialType.Text or MaterialType.TextMaterial => new TextMaterial(),
                 MaterialType.Mosaic => new MosaicMaterial(),

@@ -61,13 +61,14 @@ namespace VALNOTEC.Core.Models
         /// </summary>
         HikPlayback,
         /// <summary>
-        /// 海康网络摄像机
+        /// 海康网络摄像机（即海康实时预览）
         /// </summary>
-        IPCameraHik,
+        IPCameraHik = HikRealplay,
+        // 服务端按数值保存类型：其后各值保持原来的数值。
         /// <summary>
         /// 本地视频（离线回放）
         /// </summary>
-        LocalVideo,
+        LocalVideo = HikPlayback + 2,
         /// <summary>
         /// 离线回放
         /// </summary>

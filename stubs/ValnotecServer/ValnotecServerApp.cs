@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Security.Cryptography;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
@@ -49,7 +50,6 @@ namespace ValnotecServer
             builder.WebHost.UseUrls(url);
             builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
             builder.Services.AddSingleton(store);
-            builder.Services.AddSignalR();
             // PascalCase names as the client's DTOs; nulls left out, so a client value type keeps its default.
             builder.Services.ConfigureHttpJsonOptions(o =>
             {
@@ -71,11 +71,11 @@ namespace ValnotecServer
 
             MapAccount(open, api, store);
             MapCases(vc, store);
+            MapShare(app, store);
             MapDirectories(vc, store);
             MapAssets(vc, store);
             MapOthers(open, api, vc, store);
             MapObjects(app, objects);
-            app.MapHub<CaseMakerHub>(CaseMakerHub.Path);
             return app;
         }
 
@@ -127,15 +127,6 @@ namespace ValnotecServer
                 }
             });
 
-            open.MapPost("/console/version/lastest", (LatestVersionRequest r) =>
-            {
-                lock (s)
-                {
-                    var v = s.Versions.LastOrDefault(v => v.ClientId == r.AppCode);
-                    return v == null ? Fail(NotFoundCode, "没有版本信息") : Ok(new { v.Version, v.ForceUpdate, v.Url });
-                }
-            });
-
             // A licence answer: the stand-in grants nothing.
             open.MapGet("/auth/app-manage", () => Ok(new { AppAuth = false, LogoAuth = false }));
         }
@@ -146,12 +137,6 @@ namespace ValnotecServer
 
         static void MapCases(RouteGroupBuilder vc, ValnotecStore s)
         {
-            vc.MapGet("/patientcase/all", (HttpContext h) =>
-            {
-                lock (s)
-                    return Ok(s.Cases.Where(c => c.UserName == Me(h).Mobile).Select(CaseDto).ToList());
-            });
-
             vc.MapGet("/patientcase", (HttpContext h, string patientcaseId = null) =>
             {
                 lock (s)
@@ -178,18 +163,6 @@ namespace ValnotecServer
                     };
                     s.Cases.Add(c);
                     return Ok(CaseDto(c));
-                }
-            });
-
-            vc.MapPost("/patientcase/update", (DetailRequest r, HttpContext h) =>
-            {
-                lock (s)
-                {
-                    var c = s.Case(Me(h), r.Id);
-                    if (c == null)
-                        return Fail(NotFoundCode, "病例不存在");
-                    SetFields(c, r);
-                    return Ok();
                 }
             });
 
@@ -304,7 +277,9 @@ namespace ValnotecServer
             c.EndTime = r.EndTime;
             c.ShareStatus = r.ShareStatus;
             c.MakeStatus = r.MakeStatus;
-            c.LastEditTime = DateTime.Now;
+            // Whole milliseconds, as the client's local index keeps the time.
+            var now = DateTime.Now;
+            c.LastEditTime = now.AddTicks(-(now.Ticks % TimeSpan.TicksPerMillisecond));
         }
 
         static object CaseDto(CaseRecord c) => new
@@ -313,11 +288,27 @@ namespace ValnotecServer
             c.BeginTime, c.EndTime, c.ShareStatus, c.MakeStatus, c.DirectoryId,
         };
 
+        /// <summary>A case never saved has empty lists: the client inserts them as they come.</summary>
         static object DetailDto(CaseRecord c) => new
         {
             c.Id, c.CaseName, c.UserName, c.AuthorId, c.Background, c.CreateTime, c.LastEditTime,
-            c.BeginTime, c.EndTime, c.ShareStatus, c.MakeStatus, c.DirectoryId, c.Materials, c.ThumbTacks,
+            c.BeginTime, c.EndTime, c.ShareStatus, c.MakeStatus, c.DirectoryId,
+            Materials = c.Materials ?? new JsonArray(), ThumbTacks = c.ThumbTacks ?? new JsonArray(),
         };
+
+        /// <summary>The page ShareVALNOTEC_Address names (opened with ?patientcaseId=): the case's name.</summary>
+        static void MapShare(WebApplication app, ValnotecStore s)
+        {
+            app.MapGet("/share", (string patientcaseId = null) =>
+            {
+                lock (s)
+                {
+                    var c = s.Cases.FirstOrDefault(c => c.Id == G(patientcaseId));
+                    return c == null ? Results.NotFound()
+                        : Results.Content($"<html><body>{WebUtility.HtmlEncode(c.CaseName)}</body></html>", "text/html; charset=utf-8");
+                }
+            });
+        }
 
         static object CaseItem(CaseRecord c) => new { CaseId = c.Id, c.CaseName, c.UserName, c.DirectoryId, c.CreateTime, c.LastEditTime };
 
@@ -363,7 +354,7 @@ namespace ValnotecServer
                     var dir = s.Dir(Me(h), r.DirectoryId);
                     if (dir == null || dir.Kind == ValnotecStore.AssetKind)
                         return Fail(NotFoundCode, "目录不存在");
-                    var error = Update(s, Me(h), dir, r);
+                    var error = Update(dir, r);
                     return error != null ? Fail(BadRequestCode, error) : Ok(CaseDirDto(s, dir));
                 }
             });
@@ -394,18 +385,11 @@ namespace ValnotecServer
             return dir;
         }
 
-        /// <summary>Renames the folder and moves it when another parent of its tree is given.</summary>
-        static string Update(ValnotecStore s, UserRecord user, DirRecord dir, DirRequest r)
+        /// <summary>Renames the folder.</summary>
+        static string Update(DirRecord dir, DirRequest r)
         {
             if (string.IsNullOrWhiteSpace(r.Name))
                 return "目录名称不能为空";
-            if (r.ParentDirectoryId != null && r.ParentDirectoryId != dir.ParentId)
-            {
-                var parent = s.Dir(user, r.ParentDirectoryId);
-                if (dir.ParentId == null || parent == null || parent.Kind != dir.Kind || s.Subtree(dir).Contains(parent))
-                    return "上级目录错误";
-                dir.ParentId = parent.Id;
-            }
             dir.Name = r.Name;
             return null;
         }
@@ -464,7 +448,7 @@ namespace ValnotecServer
                     var dir = s.Dir(Me(h), r.DirectoryId);
                     if (dir == null || dir.Kind != asset)
                         return Fail(NotFoundCode, "目录不存在");
-                    var error = Update(s, Me(h), dir, r);
+                    var error = Update(dir, r);
                     return error != null ? Fail(BadRequestCode, error) : Ok(AssetDirDto(s, dir));
                 }
             });
@@ -480,24 +464,6 @@ namespace ValnotecServer
                 lock (s)
                     return Ok(s.Resources.Where(x => x.Owner == Me(h).Mobile && x.Name.Contains(name ?? "", StringComparison.OrdinalIgnoreCase))
                         .Select(AssetFile).ToList());
-            });
-
-            vc.MapGet("/resource", (HttpContext h, string resourceId = null) =>
-            {
-                lock (s)
-                {
-                    var x = Resource(s, Me(h), G(resourceId));
-                    return x == null ? Fail(NotFoundCode, "资源不存在") : Ok(new[] { AssetFile(x) });
-                }
-            });
-
-            vc.MapGet("/resource/directoryid", (HttpContext h, string fileDirectoryId = null) =>
-            {
-                lock (s)
-                {
-                    var dir = AssetDir(s, Me(h), fileDirectoryId);
-                    return dir == null ? Fail(NotFoundCode, "目录不存在") : Ok(new[] { AssetDirDto(s, dir) });
-                }
             });
 
             vc.MapPost("/resource", (ResourceRequest r, HttpContext h) =>
@@ -737,10 +703,6 @@ namespace ValnotecServer
     {
         public string Phone { get; set; }
         public string Password { get; set; }
-        public string Platform { get; set; }
-        public int LoginType { get; set; }
-        public string Code { get; set; }
-        public int ClientType { get; set; }
     }
 
     public class DeviceListRequest
@@ -755,13 +717,6 @@ namespace ValnotecServer
         public string ClientId { get; set; }
     }
 
-    public class LatestVersionRequest
-    {
-        public string AppKey { get; set; }
-        public string AppCode { get; set; }
-        public int Platform { get; set; }
-    }
-
     /// <summary>Case calls: create {name, directoryId}, delete {id}, rename {id, name}, move and pack {caseId, directoryId[, name]}.</summary>
     public class CaseRequest
     {
@@ -771,7 +726,7 @@ namespace ValnotecServer
         public string Name { get; set; }
     }
 
-    /// <summary>The case detail put (and the older case update): edited fields kept as sent.</summary>
+    /// <summary>The case detail put: edited fields kept as sent.</summary>
     public class DetailRequest
     {
         public Guid? Id { get; set; }

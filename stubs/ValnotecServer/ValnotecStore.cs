@@ -1,6 +1,6 @@
 // Stand-in for the VALNOTEC server API and its cloud object storage; not the real server.
-// The in-memory state of the stand-in: users and their devices (and version records) come from the
-// data file, everything else starts empty and lives only as long as the process.
+// The in-memory state of the stand-in: users and their devices (and version records and finished
+// cases) come from the data file, everything else starts empty and lives only as long as the process.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -35,7 +35,8 @@ namespace ValnotecServer
         public List<MetricRecord> Metrics { get; } = [];
 
         /// <summary>
-        /// Reads users (with their devices) and optional version records from the data file.
+        /// Reads users (with their devices), optional version records and optional cases from the
+        /// data file; each case goes into its author's 已完成 tree.
         /// </summary>
         public static ValnotecStore Load(string dataFile)
         {
@@ -44,6 +45,13 @@ namespace ValnotecServer
             var store = new ValnotecStore();
             store.Users.AddRange(data.Users ?? []);
             store.Versions.AddRange(data.Versions ?? []);
+            foreach (var c in data.Cases ?? [])
+            {
+                var user = store.Users.First(u => u.Mobile == c.UserName);
+                c.AuthorId = PublicUserId(user);
+                c.DirectoryId = store.Root(user, 1).Id;
+                store.Cases.Add(c);
+            }
             return store;
         }
 
@@ -104,6 +112,7 @@ namespace ValnotecServer
         {
             public List<UserRecord> Users { get; set; }
             public List<VersionRecord> Versions { get; set; }
+            public List<CaseRecord> Cases { get; set; }
         }
     }
 

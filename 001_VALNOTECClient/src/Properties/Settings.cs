@@ -49,7 +49,7 @@ namespace VALNOTEC.Client.Properties
         /// 病例分享页地址，后接 ?patientcaseId=
         /// </summary>
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:5000/share")]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:5999/share")]
         public string ShareVALNOTEC_Address
         {
             get
@@ -231,7 +231,7 @@ namespace VALNOTEC.Client.Properties
         /// MP4生成程序的SignalR中心地址
         /// </summary>
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:5999/hubs/casemaker")]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:5998/hubs/casemaker")]
         public string CaseMakerHub_Address
         {
             get

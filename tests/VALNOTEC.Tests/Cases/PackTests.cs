@@ -78,7 +78,7 @@ namespace VALNOTEC.Tests.Cases
             var pcase = new PatientcaseDto { Id = Guid.NewGuid(), CaseName = "病例", UserName = StandInServer.Phone };
             var hik = new HikMaterial
             {
-                Id = Guid.NewGuid(), Name = "监控", Type = MaterialType.IPCameraHik, PatientcaseId = pcase.Id,
+                Id = Guid.NewGuid(), Name = "监控", Type = MaterialType.HikRealplay, PatientcaseId = pcase.Id,
                 IPAddress = HikDevice.Address, Port = HikDevice.Port, LoginName = HikDevice.User, LoginPwd = HikDevice.Password, Channel = 33,
             };
             var picture = new FileMaterial { Id = Guid.NewGuid(), Name = "图片", Type = MaterialType.Image, PatientcaseId = pcase.Id, Urls = { "a.png" } };

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Autofac;
 using Caliburn.Micro;
+using Microsoft.AspNetCore.SignalR.Client;
 using Newtonsoft.Json.Linq;
 using VALNOTEC.Client;
 using VALNOTEC.Client.Models;
@@ -149,9 +150,24 @@ namespace VALNOTEC.Tests.Dialogs
             var item = Assert.Single(processors.MP4DownloadItems);
             Assert.Equal(mine.TaskId, item.TaskId);
 
-            await container.Resolve<IEventAggregator>().PublishOnUIThreadAsync(new LocalMergeCaseStatusMsg(
-                new DownloadStatus { Id = mine.TaskId, CaseId = mine.CaseId, Status = JobStatus.InProgress, Progress = 40 }));
-            Assert.Equal((40, JobStatus.InProgress), (item.Progress, item.Status));
+            // The maker stand-in in-process; its statuses handed to the task list as the shell hands them on.
+            await using var maker = ValnotecCaseMaker.CaseMakerHub.Build("http://127.0.0.1:0");
+            await maker.StartAsync();
+            await using var hub = new HubConnectionBuilder().WithUrl(maker.Urls.First() + ValnotecCaseMaker.CaseMakerHub.Path).Build();
+            hub.On<DownloadStatus>("UpdataDownloadStatus", status => container.Resolve<IEventAggregator>().PublishOnUIThreadAsync(new LocalMergeCaseStatusMsg(status)));
+            await hub.StartAsync();
+            var output = Path.Combine(scope.Folder, "我的.mp4");
+            var job = await hub.InvokeAsync<Guid>("AddPatientcase", new VALNOTEC.Core.Models.Dto.PatientCaseForMp4Download
+            {
+                Id = mine.CaseId, CaseName = mine.CaseName, AuthorId = http.UserInfo.UserId, Materials = [], OutputPath = output,
+                ThumbTacks = [new ThumbtackDetailDto { Time = new DateTime(2026, 6, 1, 10, 0, 0) }, new ThumbtackDetailDto { Time = new DateTime(2026, 6, 1, 10, 0, 2) }],
+            });
+            for (var i = 0; i < 300 && !processors.MP4DownloadItems.Any(d => d.TaskId == job && d.Status == JobStatus.Succeed); i++)
+                await Task.Delay(100);
+
+            var made = Assert.Single(processors.MP4DownloadItems, d => d.TaskId == job);
+            Assert.Equal((100, JobStatus.Succeed, output), (made.Progress, made.Status, made.SavePath));
+            Assert.True(new FileInfo(output).Length > 0);
             await ((IDeactivate)processors).DeactivateAsync(true);
         }
     }

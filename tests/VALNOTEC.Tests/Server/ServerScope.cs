@@ -23,10 +23,14 @@ namespace VALNOTEC.Tests.Server
             var store = Path.Combine(Path.GetTempPath(), "valnotec-tests", "cos-" + Guid.NewGuid().ToString("N"));
             var app = ValnotecServer.ValnotecServerApp.Build("http://127.0.0.1:0", Path.Combine(AppContext.BaseDirectory, "data.json"), store);
             await app.StartAsync();
+            Store = (ValnotecServer.ValnotecStore)app.Services.GetService(typeof(ValnotecServer.ValnotecStore));
             // As the program starts: addresses from the settings, then this run's port.
             ConfigHelper.Settings();
             Config.ValnotecApi_Address = app.Urls.First();
         });
+
+        /// <summary>The server's state, to see what reached it.</summary>
+        public static ValnotecServer.ValnotecStore Store { get; private set; }
 
         public static Task StartAsync() => started.Value;
 

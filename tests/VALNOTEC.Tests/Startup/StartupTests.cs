@@ -101,8 +101,11 @@ namespace VALNOTEC.Tests.Startup
             {
                 writer.Write(AppDataCaptureOperationType.Thumbtack);
             }
+            var captured = File.ReadAllBytes(Bag.AppDataCaptureFile);
             new ExitWorker(container).Work();
             Assert.False(File.Exists(Bag.AppDataCaptureFile));
+            lock (StandInServer.Store)
+                Assert.Contains(StandInServer.Store.Metrics, m => m.FileName == "AppDataCapture.log" && m.Content.AsSpan().SequenceEqual(captured));
         }
 
         private sealed class LoginListener : IHandle<LoginStateChangedMsg>
