@@ -7,7 +7,7 @@ using Microsoft.Win32.SafeHandles;
 namespace SunTaiLibrary
 {
     /// <summary>
-    /// 写入Dump文件 through dbghelp's MiniDumpWriteDump (Windows only).
+    /// 通过dbghelp的MiniDumpWriteDump写入Dump文件（仅限Windows）
     /// </summary>
     public static class MiniDumpHelper
     {
@@ -17,8 +17,7 @@ namespace SunTaiLibrary
         }
 
         /// <summary>
-        /// Writes a dump of this process; false when it could not be written (always off Windows,
-        /// where nothing is written).
+        /// 写入本进程的Dump文件，写不成时返回false；不在Windows上时什么也不写，总是返回false
         /// </summary>
         public static bool TryDump(string dmpPath, Option dmpType)
         {

@@ -12,7 +12,7 @@ using System.Windows;
 namespace SunTaiLibrary
 {
     /// <summary>
-    /// 单实例应用: receives the arguments of a later launch.
+    /// 单实例应用：接收之后启动的实例传来的启动参数
     /// </summary>
     public interface ISingleInstanceApp
     {
@@ -20,8 +20,8 @@ namespace SunTaiLibrary
     }
 
     /// <summary>
-    /// The channel between launches of one program: the first launch holds a named mutex and
-    /// listens on a named pipe; a later launch finds the mutex taken and sends its arguments there.
+    /// 同一程序多次启动之间的通道：第一个实例持有命名互斥体并在命名管道上监听；
+    /// 之后启动的实例发现互斥体已被占用，就把启动参数发到这个管道
     /// </summary>
     public sealed class SingleInstanceChannel : IDisposable
     {
@@ -35,7 +35,7 @@ namespace SunTaiLibrary
         }
 
         /// <summary>
-        /// Starts listening when this is the first instance; null when another instance holds the name.
+        /// 是第一个实例时开始监听；名称已被其他实例占用时返回null
         /// </summary>
         public static SingleInstanceChannel TryListen(string uniqueName, Action<IList<string>> received)
         {
@@ -49,7 +49,7 @@ namespace SunTaiLibrary
         }
 
         /// <summary>
-        /// Hands arguments to the first instance; false when it cannot be reached.
+        /// 把启动参数交给第一个实例，连接不上时返回false
         /// </summary>
         public static bool Send(string uniqueName, IList<string> args)
         {
@@ -97,8 +97,8 @@ namespace SunTaiLibrary
     }
 
     /// <summary>
-    /// 单实例: the first launch keeps running and takes the arguments of later launches on its
-    /// dispatcher; a later launch hands its arguments over and should shut down.
+    /// 单实例：第一个实例继续运行，在它的调度线程上接收之后启动的实例的参数；
+    /// 之后启动的实例交出参数后应当退出
     /// </summary>
     public static class SingleInstance<T> where T : Application, ISingleInstanceApp
     {
@@ -117,7 +117,7 @@ namespace SunTaiLibrary
         }
 
         /// <summary>
-        /// Brings the main window of this process forward, restoring it when minimised.
+        /// 把本进程的主窗口带到前台，最小化时先还原
         /// </summary>
         public static void ActivateWindow(Process process)
         {

@@ -102,14 +102,10 @@ namespace VALNOTEC
         }
 
         /// <summary>
-        /// 默认的声音输入设备（DirectShow 列出的第一个音频设备）；没有设备或不在 Windows 上时为 null
+        /// 默认的声音输入设备（DirectShow 列出的第一个音频设备）；没有设备时为 null
         /// </summary>
         public static string GetDefaultCaptureDeviceName()
         {
-            if (!IsWindows)
-            {
-                return null;
-            }
             Run(new[] { "-hide_banner", "-nostdin", "-list_devices", "true", "-f", "dshow", "-i", "dummy" }, out var output);
             return ParseAudioDevices(output).FirstOrDefault();
         }
@@ -317,10 +313,6 @@ namespace VALNOTEC
         /// </summary>
         private static FFmpegResult StartRecording(IEnumerable<string> input, IEnumerable<string> output, string file)
         {
-            if (!IsWindows)
-            {
-                return new FFmpegResult(false, "录制只在 Windows 上可用。");
-            }
             lock (recordingLock)
             {
                 if (IsRecordingProcessRunning)

@@ -2,15 +2,13 @@
 // nothing. Open reads the medium's time range with the ffmpeg program (see Library) and fails when
 // that cannot be read; after that the element keeps a play clock: state, position (advancing at
 // SpeedRatio while playing), speed and mute are kept as asked. When the clock reaches the end,
-// LoopingBehavior decides what follows (Play starts over) and MediaEnded is raised.
+// LoopingBehavior decides what follows (Play starts over).
 using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
-using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using Unosquare.FFME.Common;
-using Unosquare.FFME.Events;
 
 namespace Unosquare.FFME
 {
@@ -19,12 +17,6 @@ namespace Unosquare.FFME
     /// </summary>
     public class MediaElement : UserControl
     {
-        public static readonly RoutedEvent MediaOpenedEvent =
-            EventManager.RegisterRoutedEvent(nameof(MediaOpened), RoutingStrategy.Bubble, typeof(EventHandler<MediaOpenedEventArgs>), typeof(MediaElement));
-
-        public static readonly RoutedEvent MediaEndedEvent =
-            EventManager.RegisterRoutedEvent(nameof(MediaEnded), RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(MediaElement));
-
         private readonly Stopwatch clock = new Stopwatch();
         private readonly DispatcherTimer endTimer;
         private TimeSpan clockBase;
@@ -35,29 +27,6 @@ namespace Unosquare.FFME
             this.endTimer = new DispatcherTimer(TimeSpan.FromMilliseconds(200), DispatcherPriority.Background, (s, e) => this.CheckEnded(), this.Dispatcher);
         }
 
-        /// <summary>
-        /// Raised when Open has read the medium.
-        /// </summary>
-        public event EventHandler<MediaOpenedEventArgs> MediaOpened
-        {
-            add => this.AddHandler(MediaOpenedEvent, value);
-            remove => this.RemoveHandler(MediaOpenedEvent, value);
-        }
-
-        /// <summary>
-        /// Raised when playback reaches the end.
-        /// </summary>
-        public event RoutedEventHandler MediaEnded
-        {
-            add => this.AddHandler(MediaEndedEvent, value);
-            remove => this.RemoveHandler(MediaEndedEvent, value);
-        }
-
-        /// <summary>
-        /// The opened medium, or null.
-        /// </summary>
-        public Uri Source { get; private set; }
-
         public MediaPlaybackState MediaState { get; private set; } = MediaPlaybackState.Close;
 
         public bool IsPlaying => this.MediaState == MediaPlaybackState.Play;
@@ -65,7 +34,7 @@ namespace Unosquare.FFME
         /// <summary>
         /// True while a medium is open.
         /// </summary>
-        public bool CanPause => this.Source != null;
+        public bool CanPause => this.PlaybackStartTime != null;
 
         public bool IsMuted { get; set; }
 
@@ -123,18 +92,16 @@ namespace Unosquare.FFME
             {
                 return false;
             }
-            this.Source = uri;
             this.PlaybackStartTime = range.Value.Start;
             this.PlaybackEndTime = range.Value.End;
             this.SetClock(range.Value.Start);
             this.MediaState = MediaPlaybackState.Stop;
-            this.RaiseEvent(new MediaOpenedEventArgs(MediaOpenedEvent, this, uri, range.Value.Start, range.Value.End));
             return true;
         }
 
         public Task<bool> Play()
         {
-            if (this.Source == null)
+            if (this.PlaybackStartTime == null)
             {
                 return Task.FromResult(false);
             }
@@ -150,7 +117,7 @@ namespace Unosquare.FFME
 
         public Task<bool> Pause()
         {
-            if (this.Source == null)
+            if (this.PlaybackStartTime == null)
             {
                 return Task.FromResult(false);
             }
@@ -163,7 +130,7 @@ namespace Unosquare.FFME
         /// </summary>
         public Task<bool> Stop()
         {
-            if (this.Source == null)
+            if (this.PlaybackStartTime == null)
             {
                 return Task.FromResult(false);
             }
@@ -175,7 +142,6 @@ namespace Unosquare.FFME
         public Task<bool> Close()
         {
             this.Halt(MediaPlaybackState.Close);
-            this.Source = null;
             this.PlaybackStartTime = null;
             this.PlaybackEndTime = null;
             this.SetClock(TimeSpan.Zero);
@@ -184,7 +150,7 @@ namespace Unosquare.FFME
 
         public Task<bool> Seek(TimeSpan position)
         {
-            if (this.Source == null)
+            if (this.PlaybackStartTime == null)
             {
                 return Task.FromResult(false);
             }
@@ -248,7 +214,6 @@ namespace Unosquare.FFME
                     this.Halt(MediaPlaybackState.Pause);
                     break;
             }
-            this.RaiseEvent(new RoutedEventArgs(MediaEndedEvent, this));
         }
     }
 }

@@ -5,8 +5,6 @@ namespace Microsoft.Office.Core
     {
         msoTrue = -1,
         msoFalse = 0,
-        msoCTrue = 1,
-        msoTriStateToggle = -3,
         msoTriStateMixed = -2,
     }
 }

@@ -15,9 +15,7 @@ namespace Microsoft.Office.Interop.PowerPoint
 
     public enum PpSlideShowType
     {
-        ppShowTypeSpeaker = 1,
         ppShowTypeWindow = 2,
-        ppShowTypeKiosk = 3,
     }
 
     /// <summary>

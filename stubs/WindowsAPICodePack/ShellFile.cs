@@ -15,11 +15,8 @@ namespace Microsoft.WindowsAPICodePack.Shell
     {
         private ShellFile(string path)
         {
-            this.Path = path;
             this.Thumbnail = new ShellThumbnail(path);
         }
-
-        public string Path { get; }
 
         public ShellThumbnail Thumbnail { get; }
 

@@ -30,11 +30,6 @@ namespace FellowOakDicom.IO
         public IntPtr Pointer { get; private set; }
 
         /// <summary>
-        /// Number of values.
-        /// </summary>
-        public int Count => this.Data.Length;
-
-        /// <summary>
         /// Size of the values in bytes.
         /// </summary>
         public int ByteSize => this.Data.Length * sizeof(int);

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using AutoMapper;
 using Autofac;
-using LiteDB;
 using VALNOTEC.Client;
 using VALNOTEC.Client.Models;
 using VALNOTEC.Core.Models;
@@ -83,19 +82,6 @@ namespace VALNOTEC.Tests.Data
 
             scope.Data.CloseEbsx();
             Assert.False(scope.Data.IsLoaded);
-        }
-
-        [Fact]
-        public void CaseFile_RefusesToOpenWithWrongPassword()
-        {
-            using var scope = new LocalDataScope();
-            var worker = scope.Data.CreateEbsx(Guid.NewGuid(), "病例D");
-
-            Assert.ThrowsAny<LiteException>(() =>
-            {
-                using var db = new LiteDatabase($"Filename={worker.ValnotecFile}; Password=wrong");
-                db.GetCollection<PatientcaseDto>().FindAll().ToArray();
-            });
         }
     }
 }

@@ -19,10 +19,12 @@ namespace VALNOTEC.Tests.Data
 
     /// <summary>
     /// A temporary case folder and user database, and the container registrations the program
-    /// uses for its local data.
+    /// uses for its local data. Disposing restores the case folder setting and removes the folder.
     /// </summary>
     public sealed class LocalDataScope : IDisposable
     {
+        private readonly string caseFolderSetting = Setting.Config.PatientcaseSaveDir;
+
         public LocalDataScope()
         {
             Folder = Path.Combine(Path.GetTempPath(), "valnotec-tests", Guid.NewGuid().ToString("N"));
@@ -45,6 +47,7 @@ namespace VALNOTEC.Tests.Data
         public void Dispose()
         {
             Container.Dispose();
+            Setting.Config.PatientcaseSaveDir = caseFolderSetting;
             Directory.Delete(Folder, true);
         }
     }

@@ -105,6 +105,9 @@ namespace VALNOTEC.Tests.Dialogs
             var builder = new ContainerBuilder();
             builder.TryAddDialogs();
             using var container = builder.Build();
+            // The user's settings file is put back as it was (or removed if there was none).
+            var settingFile = Path.Combine(Setting.DataDirectory.FullName, "setting.json");
+            var savedSettings = File.Exists(settingFile) ? File.ReadAllBytes(settingFile) : null;
             var videoDir = Setting.Config.VideoSaveDir;
             var folder = Path.Combine(Path.GetTempPath(), "valnotec-tests", Guid.NewGuid().ToString("N"));
             try
@@ -116,7 +119,7 @@ namespace VALNOTEC.Tests.Dialogs
                 await settings.Submit();
 
                 Assert.True(Directory.Exists(folder));
-                var file = JObject.Parse(File.ReadAllText(Path.Combine(Setting.DataDirectory.FullName, "setting.json")));
+                var file = JObject.Parse(File.ReadAllText(settingFile));
                 Assert.Equal(folder, (string)file["VideoSaveDir"]);
                 var reopened = container.Resolve<ModifyConfigViewModel>();
                 await ((IActivate)reopened).ActivateAsync();
@@ -125,7 +128,14 @@ namespace VALNOTEC.Tests.Dialogs
             finally
             {
                 Setting.Config.VideoSaveDir = videoDir;
-                Setting.Config.Save();
+                if (savedSettings == null)
+                {
+                    File.Delete(settingFile);
+                }
+                else
+                {
+                    File.WriteAllBytes(settingFile, savedSettings);
+                }
                 Directory.Delete(folder, true);
             }
         }

@@ -114,20 +114,5 @@ namespace VALNOTEC.Tests.FFmpeg
             Assert.Null(FFmpegHelper.GetDuration(text));
             Assert.Equal(0, FFmpegHelper.GetPicFromVideo(text, this.video.PathFor("none.jpg"), "3"));
         }
-
-        [Fact]
-        public void Recording_IsRefusedOffWindows()
-        {
-            if (OperatingSystem.IsWindows())
-            {
-                return;
-            }
-
-            var result = FFmpegHelper.ScreenAreaRecord_NoMic_Execute(0, 0, 320, 240, this.video.Folder, "rec.mp4");
-
-            Assert.False(result.Success);
-            Assert.False(FFmpegHelper.IsRecordingProcessRunning);
-            Assert.Null(FFmpegHelper.GetDefaultCaptureDeviceName());
-        }
     }
 }

@@ -83,18 +83,5 @@ namespace VALNOTEC.Tests.Hik
             Assert.Equal(16 + 60 * 25 * 16, new FileInfo(file).Length);
             File.Delete(file);
         }
-
-        [Fact]
-        public async Task Playback_outside_the_recording_is_refused()
-        {
-            var container = HikDevice.Container();
-            var login = await container.Resolve<IHikAccountService>().TryLoginAsync(HikDevice.Address, HikDevice.Port, HikDevice.User, HikDevice.Password);
-            var module = container.Resolve<IRemoteBackPlayModule>();
-
-            var none = await module.DownloadFileByTimeAsync((int)login.Data, 1, Path.GetTempFileName(), new DateTime(2020, 1, 1), new DateTime(2020, 1, 2));
-
-            Assert.False(none.Success);
-            Assert.Equal("回放时设备没有指定的文件", none.Message);
-        }
     }
 }

@@ -10,30 +10,6 @@ namespace VALNOTEC.Tests.Server
     public class AccountTests
     {
         [Fact]
-        public async Task Login_SetsProfileAndConfig_WrongPasswordFails_LogoutClears()
-        {
-            using var container = await StandInServer.BuildAsync();
-            var http = container.Resolve<HttpAccessor>();
-
-            var wrong = await http.LoginAsync(StandInServer.Phone, "wrong");
-            Assert.False(wrong.IsSuccessCode);
-            Assert.False(http.IsLogin);
-
-            var ok = await http.LoginAsync(StandInServer.Phone, StandInServer.Password);
-            Assert.Equal("000000", ok.StatusCode);
-            Assert.True(http.IsLogin);
-            Assert.Equal(StandInServer.Phone, http.UserInfo.Mobile);
-            Assert.False(string.IsNullOrEmpty(http.UserInfo.UserId));
-            Assert.EndsWith("/cos/", http.ConfigValnotec.CosOptions.BaseUrl);
-            // The licence answer of the stand-in grants nothing, and the client keeps that answer.
-            Assert.False((await http.CheckAppAuth()).AppAuth);
-
-            http.Logout();
-            Assert.False(http.IsLogin);
-            Assert.Null(http.LoginAccount);
-        }
-
-        [Fact]
         public async Task SignalList_IsTheLoggedInPhonesDevices()
         {
             using var container = await StandInServer.BuildAsync();

@@ -6,6 +6,10 @@ using Autofac;
 using Caliburn.Micro;
 using VALNOTEC.Client;
 using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
+
+[assembly: TestFramework("VALNOTEC.Tests.Server.TestRun", "VALNOTEC.Tests")]
 
 namespace VALNOTEC.Tests.Server
 {
@@ -18,10 +22,14 @@ namespace VALNOTEC.Tests.Server
         public const string Phone = "13800000001";
         public const string Password = "valnotec01";
 
+        /// <summary>
+        /// The server's object store, in the temporary folder until the run is over.
+        /// </summary>
+        internal static readonly string Store = Path.Combine(Path.GetTempPath(), "valnotec-tests", "cos-" + Guid.NewGuid().ToString("N"));
+
         private static readonly Lazy<Task> started = new(async () =>
         {
-            var store = Path.Combine(Path.GetTempPath(), "valnotec-tests", "cos-" + Guid.NewGuid().ToString("N"));
-            var app = ValnotecServer.ValnotecServerApp.Build("http://127.0.0.1:0", Path.Combine(AppContext.BaseDirectory, "data.json"), store);
+            var app = ValnotecServer.ValnotecServerApp.Build("http://127.0.0.1:0", Path.Combine(AppContext.BaseDirectory, "data.json"), Store);
             await app.StartAsync();
             // As the program starts: addresses from the settings, then this run's port.
             ConfigHelper.Settings();
@@ -52,6 +60,33 @@ namespace VALNOTEC.Tests.Server
             (await http.LoginAsync(Phone, Password)).EnsureSuccessStatusCode();
             container.Resolve<VALNOTEC.Widgets.CosAccessor>().UpdateConfig(http.ConfigValnotec.CosOptions);
             return http;
+        }
+    }
+
+    /// <summary>
+    /// xunit's test framework, which also removes the server's store when the run is over, and the
+    /// tests' temporary folder and the one packed cases are pulled into once nothing is left there.
+    /// </summary>
+    public sealed class TestRun : XunitTestFramework, IDisposable
+    {
+        public TestRun(IMessageSink messageSink) : base(messageSink)
+        {
+        }
+
+        void IDisposable.Dispose()
+        {
+            if (Directory.Exists(StandInServer.Store))
+            {
+                Directory.Delete(StandInServer.Store, true);
+            }
+            foreach (var folder in new[] { Path.GetDirectoryName(StandInServer.Store), Path.Combine(Path.GetTempPath(), "已生成病例") })
+            {
+                if (Directory.Exists(folder) && !Directory.EnumerateFileSystemEntries(folder).Any())
+                {
+                    Directory.Delete(folder);
+                }
+            }
+            base.Dispose();
         }
     }
 }

@@ -73,6 +73,11 @@ namespace VALNOTEC.Tests.WorkArea
             await UntilAsync(() => assets.AssetResourceNodes.Count == 1);
             var found = Assert.Single(assets.AssetResourceNodes.OfType<AssetFileResourceNode>());
             Assert.Equal((file, AssetResourceType.Video, 2048), (found.DisplayName, found.FileType.Value, found.FileSize.Value));
+
+            await assets.SearchAssetResource(new SearchAsset { AssetResourceType = AssetResourceType.Video });
+            Assert.Contains(assets.AssetResourceNodes, n => n.DisplayName == file);
+            await assets.SearchAssetResource(new SearchAsset { AssetResourceType = AssetResourceType.Image });
+            Assert.DoesNotContain(assets.AssetResourceNodes, n => n.DisplayName == file);
         }
     }
 }
