@@ -25,11 +25,11 @@ namespace VALNOTEC.Tests.Server
         /// <summary>
         /// The server's object store, in the temporary folder until the run is over.
         /// </summary>
-        internal static readonly string Store = Path.Combine(Path.GetTempPath(), "valnotec-tests", "cos-" + Guid.NewGuid().ToString("N"));
+        internal static readonly string StoreFolder = Path.Combine(Path.GetTempPath(), "valnotec-tests", "cos-" + Guid.NewGuid().ToString("N"));
 
         private static readonly Lazy<Task> started = new(async () =>
         {
-            var app = ValnotecServer.ValnotecServerApp.Build("http://127.0.0.1:0", Path.Combine(AppContext.BaseDirectory, "data.json"), Store);
+            var app = ValnotecServer.ValnotecServerApp.Build("http://127.0.0.1:0", Path.Combine(AppContext.BaseDirectory, "data.json"), StoreFolder);
             await app.StartAsync();
             Store = (ValnotecServer.ValnotecStore)app.Services.GetService(typeof(ValnotecServer.ValnotecStore));
             // As the program starts: addresses from the settings, then this run's port.
@@ -79,11 +79,11 @@ namespace VALNOTEC.Tests.Server
 
         void IDisposable.Dispose()
         {
-            if (Directory.Exists(StandInServer.Store))
+            if (Directory.Exists(StandInServer.StoreFolder))
             {
-                Directory.Delete(StandInServer.Store, true);
+                Directory.Delete(StandInServer.StoreFolder, true);
             }
-            foreach (var folder in new[] { Path.GetDirectoryName(StandInServer.Store), Path.Combine(Path.GetTempPath(), "已生成病例") })
+            foreach (var folder in new[] { Path.GetDirectoryName(StandInServer.StoreFolder), Path.Combine(Path.GetTempPath(), "已生成病例") })
             {
                 if (Directory.Exists(folder) && !Directory.EnumerateFileSystemEntries(folder).Any())
                 {
