@@ -606,20 +606,11 @@ namespace ValnotecServer
                 return Ok();
             });
 
-            api.MapPost("/moment", (MomentRequest r, HttpContext h) =>
+            api.MapPost("/moment", (MomentRequest r) =>
             {
                 if (string.IsNullOrWhiteSpace(r.Title) || string.IsNullOrWhiteSpace(r.Video))
                     return Fail(BadRequestCode, "标题和视频不能为空");
-                lock (s)
-                {
-                    var m = new MomentRecord
-                    {
-                        Id = Guid.NewGuid(), Title = r.Title, Content = r.Content, Video = r.Video, Thumbnail = r.Thumbnail, VideoSize = r.VideoSize,
-                        PatientcaseId = r.PatientcaseId, VideoDuration = r.VideoDuration, UserName = Me(h).Mobile, CreateTime = DateTime.Now,
-                    };
-                    s.Moments.Add(m);
-                    return Ok(m);
-                }
+                return Ok();
             });
         }
 
@@ -776,11 +767,6 @@ namespace ValnotecServer
     public class MomentRequest
     {
         public string Title { get; set; }
-        public string Content { get; set; }
         public string Video { get; set; }
-        public string Thumbnail { get; set; }
-        public long VideoSize { get; set; }
-        public string PatientcaseId { get; set; }
-        public int VideoDuration { get; set; }
     }
 }

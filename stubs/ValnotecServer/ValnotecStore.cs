@@ -13,7 +13,7 @@ using HashidsNet;
 namespace ValnotecServer
 {
     /// <summary>
-    /// Users, sessions, folders, cases, resources, comments, jobs, moments and uploaded metrics.
+    /// Users, sessions, folders, cases, resources, comments, jobs and uploaded metrics.
     /// Callers take <c>lock (store)</c> around every read or change.
     /// </summary>
     public class ValnotecStore
@@ -31,7 +31,6 @@ namespace ValnotecServer
         public List<ResourceRecord> Resources { get; } = [];
         public List<CommentRecord> Comments { get; } = [];
         public List<ProcessorRecord> Processors { get; } = [];
-        public List<MomentRecord> Moments { get; } = [];
         public List<MetricRecord> Metrics { get; } = [];
 
         /// <summary>
@@ -221,20 +220,6 @@ namespace ValnotecServer
         public Guid? JobId { get; set; }
         public DateTime CreationTime { get; set; }
         [JsonIgnore] public string Owner { get; set; }
-    }
-
-    public class MomentRecord
-    {
-        public Guid Id { get; set; }
-        public string Title { get; set; }
-        public string Content { get; set; }
-        public string Video { get; set; }
-        public string Thumbnail { get; set; }
-        public long VideoSize { get; set; }
-        public string PatientcaseId { get; set; }
-        public int VideoDuration { get; set; }
-        public string UserName { get; set; }
-        public DateTime CreateTime { get; set; }
     }
 
     public class MetricRecord
