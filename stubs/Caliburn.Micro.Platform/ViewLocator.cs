@@ -21,14 +21,13 @@ namespace Caliburn.Micro
         }
 
         /// <summary>
-        /// Creates the view for <paramref name="model"/> in the given context, or returns null when there is none.
+        /// Creates the view for <paramref name="model"/>, or returns null when there is none.
         /// A view of the model's name is looked up in the model's own namespace and in the Views namespace
-        /// beside it (X.ViewModels.AViewModel and X.AViewModel -> X.Views.AView); with a context, a view
-        /// named X.A.{context} is preferred when it exists.
+        /// beside it (X.ViewModels.AViewModel and X.AViewModel -> X.Views.AView).
         /// </summary>
         public static UIElement LocateForModel(object model, object context)
         {
-            var viewType = LocateTypeForModelType(model.GetType(), context);
+            var viewType = LocateTypeForModelType(model.GetType());
             if (viewType == null)
             {
                 return null;
@@ -42,10 +41,10 @@ namespace Caliburn.Micro
             return view;
         }
 
-        private static Type LocateTypeForModelType(Type modelType, object context)
+        private static Type LocateTypeForModelType(Type modelType)
         {
             var types = viewTypes ??= BuildViewTypes();
-            foreach (var name in CandidateNames(modelType, context))
+            foreach (var name in CandidateNames(modelType))
             {
                 if (types.TryGetValue(name, out var viewType))
                 {
@@ -55,7 +54,7 @@ namespace Caliburn.Micro
             return null;
         }
 
-        private static IEnumerable<string> CandidateNames(Type modelType, object context)
+        private static IEnumerable<string> CandidateNames(Type modelType)
         {
             var name = modelType.Name;
             var tick = name.IndexOf('`');
@@ -79,13 +78,6 @@ namespace Caliburn.Micro
                 namespaces.Add(ns.Length == 0 ? "Views" : ns + ".Views");
             }
             var candidates = namespaces.Select(n => n.Length == 0 ? baseName : n + "." + baseName).ToList();
-            if (context != null)
-            {
-                foreach (var candidate in candidates)
-                {
-                    yield return candidate + "." + context;
-                }
-            }
             foreach (var candidate in candidates)
             {
                 yield return candidate + "View";

@@ -64,12 +64,12 @@ namespace Caliburn.Micro
                 var property = modelType.GetProperties(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(p => p.Name == name);
                 if (property != null)
                 {
-                    BindProperty(element, property, modelType);
+                    BindProperty(element, property);
                 }
             }
         }
 
-        private static void BindProperty(FrameworkElement element, PropertyInfo property, Type modelType)
+        private static void BindProperty(FrameworkElement element, PropertyInfo property)
         {
             switch (element)
             {
@@ -80,23 +80,10 @@ namespace Caliburn.Micro
                     SetBinding(element, TextBlock.TextProperty, property, false);
                     break;
                 case ItemsControl items:
-                    if (!SetBinding(items, ItemsControl.ItemsSourceProperty, property, false))
-                    {
-                        break;
-                    }
-                    if (items.ItemTemplate == null && items.ItemTemplateSelector == null && string.IsNullOrEmpty(items.DisplayMemberPath))
+                    if (SetBinding(items, ItemsControl.ItemsSourceProperty, property, false)
+                        && items.ItemTemplate == null && items.ItemTemplateSelector == null && string.IsNullOrEmpty(items.DisplayMemberPath))
                     {
                         items.ItemTemplate = defaultItemTemplate ??= CreateDefaultItemTemplate();
-                    }
-                    if (items is Selector)
-                    {
-                        var selected = SelectedItemCandidates(property.Name)
-                            .Select(n => modelType.GetProperties(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(p => p.Name == n))
-                            .FirstOrDefault(p => p != null);
-                        if (selected != null)
-                        {
-                            SetBinding(items, Selector.SelectedItemProperty, selected, true);
-                        }
                     }
                     break;
                 case ContentControl content:
@@ -126,21 +113,6 @@ namespace Caliburn.Micro
                 UpdateSourceTrigger = trigger
             });
             return true;
-        }
-
-        /// <summary>
-        /// Items -> ActiveItem, SelectedItem, CurrentItem; Devices -> ActiveDevice, ...; Entries -> ActiveEntry, ...
-        /// </summary>
-        private static IEnumerable<string> SelectedItemCandidates(string collectionName)
-        {
-            var single = collectionName.EndsWith("ies", StringComparison.Ordinal)
-                ? collectionName.Substring(0, collectionName.Length - 3) + "y"
-                : collectionName.EndsWith("s", StringComparison.Ordinal)
-                    ? collectionName.Substring(0, collectionName.Length - 1)
-                    : collectionName;
-            yield return "Active" + single;
-            yield return "Selected" + single;
-            yield return "Current" + single;
         }
 
         /// <summary>

@@ -87,14 +87,6 @@ namespace Caliburn.Micro
                 }
             }
 
-            if (settings != null)
-            {
-                foreach (var setting in settings)
-                {
-                    window.GetType().GetProperty(setting.Key)?.SetValue(window, setting.Value);
-                }
-            }
-
             new WindowConductor(rootModel, window);
             await ScreenExtensions.TryActivateAsync(rootModel);
             return window;

@@ -44,7 +44,6 @@ namespace VALNOTEC.Client.Views
             eventAggregator = lifetimeScope.Resolve<IEventAggregator>();
             eventAggregator.SubscribeOnUIThread(this);
             CtrlAndUpCommand = new ObvodexCommand(CtrlAndUpAction);
-            CtrlAndDownCommand = new ObvodexCommand(CtrlAndDown);
             Trace.TraceInformation("+RealtimeWrapViewModel() " + GetHashCode().ToString());
         }
 
@@ -184,11 +183,6 @@ namespace VALNOTEC.Client.Views
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(CtrlAndUpCommand)));
             }
         }
-
-        /// <summary>
-        /// 向右切换图钉
-        /// </summary>
-        public ObvodexCommand CtrlAndDownCommand { get; }
 
         async Task CtrlAndUpAction()
         {
