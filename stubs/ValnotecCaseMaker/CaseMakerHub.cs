@@ -19,8 +19,8 @@ using Microsoft.Extensions.Logging;
 namespace ValnotecCaseMaker
 {
     /// <summary>
-    /// "AddPatientcase" starts a job that reports Ready with its progress, then Completed with the
-    /// file it wrote at outputPath, or Failed with the reason; "CancelPatientcase" ends a job (known
+    /// "AddPatientcase" starts a job that reports Ready with its progress (100 once the file is at
+    /// outputPath), then Completed, or Failed with the reason; "CancelPatientcase" ends a job (known
     /// or not) with Cancel, so the client drops its record.
     /// </summary>
     public class CaseMakerHub : Hub
@@ -81,6 +81,7 @@ namespace ValnotecCaseMaker
                 {
                     await client.SendAsync("UpdataDownloadStatus", Status(Ready, 0));
                     await RenderAsync(output, Text("background"), seconds, p => client.SendAsync("UpdataDownloadStatus", Status(Ready, p)), cancel.Token);
+                    await client.SendAsync("UpdataDownloadStatus", Status(Ready, 100));
                     await client.SendAsync("UpdataDownloadStatus", Status(Completed, 100));
                 }
                 catch (OperationCanceledException) when (cancel.IsCancellationRequested)
@@ -110,17 +111,18 @@ namespace ValnotecCaseMaker
         }
 
         /// <summary>
-        /// Writes the seconds of the picture (black without one) to the file with ffmpeg, reporting
-        /// each whole percent done; throws with ffmpeg's message when it fails. A cancelled job
-        /// leaves no file.
+        /// Writes the seconds of the picture (black without one) with ffmpeg to a file beside the output,
+        /// which is moved to the output when complete, reporting each whole percent done below 100;
+        /// throws with ffmpeg's message when it fails. A cancelled or failed job leaves no file.
         /// </summary>
         private static async Task RenderAsync(string output, string picture, double seconds, Func<int, Task> report, CancellationToken cancel)
         {
             Directory.CreateDirectory(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(output)));
+            var part = output + ".part";
             var info = new ProcessStartInfo("ffmpeg") { RedirectStandardOutput = true, RedirectStandardError = true };
             string[] input = File.Exists(picture) ? ["-loop", "1", "-framerate", "25", "-i", picture] : ["-f", "lavfi", "-i", "color=c=black:s=1920x1080:r=25"];
             foreach (var arg in (string[])["-y", "-v", "error", "-nostats", "-progress", "pipe:1", .. input,
-                "-t", seconds.ToString(CultureInfo.InvariantCulture), "-pix_fmt", "yuv420p", output])
+                "-t", seconds.ToString(CultureInfo.InvariantCulture), "-pix_fmt", "yuv420p", "-f", "mp4", part])
             {
                 info.ArgumentList.Add(arg);
             }
@@ -138,16 +140,20 @@ namespace ValnotecCaseMaker
                     }
                 }
                 await ffmpeg.WaitForExitAsync(cancel);
+                if (ffmpeg.ExitCode != 0)
+                    throw new InvalidOperationException((await errors).Trim());
+                File.Move(part, output, true);
             }
-            catch (OperationCanceledException)
+            catch (Exception)
             {
-                ffmpeg.Kill();
-                await ffmpeg.WaitForExitAsync();
-                File.Delete(output);
+                if (!ffmpeg.HasExited)
+                {
+                    ffmpeg.Kill();
+                    await ffmpeg.WaitForExitAsync();
+                }
+                File.Delete(part);
                 throw;
             }
-            if (ffmpeg.ExitCode != 0)
-                throw new InvalidOperationException((await errors).Trim());
         }
     }
 }

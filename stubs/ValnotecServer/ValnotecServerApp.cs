@@ -70,7 +70,7 @@ namespace ValnotecServer
             var vc = api.MapGroup("/valnotec");
 
             MapAccount(open, api, store);
-            MapCases(vc, store);
+            MapCases(open, vc, store);
             MapShare(app, store);
             MapDirectories(vc, store);
             MapAssets(vc, store);
@@ -135,7 +135,7 @@ namespace ValnotecServer
 
         #region cases
 
-        static void MapCases(RouteGroupBuilder vc, ValnotecStore s)
+        static void MapCases(RouteGroupBuilder open, RouteGroupBuilder vc, ValnotecStore s)
         {
             vc.MapGet("/patientcase", (HttpContext h, string patientcaseId = null) =>
             {
@@ -244,11 +244,12 @@ namespace ValnotecServer
                         .Select(CaseItem).ToList());
             });
 
-            vc.MapGet("/patientcasedetail", (HttpContext h, string patientcaseId = null) =>
+            // A finished case is read by whoever holds its share link, logged in or not.
+            open.MapGet("/valnotec/patientcasedetail", (HttpContext h, string patientcaseId = null) =>
             {
                 lock (s)
                 {
-                    var c = s.Case(Me(h), G(patientcaseId));
+                    var c = s.SharedCase(UserOf(s, h), G(patientcaseId));
                     return c == null ? Fail(NotFoundCode, "病例不存在") : Ok(DetailDto(c));
                 }
             });

@@ -73,6 +73,10 @@ namespace ValnotecServer
 
         public CaseRecord Case(UserRecord user, Guid? id) => Cases.FirstOrDefault(c => c.Id == id && c.UserName == user.Mobile);
 
+        /// <summary>The user's own case (none without a user), or anyone's case in an 已完成 tree.</summary>
+        public CaseRecord SharedCase(UserRecord user, Guid? id) =>
+            Cases.FirstOrDefault(c => c.Id == id && (c.UserName == user?.Mobile || Dirs.Any(d => d.Id == c.DirectoryId && d.Kind == 1)));
+
         /// <summary>The folder and every folder below it.</summary>
         public List<DirRecord> Subtree(DirRecord dir)
         {

@@ -19,7 +19,7 @@ namespace VALNOTEC.Client.Properties
         /// 是否启用MP4导出
         /// </summary>
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
         public bool MP4Enable
         {
             get

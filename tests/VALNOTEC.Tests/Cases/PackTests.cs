@@ -167,6 +167,14 @@ namespace VALNOTEC.Tests.Cases
             Assert.Equal([key], Assert.IsType<FileMaterial>(Assert.Single(worker.GetMany<MaterialDto>())).Urls);
             Assert.Equal("图钉", Assert.Single(worker.GetMany<ThumbtackDetailDto>()).Name);
             Directory.Delete(caseFolder, true);
+
+            // A share link pulls the seeded finished case without a login; an unfinished one stays its owner's.
+            http.Logout();
+            var shared = Guid.Parse("6f1c2a4e-3b7d-4e8a-9c51-2d0b7e4f8a10");
+            var sharedFile = await new RemotePackedPatientcaseWorker(container, shared).PullAsync();
+            Assert.Equal("示例病例", new EbsxWorker(sharedFile).GetSingle<PatientcaseDto>().CaseName);
+            Assert.Equal("", await new RemotePackedPatientcaseWorker(container, remote.Id).PullAsync());
+            Directory.Delete(Path.Combine(Path.GetTempPath(), "已生成病例", shared.ToString()), true);
         }
     }
 }
