@@ -1,10 +1,9 @@
 // Stand-in for the Hikvision HCNetSDK native library: live view, playback by time, download by
 // time, stream saving, PTZ and voice talk against the devices of the device file. Each stream runs
 // on a worker thread and calls the registered callback as the SDK does: system header first, then
-// stream data.
+// stream data. Downloads and saved streams are video files (see StubVideo).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -28,7 +27,7 @@ namespace ObvoDex.HikLibrary
             public DateTime From;
             public DateTime To;
             public Delegate Callback;
-            public FileStream SaveFile;
+            public StubVideo SaveFile;
             public volatile int Progress;
             public volatile bool Stopped;
             private Thread worker;
@@ -57,14 +56,17 @@ namespace ObvoDex.HikLibrary
             }
 
             /// <summary>
-            /// Hands one block to the callback (and to the save file, when one is open), on this
-            /// worker thread. A failing callback is traced and does not end the stream.
+            /// Hands one block to the callback (and a packet's frame to the save file, when one is
+            /// open), on this worker thread. A failing callback is traced and does not end the stream.
             /// </summary>
             public void Send(uint dataType, byte[] data)
             {
                 lock (this)
                 {
-                    SaveFile?.Write(data);
+                    if (SaveFile != null && StubStream.IsPacket(data))
+                    {
+                        SaveFile.Write(BitConverter.ToInt32(data, 4));
+                    }
                 }
                 var handle = GCHandle.Alloc(data, GCHandleType.Pinned);
                 try
@@ -177,8 +179,7 @@ namespace ObvoDex.HikLibrary
             }
             try
             {
-                var file = File.Create(fileName);
-                file.Write(StubStream.Header(session.Device.Width, session.Device.Height));
+                var file = new StubVideo(fileName, session.Device.Width, session.Device.Height);
                 lock (session)
                 {
                     session.SaveFile?.Dispose();
@@ -256,7 +257,7 @@ namespace ObvoDex.HikLibrary
             }
             try
             {
-                session.SaveFile = File.Create(sSavedFileName);
+                session.SaveFile = new StubVideo(sSavedFileName, session.Device.Width, session.Device.Height);
             }
             catch (Exception)
             {
@@ -279,7 +280,8 @@ namespace ObvoDex.HikLibrary
 
         /// <summary>
         /// PLAYSTART starts a playback (recorded frames, sent ahead of real time as a device does) or
-        /// a download (the footage written to the file, the position climbing to 100).
+        /// a download (the footage written to the file, the position climbing to 100 once the file is
+        /// complete).
         /// </summary>
         public static bool NET_DVR_PlayBackControl_V40(int lPlayHandle, uint dwControlCode, IntPtr lpInBuffer, uint dwInValue, IntPtr lpOutBuffer, ref uint lpOutValue)
         {
@@ -309,10 +311,6 @@ namespace ObvoDex.HikLibrary
             }
             session.Start(() =>
             {
-                lock (session)
-                {
-                    session.SaveFile?.Write(StubStream.Header(device.Width, device.Height));
-                }
                 for (var step = 1; step <= 100 && !session.Stopped; step++)
                 {
                     lock (session)
@@ -323,11 +321,12 @@ namespace ObvoDex.HikLibrary
                         }
                         for (var i = frames.Count * (step - 1) / 100; i < frames.Count * step / 100; i++)
                         {
-                            session.SaveFile.Write(StubStream.Packet(i, frames[i], device.Port, session.Channel));
+                            session.SaveFile.Write(i);
                         }
                         if (step == 100)
                         {
-                            session.SaveFile.Flush();
+                            session.SaveFile.Dispose();
+                            session.SaveFile = null;
                         }
                     }
                     session.Progress = step;

@@ -1,11 +1,11 @@
 // Stand-in for the Hikvision PlayCtrl native library (PlayCtrl.dll and its C# declarations), which
-// cannot be had here. A port decodes the stand-in's stream format (see StubStream) into YV12
-// frames on its own thread, paced by the frame rate and the play speed, hands each frame to the
-// decode callback and keeps the play clock that PlayM4_GetSpecialData reports.
+// cannot be had here. A port decodes the stand-in's stream format (see StubStream), or a video
+// file (see StubVideo), into YV12 frames on its own thread, paced by the frame rate and the play
+// speed, hands each frame to the decode callback and keeps the play clock that
+// PlayM4_GetSpecialData reports (a stream's only).
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 
@@ -31,7 +31,7 @@ namespace ObvoDex.HikLibrary
 
         /// <summary>
         /// One decode port: an opened stream (packets queued by InputData) or an opened file (its
-        /// packets read at once), the decoding thread and the last decoded frame.
+        /// frames decoded at once), the decoding thread and the last decoded frame.
         /// </summary>
         private class Port
         {
@@ -44,7 +44,7 @@ namespace ObvoDex.HikLibrary
             public PFILEREFDONE FileRef;
             public uint FileRefUser;
             public readonly Queue<byte[]> Queue = new Queue<byte[]>();
-            public List<byte[]> FilePackets;
+            public List<byte[]> FileFrames;
             public int FileIndex;
             public bool Playing;
             public bool Paused;
@@ -166,7 +166,7 @@ namespace ObvoDex.HikLibrary
             Marshal.Copy(pBuf, data, 0, (int)nSize);
             return With(nPort, p =>
             {
-                if (!p.Opened || p.FilePackets != null || p.Queue.Count >= QueueFrames)
+                if (!p.Opened || p.FileFrames != null || p.Queue.Count >= QueueFrames)
                 {
                     return false;
                 }
@@ -279,12 +279,12 @@ namespace ObvoDex.HikLibrary
                     return false;
                 }
                 p.Paused = true;
-                if (p.FilePackets != null)
+                if (p.FileFrames != null)
                 {
                     var index = step > 0 ? p.FileIndex : p.FileIndex - 2;
-                    if (index >= 0 && index < p.FilePackets.Count)
+                    if (index >= 0 && index < p.FileFrames.Count)
                     {
-                        packet = p.FilePackets[index];
+                        packet = p.FileFrames[index];
                         p.FileIndex = index + 1;
                     }
                 }
@@ -399,17 +399,13 @@ namespace ObvoDex.HikLibrary
         }
 
         /// <summary>
-        /// Opens a file written by a download or a save: its header, then its packets, which are
-        /// indexed at once (the index callback follows).
+        /// Opens a video file, such as a download or a save writes: its frames are decoded at once
+        /// (the index callback follows).
         /// </summary>
         public static bool PlayM4_OpenFile(int nPort, string sFileName)
         {
-            byte[] data;
-            try
-            {
-                data = File.ReadAllBytes(sFileName);
-            }
-            catch (Exception)
+            var video = StubVideo.Read(sFileName);
+            if (video == null)
             {
                 return false;
             }
@@ -417,12 +413,12 @@ namespace ObvoDex.HikLibrary
             uint user = 0;
             var result = With(nPort, p =>
             {
-                if (p.Opened || !Open(p, data.Take(StubStream.HeaderSize).ToArray()))
+                if (p.Opened)
                 {
                     return false;
                 }
-                p.FilePackets = data.Skip(StubStream.HeaderSize).Chunk(StubStream.PacketSize).Where(c => StubStream.IsPacket(c)).ToList();
-                p.FileIndex = 0;
+                (p.Width, p.Height, p.FileFrames) = video.Value;
+                (p.Opened, p.FileIndex) = (true, 0);
                 (fileRef, user) = (p.FileRef, p.FileRefUser);
                 return true;
             });
@@ -437,8 +433,8 @@ namespace ObvoDex.HikLibrary
         {
             return With(nPort, p =>
             {
-                var wasFile = p.FilePackets != null;
-                (p.FilePackets, p.Opened, p.Playing) = (null, false, false);
+                var wasFile = p.FileFrames != null;
+                (p.FileFrames, p.Opened, p.Playing) = (null, false, false);
                 return wasFile;
             });
         }
@@ -451,7 +447,7 @@ namespace ObvoDex.HikLibrary
             return With(nPort, p =>
             {
                 var index = (int)(nTime * (long)StubStream.FrameRate / 1000);
-                if (p.FilePackets == null || index >= p.FilePackets.Count)
+                if (p.FileFrames == null || index >= p.FileFrames.Count)
                 {
                     return false;
                 }
@@ -473,7 +469,7 @@ namespace ObvoDex.HikLibrary
                 FILEENDCALLBACK fileEnd = null;
                 lock (p.Gate)
                 {
-                    while (p.Playing && (p.Paused || (p.FilePackets == null ? p.Queue.Count == 0 : false)))
+                    while (p.Playing && (p.Paused || (p.FileFrames == null ? p.Queue.Count == 0 : false)))
                     {
                         Monitor.Wait(p.Gate, 100);
                     }
@@ -482,13 +478,13 @@ namespace ObvoDex.HikLibrary
                         return;
                     }
                     speedLevel = p.SpeedLevel;
-                    if (p.FilePackets == null)
+                    if (p.FileFrames == null)
                     {
                         packet = p.Queue.Dequeue();
                     }
-                    else if (p.FileIndex < p.FilePackets.Count)
+                    else if (p.FileIndex < p.FileFrames.Count)
                     {
-                        packet = p.FilePackets[p.FileIndex++];
+                        packet = p.FileFrames[p.FileIndex++];
                     }
                     else
                     {
@@ -507,8 +503,8 @@ namespace ObvoDex.HikLibrary
         }
 
         /// <summary>
-        /// Turns a packet into a YV12 frame (its luma level follows the frame number), sets the
-        /// clock to the packet's time and calls the decode callback.
+        /// Turns a stream packet into its frame's YV12 picture (see StubVideo.Picture) and sets the
+        /// clock to the packet's time, or takes a file's decoded frame, then calls the decode callback.
         /// </summary>
         private static bool DecodeOne(int nPort, Port p, byte[] packet)
         {
@@ -517,15 +513,15 @@ namespace ObvoDex.HikLibrary
             FRAME_INFO info;
             lock (p.Gate)
             {
-                var number = BitConverter.ToInt32(packet, 4);
-                p.Clock = BitConverter.ToInt32(packet, 8);
-                var lumaSize = p.Width * p.Height;
-                if (p.Frame == null || p.Frame.Length != lumaSize * 3 / 2)
+                if (p.FileFrames != null)
                 {
-                    p.Frame = new byte[lumaSize * 3 / 2];
+                    p.Frame = packet;
                 }
-                Array.Fill(p.Frame, (byte)(16 + number % 220), 0, lumaSize);
-                Array.Fill(p.Frame, (byte)128, lumaSize, lumaSize / 2);
+                else
+                {
+                    p.Clock = BitConverter.ToInt32(packet, 8);
+                    p.Frame = StubVideo.Picture(p.Frame, p.Width, p.Height, BitConverter.ToInt32(packet, 4));
+                }
                 info = new FRAME_INFO { nWidth = p.Width, nHeight = p.Height, nType = T_YV12 };
                 (callback, frame) = (p.DecodeCallback, p.Frame);
             }

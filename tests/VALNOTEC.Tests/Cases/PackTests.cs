@@ -99,8 +99,11 @@ namespace VALNOTEC.Tests.Cases
             Assert.True(copy.GetSingle<CoursewareInfo>().IsPacked);
             var back = Assert.Single(copy.GetMany<MaterialDto>().OfType<VALNOTEC.Core.Models.VideoBackPlayMaterial>());
             Assert.Equal((hik.Id, MaterialType.VideoBack, HikDevice.Recorded, HikDevice.Recorded.AddSeconds(150)), (back.Id, back.Type, back.StartTime, back.EndTime));
-            // 150 s of the stand-in's footage: a 16-byte header and 16 bytes a frame at 25 frames a second.
-            Assert.Equal(16 + 150 * 25 * 16, new FileInfo(Path.Combine(target, "病例", Assert.Single(back.Urls))).Length);
+            // The 150 s downloaded convert to a 150 s MP4, as the clip worker converts them.
+            var converted = new TaskCompletionSource();
+            FFmpegHelper.ConvertVideoToH264(Path.Combine(target, "病例", Assert.Single(back.Urls)), Path.Combine(folder, "footage.mp4"), converted.SetResult);
+            await converted.Task.WaitAsync(TimeSpan.FromSeconds(60));
+            Assert.Equal(150, FFmpegHelper.GetDuration(Path.Combine(folder, "footage.mp4")).Value.TotalSeconds, 0.1);
             Assert.Contains(copy.GetMany<MaterialDto>(), m => m.Id == picture.Id && m is FileMaterial);
         }
 

@@ -107,7 +107,7 @@ namespace VALNOTEC.Tests.Hik
             }
             Assert.Equal(100, position);
             Assert.True((await module.StopDownloadFileAsync((int)download.Data)).Success);
-            Assert.Equal(16 + 30 * 25 * 16, new FileInfo(file).Length);
+            Assert.Equal(30, FFmpegHelper.GetDuration(file).Value.TotalSeconds, 0.1);
             File.Delete(file);
         }
     }

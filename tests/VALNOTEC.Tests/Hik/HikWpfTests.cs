@@ -80,7 +80,7 @@ namespace VALNOTEC.Tests.Hik
             Assert.Equal(100, position);
             Assert.True((await module.StopDownloadFileAsync((int)download.Data)).Success);
 
-            Assert.Equal(16 + 60 * 25 * 16, new FileInfo(file).Length);
+            Assert.Equal(60, FFmpegHelper.GetDuration(file).Value.TotalSeconds, 0.1);
             File.Delete(file);
         }
     }
