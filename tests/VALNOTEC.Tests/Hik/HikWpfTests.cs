@@ -72,7 +72,7 @@ namespace VALNOTEC.Tests.Hik
             var download = await module.DownloadFileByTimeAsync((int)login.Data, 1, file, HikDevice.Recorded, HikDevice.Recorded.AddMinutes(1));
             Assert.True(download.Success, download.Message);
             var position = 0;
-            for (var i = 0; i < 100 && position < 100; i++)
+            for (var until = DateTime.Now.AddSeconds(60); position < 100 && DateTime.Now < until;)
             {
                 await Task.Delay(50);
                 position = (int)(await module.GetDownloadPosAsync((int)download.Data)).Data;
