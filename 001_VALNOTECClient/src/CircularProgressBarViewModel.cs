@@ -100,24 +100,27 @@ namespace VALNOTEC.Client
 
             try
             {
-                // The download runs on a worker thread, so the view loads without waiting; errors
-                // are only logged.
+                // The download runs on a worker thread, so the view loads without waiting; an error
+                // is logged, reported as a failure and closes the window.
                 await Task.Run(() => DownLoadHikMaterial(), this.cancellationTokenSource.Token).ConfigureAwait(false);
             }
             catch (Exception e)
             {
                 logger.Error(e);
+                cancellationTokenSource = null;
+                DownResultAction?.Invoke(PublicPackStatus.Fail);
+                await TryCloseAsync();
             }
         }
 
         public override async Task<bool> CanCloseAsync(CancellationToken cancellationToken = default)
         {
             // A non-null token source means a download is still running; it is set to null when
-            // the loop ends.
+            // the loop ends, which may happen while the confirm dialog is open.
             if (cancellationTokenSource != null)
             {
                 bool confirm = await this._windowAccessor.ConfirmAsync("当前正在下载中, 确定将退出程序", "退出下载");
-                if (confirm) { cancellationTokenSource.Cancel(); }
+                try { if (confirm) { cancellationTokenSource?.Cancel(); } } catch (ObjectDisposedException) { }
                 return confirm;
             }
             return true;
@@ -187,6 +190,7 @@ namespace VALNOTEC.Client
                 else
                 {
                     logger.Warn("登录设备失败:" + loginresult.Message);
+                    this._windowAccessor.Toast("登录设备失败:" + loginresult.Message);
                     downResult = PublicPackStatus.Fail;
                 }
                 // The next item's progress starts from what has been reached so far.

@@ -700,24 +700,24 @@ namespace VALNOTEC.Client
             {
                 return;
             }
-            // A checked button stops material that can stop. Other material is played from the
-            // show time; an unchecked button does nothing.
+            // A checked button stops material that can stop; an unchecked button plays the
+            // material from the show time.
             if (button.IsChecked)
             {
                 if (material is IStopAsync s)
                 {
                     await s.StopAsync();
                 }
-                else
+            }
+            else
+            {
+                var time = this.Timebar?.GetShowTime();
+                // Checked after the read so time.Value below always has a value; the null time
+                // from a missing bar never reaches PlayAsync.
+                if (this.Timebar is null) return;
+                if (material.CanPlay)
                 {
-                    var time = this.Timebar?.GetShowTime();
-                    // Checked after the read so time.Value below always has a value; the null time
-                    // from a missing bar never reaches PlayAsync.
-                    if (this.Timebar is null) return;
-                    if (material.CanPlay)
-                    {
-                        await material.PlayAsync(time.Value);
-                    }
+                    await material.PlayAsync(time.Value);
                 }
             }
         }

@@ -60,8 +60,9 @@ namespace VALNOTEC.Client
             {
                 throw new System.NullReferenceException("未提供素材，无法修改宽高比例。");
             }
-            // Throws when no ratio is checked.
-            DisplayRatio ratio = this.DisplayRatios.FirstOrDefault(x => x.IsChecked).DisplayRatio;
+            // Nothing changes when no ratio is checked.
+            DisplayRatio ratio = this.DisplayRatios.FirstOrDefault(x => x.IsChecked)?.DisplayRatio;
+            if (ratio is null) { return; }
 
             this.Material.DisplayRatio = ratio.Ratio;
             // Refresh makes bindings re-read the new ratio.

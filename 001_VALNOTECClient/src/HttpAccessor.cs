@@ -331,7 +331,7 @@ namespace VALNOTEC.Client
         public async Task<ValnotecResponse<PatientDirPatientcase[]>> SearchPatientcase(PatientDirType pcType, string searchText)
         {
             var casetype = (int)pcType;
-            var path = $"/api/server/valnotec/patientcase/name?caseType={casetype}&name={searchText}";
+            var path = $"/api/server/valnotec/patientcase/name?caseType={casetype}&name={Uri.EscapeDataString(searchText)}";
 
             return await this.GetDataAsync<PatientDirPatientcase[]>(path);
         }
@@ -373,7 +373,7 @@ namespace VALNOTEC.Client
         /// 
         public async Task<ValnotecResponse<List<AssetFileInfo>>> SearchMaterialAssetByFileName(string fileName, CancellationToken token = default)
         {
-            var path = "/api/server/valnotec/resource/name?name=" + fileName;
+            var path = "/api/server/valnotec/resource/name?name=" + Uri.EscapeDataString(fileName);
             return await this.GetDataAsync<List<AssetFileInfo>>(path, token);
         }
 

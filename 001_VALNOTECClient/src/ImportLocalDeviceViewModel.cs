@@ -113,7 +113,9 @@ namespace VALNOTEC.Client
                             // between fields still split into seven parts.
                             var content = Regex.Replace(signalArr[i].Trim(), "[\\s]+", " ");
                             var contentArr = content.Split(" ".ToCharArray());
-                            if (contentArr.Length != 7)
+                            // A line without seven fields, or whose port or channel is not a
+                            // number, is a failed line.
+                            if (contentArr.Length != 7 || !int.TryParse(contentArr[3], out var port) || !int.TryParse(contentArr[4], out var channel))
                             {
                                 // Failures are collected with 1-based line numbers, e.g. the third
                                 // line gives 3, but Tips is never shown, so bad lines are silently
@@ -127,8 +129,8 @@ namespace VALNOTEC.Client
                                 DeviceType = EnumExtension.GetEnumByDescription<LocalDeviceType>(contentArr[0]),
                                 DeviceName = contentArr[1],
                                 IPAddress = contentArr[2],
-                                DPort = int.Parse(contentArr[3]),
-                                DCannel = int.Parse(contentArr[4]),
+                                DPort = port,
+                                DCannel = channel,
                                 DUserName = contentArr[5],
                                 DPassword = contentArr[6],
                             };

@@ -197,8 +197,11 @@ namespace VALNOTEC.Client
 
         internal void ClearMark()
         {
-            // This detaches the marks from the host, but markCollection is not cleared.
+            // The marks are emptied and the host shows the same collection again, so later
+            // drawings still appear.
             this.hostPanel.ItemsSource = null;
+            this.markCollection.Clear();
+            this.hostPanel.ItemsSource = markCollection;
         }
     }
 }

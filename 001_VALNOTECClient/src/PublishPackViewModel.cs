@@ -309,12 +309,12 @@ namespace VALNOTEC.Client
             var hikMats = dataAccessor.CurrentEbsx.Worker.GetMany<MaterialDto>().OfType<HikMaterial>();
             var hikBacks = hikMats.Where(x => x.Type == MaterialType.IPCameraHik);
           
-            // With no camera materials, the copy already made is the finished pack, so success is
-            // reported straight away.
+            // With no camera materials, the copy already made is the finished pack: it is marked
+            // packed and success is reported straight away.
             if(hikBacks.IsNullOrEmpty())
             {
-               
-                windowAccessor.Toast("保存成功");
+                var (packed, message) = ConvertMaterialType(xebsx, new List<VideoBackPlayMaterial>());
+                windowAccessor.Toast(packed ? "保存成功" : "保存失败:" + message);
                 try
                 {
                     ProcessHelper.ExplorerSelect(ebsfile);

@@ -746,7 +746,8 @@ namespace VALNOTEC.Client
                 {
                     // The source is stretched to exactly 1920x1080 with no regard for aspect
                     // ratio. For example, a 1000x1000 image is distorted to 16:9.
-                    System.Drawing.Bitmap image = new System.Drawing.Bitmap(System.Drawing.Image.FromFile(file), 1920, 1080);
+                    using var source = System.Drawing.Image.FromFile(file);
+                    using System.Drawing.Bitmap image = new System.Drawing.Bitmap(source, 1920, 1080);
                     image.Save(file + "tmp.jpg", System.Drawing.Imaging.ImageFormat.Jpeg);
                     // The copy sits beside the source with "tmp.jpg" appended to its full name.
                     // For example, "a.png" becomes "a.pngtmp.jpg", and a later export overwrites

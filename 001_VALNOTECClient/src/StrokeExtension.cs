@@ -14,12 +14,12 @@ namespace VALNOTEC.Client
             if (points.IsNullOrEmpty()) { throw new ArgumentNullException(nameof(points)); }
 
             // Each InkPoint array becomes one stroke, and every stroke shares the same
-            // DrawingAttributes instance.
+            // DrawingAttributes instance; without one, each stroke keeps the default attributes.
             return new StrokeCollection(points.Select(x =>
             new Stroke(
                 new System.Windows.Input.StylusPointCollection(
                     x.Select(i => new System.Windows.Input.StylusPoint(i.X, i.Y))))
-            { DrawingAttributes = drawingAttributes }));
+            { DrawingAttributes = drawingAttributes ?? new DrawingAttributes() }));
         }
 
         public static List<InkPoint[]> ToInkPointCollection(this StrokeCollection strokes)

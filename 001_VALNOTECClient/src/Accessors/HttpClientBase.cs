@@ -52,7 +52,7 @@ namespace VALNOTEC.Client.Accessors
                 urlBuilder.Append(first ? '?' : '&');
                 urlBuilder.Append(property.Name);
                 urlBuilder.Append('=');
-                urlBuilder.Append(property.GetValue(queryParams));
+                urlBuilder.Append(Uri.EscapeDataString(property.GetValue(queryParams)?.ToString() ?? ""));
 
                 first = false;
             }

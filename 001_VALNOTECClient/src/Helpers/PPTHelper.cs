@@ -61,11 +61,16 @@ namespace VALNOTEC.Client.Helpers
             {
                 try
                 {
-                    // Saves back to the original path before closing; any failure here is
-                    // swallowed.
-                    ObjPrs.SaveAs(uri, PpSaveAsFileType.ppSaveAsDefault, MsoTriState.msoTriStateMixed);
-
-                    ObjPrs.Close();
+                    // Saves back to the original path before closing; the presentation is closed
+                    // even when saving fails, and any failure here is swallowed.
+                    try
+                    {
+                        ObjPrs.SaveAs(uri, PpSaveAsFileType.ppSaveAsDefault, MsoTriState.msoTriStateMixed);
+                    }
+                    finally
+                    {
+                        ObjPrs.Close();
+                    }
                 }
                 catch
                 {

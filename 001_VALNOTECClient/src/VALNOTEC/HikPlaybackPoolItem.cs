@@ -120,11 +120,17 @@ namespace VALNOTEC
                 HikDoResult playResult;
 
                 // First play opens a stream; relogin closes and reopens with the new login id;
-                // otherwise only the time range moves.
+                // otherwise only the time range moves. A first play that fails keeps no module, so
+                // the next play logs in and opens the stream again.
                 if (this.module == null)
                 {
                     module = lifetimeScope.Resolve<IRemoteBackPlayModule>();
                     playResult = await module.PlayBackByTime_V40(this.loginId, DeviceKey.Channel, startTime, stopTime, this.UpdateVideoImageSource);
+                    if (!playResult.Success)
+                    {
+                        await module.ClosePreviewAsync();
+                        module = null;
+                    }
                 }
                 else if (this.module != null && needReLogin)
                 {

@@ -193,7 +193,10 @@ public class DicomMaterialViewModel : FileMaterialViewModel<FileMaterial>, IHave
                 TryLoadDicom(sourceDicomFile);
             }
 
-            // The list is replaced, so this view model only ever holds one file.
+            // The list and the material URLs are replaced, so this view model only ever holds one
+            // file and activation rebuilds the list with it.
+            Material.Urls.Clear();
+            Material.Urls.Add(sourceDicomFile);
             FileCollection.Reset(new[] { sourceDicomFile });
         }
         catch (Exception ex)

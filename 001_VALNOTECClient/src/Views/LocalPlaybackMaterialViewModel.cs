@@ -175,14 +175,14 @@ namespace VALNOTEC.Client.Views
 
         public async Task CloseAsync()
         {
-            // Cleared first so the next PlayAsync reloads the file, even when the player is not
-            // playing and Close is skipped.
+            // Cleared first so the next PlayAsync reloads the file, even when the player is
+            // already closed and Close is skipped.
             this.videoFile = null;
             await Caliburn.Micro.Execute.OnUIThreadAsync(async () =>
             {
                 var player = MediaElement;
-                // Close runs only while the player is playing.
-                if (player != null && player.IsPlaying)
+                // Close runs whenever media is open, playing, paused or stopped.
+                if (player != null && player.MediaState != Common.MediaPlaybackState.Close)
                 {
                     await player.Close();
                 }

@@ -183,21 +183,28 @@ namespace VALNOTEC.Client.Views
             // An empty box returns to the root listing. The breadcrumb is cleared first because
             // loading with no id pushes a fresh root entry, which would otherwise be added a
             // second time.
-            if (string.IsNullOrEmpty(input))
+            try
             {
-                AssetNavigates.Clear();
-                await GetMaterialResourceDirectory();
-            }
-            else
-            {
-                // Search results replace the folder view; they are flat, so each file keeps the
-                // directory id reported by the server rather than the current folder.
-                AssetResourceNodes.Clear();
-                var assetFilesResponse = await httpAccessor.SearchMaterialAssetByFileName(input);
-                if (assetFilesResponse.StatusCode == "000000")
+                if (string.IsNullOrEmpty(input))
                 {
-                    CreateAssetFileResourceNode(assetFilesResponse.Data);
+                    AssetNavigates.Clear();
+                    await GetMaterialResourceDirectory();
                 }
+                else
+                {
+                    // Search results replace the folder view; they are flat, so each file keeps the
+                    // directory id reported by the server rather than the current folder.
+                    AssetResourceNodes.Clear();
+                    var assetFilesResponse = await httpAccessor.SearchMaterialAssetByFileName(input);
+                    if (assetFilesResponse.StatusCode == "000000")
+                    {
+                        CreateAssetFileResourceNode(assetFilesResponse.Data);
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                logger.Error(e);
             }
         }
         private void CreateAssetFileResourceNode(List<AssetFileInfo> fileInfos)
@@ -228,9 +235,10 @@ namespace VALNOTEC.Client.Views
                     return;
                 }
                 // UnKnown is the "all" entry, so no type search is sent; the root listing is
-                // loaded instead.
+                // loaded instead, on a cleared breadcrumb as an empty search box does.
                 if (searchAsset.AssetResourceType == AssetResourceType.UnKnown)
                 {
+                    AssetNavigates.Clear();
                     await GetMaterialResourceDirectory();
                     return;
                 }

@@ -251,9 +251,12 @@ namespace VALNOTEC.Client.Views
                 {
                     if (await this.windowAccessor.ConfirmAsync(lp.DisplayName + "\n此操作也会删除本地已存在的数据", "删除病例"))
                     {
-                        // A local case is removed without any server call. Only the list entry is
-                        // dropped here, and the deletion message is published for other listeners.
+                        // A local case is removed without any server call. The list entry and the
+                        // shared local list entry are dropped here, and the deletion message is
+                        // published for other listeners.
                         this.nodesCache.Remove(item);
+                        var list = await this.localPatientcases.Value;
+                        list.Remove(list.FirstOrDefault(dd => dd.Id == lp.Id));
 
                         await this.eventAggregator.PublishOnUIThreadAsync(new DeletePatientcaseMsg(lp.Id, lp.DisplayName));
                     }
@@ -603,9 +606,13 @@ namespace VALNOTEC.Client.Views
                     {
                         cc.Clear();
                         var nn = pps.Select(dd => new RemotePatientcaseNode(dd));
-                        this.nodesCache.AddOrUpdate(nn);
+                        cc.AddOrUpdate(nn);
                     });
                 }
+            }
+            catch (Exception ex)
+            {
+                logger.Error(ex);
             }
             finally
             {

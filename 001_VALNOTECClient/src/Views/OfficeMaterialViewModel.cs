@@ -77,16 +77,20 @@ namespace VALNOTEC.Client.Views
             {
                 if (officeFileProcess == null || officeFileProcess.HasExited)
                 {
+                    // The shell opens the document with its associated application.
                     var p = new Process();
                     p.StartInfo.FileName = officeFile.FullName;
+                    p.StartInfo.UseShellExecute = true;
                     // Exited is only raised when EnableRaisingEvents is set; it is not set here,
                     // so a finished process is detected by checking HasExited.
                     p.Exited += (ss, ee) =>
                     {
                         officeFileProcess = null;
                     };
-                    p.Start();
-                    officeFileProcess = p;
+                    // Start gives false when the document went to an application already
+                    // running; no process is kept then, so the next open starts again.
+                    officeFileProcess?.Dispose();
+                    officeFileProcess = p.Start() ? p : null;
                 }
                 else
                 {
@@ -175,8 +179,8 @@ namespace VALNOTEC.Client.Views
         }
 
         /// <summary>
-        /// An existing local path only updates the thumbnail; any other value is stored as the
-        /// material URL and loaded as an asset.
+        /// The value is stored as the material URL. An existing local path updates the thumbnail;
+        /// any other value is loaded as an asset.
         /// </summary>
         internal async Task TryChangeFileAsync(string jfile)
         {
@@ -186,6 +190,7 @@ namespace VALNOTEC.Client.Views
 
             if (File.Exists(jfile))
             {
+                SetMaterialUrls(jfile);
                 TryLoadImageSource(0);
             }
             else
@@ -214,6 +219,8 @@ namespace VALNOTEC.Client.Views
             if (close)
             {
                 Commands.Clear();
+                officeFileProcess?.Dispose();
+                officeFileProcess = null;
             }
             return base.OnDeactivateAsync(close, cancellationToken);
         }

@@ -243,8 +243,9 @@ namespace VALNOTEC.Client.Views
             CanPlayPauseTimeBar = false;
             try
             {
-                // IsPlaying is read before anything changes it, and this branch resumes from the
-                // bar's shown time. A null bar or a null time does nothing.
+                // The toggle's IsChecked binding has already set IsPlaying to the state asked for
+                // when this click action runs, so true resumes from the bar's shown time. A null
+                // bar or a null time does nothing.
                 if (IsPlaying)
                 {
                     var targetTime = Timebar?.GetShowTime();
@@ -255,8 +256,8 @@ namespace VALNOTEC.Client.Views
                 }
                 else
                 {
-                    // Pausing only stops the timer and pauses players. IsPlaying itself is not
-                    // changed here.
+                    // Pausing only stops the timer and pauses players; the toggle has already set
+                    // IsPlaying to false.
                     this.timeBarUpdateObserver?.Dispose();
                     this.timeBarUpdateObserver = null;
                     await Task.WhenAll(this.Items.OfType<IPauseAsync>().Select(dd => dd.PauseAsync()));

@@ -222,11 +222,12 @@ public class WorkViewModel : Conductor<IScreen>.Collection.AllActive, IShellModu
     #region SaveCoursewareMsg
     public async Task HandleAsync(SaveCoursewareMsg message, CancellationToken cancellationToken)
     {
+        // Drops a save request while another operation is running instead of queueing it; the
+        // checks come before the try so a dropped request leaves the busy flag to its owner.
+        if (!dataAccessor.IsLoaded) { return; }
+        if (this.IsBusy) { return; }
         try
         {
-            if (!dataAccessor.IsLoaded) { return; }
-            // Drops a save request while another operation is running instead of queueing it.
-            if (this.IsBusy) { return; }
             this.IsBusy = true;
             var scene = this.SceneScreen;
             // Offline changes are synced before saving so the saved courseware includes them.

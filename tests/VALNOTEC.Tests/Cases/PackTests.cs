@@ -108,6 +108,21 @@ namespace VALNOTEC.Tests.Cases
         }
 
         [Fact]
+        public async Task Full_local_save_without_cameras_marks_the_copy_packed()
+        {
+            using var container = await CaseLibraryTests.BuildAsync();
+            var pcase = new PatientcaseDto { Id = Guid.NewGuid(), CaseName = "病例", UserName = StandInServer.Phone };
+            OpenCase(container, pcase, new FileMaterial { Id = Guid.NewGuid(), Name = "图片", Type = MaterialType.Image, PatientcaseId = pcase.Id });
+            var pack = container.Resolve<PublishPackViewModel>();
+            await ((IActivate)pack).ActivateAsync();
+            pack.SaveFolder = Directory.CreateDirectory(Path.Combine(folder, "out")).FullName;
+
+            await pack.Submit();
+
+            Assert.True(new EbsxWorker(Path.Combine(folder, "out", "病例", "病例.ebsx")).GetSingle<CoursewareInfo>().IsPacked);
+        }
+
+        [Fact]
         public async Task Cloud_save_sends_the_pack_request_to_the_server()
         {
             using var container = await CaseLibraryTests.BuildAsync();

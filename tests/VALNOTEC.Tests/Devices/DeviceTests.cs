@@ -55,6 +55,7 @@ namespace VALNOTEC.Tests.Devices
                 "本地  导管室一\t127.0.0.1 8000 1 admin hik12345",
                 "DVR 导管室二 127.0.0.1 8000 2 admin hik12345",
                 "本地 缺字段 127.0.0.1",
+                "本地 端口有误 127.0.0.1 八千 1 admin hik12345",
             });
             var manager = container.Resolve<LocalSignalManagerViewModel>();
             await ((IActivate)manager).ActivateAsync();
@@ -98,6 +99,7 @@ namespace VALNOTEC.Tests.Devices
         /// </summary>
         private static async Task<PublicPackStatus> DownloadAsync(List<VideoBackPlayMaterial> recordings, string folder)
         {
+            VALNOTEC.Tests.Cases.HeadlessPlatformProvider.Install();
             var container = Devices.Builder().Build();
             var result = new TaskCompletionSource<PublicPackStatus>();
             var screen = container.Resolve<CircularProgressBarViewModel>(new NamedParameter("videoBackPlayMaterials", recordings), new NamedParameter("folderPath", folder));
