@@ -32,7 +32,11 @@ namespace ObvoDex.HikLibrary.Sdk
                 // the file stays empty.
                 if (!CHCNetSDK.NET_DVR_PlayBackControl_V40(downhandler, CHCNetSDK.NET_DVR_PLAYSTART, IntPtr.Zero, 0, IntPtr.Zero, ref progress))
                 {
-                    return GetError();
+                    // The error is read first; the handle is then stopped, since the caller never
+                    // gets it to close.
+                    var error = GetError();
+                    CHCNetSDK.NET_DVR_StopGetFile(downhandler);
+                    return error;
                 }
 
                 return new HikDoResult(downhandler);

@@ -133,12 +133,13 @@ namespace ObvoDex.HikLibrary.Sdk
                 NET_DVR_WORKSTATE_V40 lpDeviceWorkStateV40 = new NET_DVR_WORKSTATE_V40();
                 int dwOutBuffSize = Marshal.SizeOf(lpDeviceWorkStateV40);
                 IntPtr ptrOutBuff = Marshal.AllocHGlobal(dwOutBuffSize);
+                IntPtr pInBuf = IntPtr.Zero;
                 try
                 {
                     Marshal.StructureToPtr(lpDeviceWorkStateV40, ptrOutBuff, true);
-                    // This array is not pinned, so the GC may move it while native code holds the
-                    // address.
-                    IntPtr pInBuf = Marshal.UnsafeAddrOfPinnedArrayElement(new byte[4], 0);
+                    // The status list is unmanaged memory, so the GC cannot move or collect it while
+                    // native code writes into it.
+                    pInBuf = Marshal.AllocHGlobal(4);
                     // Command 6189 is passed as a bare number rather than a named constant.
                     if (NET_DVR_GetDeviceConfig(userId, 6189, 0, ptrStatus, (UInt32)dwStatusSize, pInBuf, ptrOutBuff, (uint)dwOutBuffSize))
                     {
@@ -150,6 +151,7 @@ namespace ObvoDex.HikLibrary.Sdk
                 finally
                 {
                     Marshal.FreeHGlobal(ptrOutBuff);
+                    Marshal.FreeHGlobal(pInBuf);
                 }
             }
             finally
@@ -192,19 +194,26 @@ namespace ObvoDex.HikLibrary.Sdk
         /// </summary>
         public async Task<HikDoResult> SetDeviceNetParams(int userId, NET_DVR_NETCFG_V30 m_struNetCfg)
         {
-          // Writes the network configuration. Unlike the getters, ptrNet is freed without
-          // try/finally, so an exception in StructureToPtr leaks it.
+          // Writes the network configuration; ptrNet is freed in finally, so an exception in
+          // StructureToPtr does not leak it.
           return await Task.Run(() =>
             {
                 int nSize;
                 nSize = Marshal.SizeOf(m_struNetCfg);
                 IntPtr ptrNet = Marshal.AllocHGlobal(nSize);
-                // false is required here: the buffer is new and holds no earlier structure to
-                // release.
-                Marshal.StructureToPtr(m_struNetCfg, ptrNet, false);
-                // -1 is the channel argument for this device-wide setting.
-                bool result = NET_DVR_SetDVRConfig(userId, NET_DVR_SET_NETCFG_V30, -1, ptrNet, (uint)nSize);
-                Marshal.FreeHGlobal(ptrNet);
+                bool result;
+                try
+                {
+                    // false is required here: the buffer is new and holds no earlier structure to
+                    // release.
+                    Marshal.StructureToPtr(m_struNetCfg, ptrNet, false);
+                    // -1 is the channel argument for this device-wide setting.
+                    result = NET_DVR_SetDVRConfig(userId, NET_DVR_SET_NETCFG_V30, -1, ptrNet, (uint)nSize);
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(ptrNet);
+                }
                 if (result)
                 {
                     return new HikDoResult();
@@ -250,9 +259,16 @@ namespace ObvoDex.HikLibrary.Sdk
                 int nSize;
                 nSize = Marshal.SizeOf(compresscfg_V30);
                 IntPtr ptrNet = Marshal.AllocHGlobal(nSize);
-                Marshal.StructureToPtr(compresscfg_V30, ptrNet, false);
-                bool result = NET_DVR_SetDVRConfig(userId, CHCNetSDK.NET_DVR_SET_COMPRESSCFG_V30, channel, ptrNet, (UInt32)nSize);
-                Marshal.FreeHGlobal(ptrNet);
+                bool result;
+                try
+                {
+                    Marshal.StructureToPtr(compresscfg_V30, ptrNet, false);
+                    result = NET_DVR_SetDVRConfig(userId, CHCNetSDK.NET_DVR_SET_COMPRESSCFG_V30, channel, ptrNet, (UInt32)nSize);
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(ptrNet);
+                }
                 if (result)
                 {
                     return new HikDoResult();
@@ -325,9 +341,16 @@ namespace ObvoDex.HikLibrary.Sdk
             {
                 int nSize = Marshal.SizeOf(m_struPicCfgV40);
                 IntPtr ptrNet = Marshal.AllocHGlobal(nSize);
-                Marshal.StructureToPtr(m_struPicCfgV40, ptrNet, false);
-                bool result = NET_DVR_SetDVRConfig(userId, CHCNetSDK.NET_DVR_SET_PICCFG_V40, channel, ptrNet, (UInt32)nSize);
-                Marshal.FreeHGlobal(ptrNet);
+                bool result;
+                try
+                {
+                    Marshal.StructureToPtr(m_struPicCfgV40, ptrNet, false);
+                    result = NET_DVR_SetDVRConfig(userId, CHCNetSDK.NET_DVR_SET_PICCFG_V40, channel, ptrNet, (UInt32)nSize);
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(ptrNet);
+                }
                 if (result)
                 {
                     return new HikDoResult();
@@ -374,9 +397,16 @@ namespace ObvoDex.HikLibrary.Sdk
                 int nSize;
                 nSize = Marshal.SizeOf(netDvrTime);
                 IntPtr ptrNet = Marshal.AllocHGlobal(nSize);
-                Marshal.StructureToPtr(netDvrTime, ptrNet, false);
-                bool result = NET_DVR_SetDVRConfig(userId, CHCNetSDK.NET_DVR_SET_TIMECFG, -1, ptrNet, (UInt32)nSize);
-                Marshal.FreeHGlobal(ptrNet);
+                bool result;
+                try
+                {
+                    Marshal.StructureToPtr(netDvrTime, ptrNet, false);
+                    result = NET_DVR_SetDVRConfig(userId, CHCNetSDK.NET_DVR_SET_TIMECFG, -1, ptrNet, (UInt32)nSize);
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(ptrNet);
+                }
                 if (result)
                 {
                     return new HikDoResult();

@@ -96,9 +96,14 @@ namespace ObvoDex.HikLibrary.Sdk
             return await Task.Run(() =>
             {
                 HikDoResult hikDoResult = new HikDoResult();
-                if (playHandle >= 0 && !NET_DVR_StopRealPlay(playHandle))
+                if (playHandle >= 0)
                 {
-                    hikDoResult = _errorService.GetError();
+                    if (!NET_DVR_StopRealPlay(playHandle))
+                    {
+                        hikDoResult = _errorService.GetError();
+                    }
+                    // Reset so a later close or dispose does not stop the same handle again.
+                    playHandle = -1;
                 }
                 if (rendPort >= 0)
                 {

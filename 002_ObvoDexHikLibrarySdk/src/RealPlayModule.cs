@@ -49,9 +49,14 @@ namespace ObvoDex.HikLibrary.Sdk
             StreamType streamType = StreamType.MainStream,
             LinkMode linkMode = LinkMode.TCP)
         {
-            // A new delegate for each start replaces the old field, so the old one can be
-            // collected while a previous play handle may still use it.
-            realDataCallBack = new CHCNetSDK.REALDATACALLBACK(DataCallBack);
+            // A preview that is still running is stopped first, so its session does not leak; the
+            // delegate is made once and kept, so no play handle is left with a collected one.
+            if (playHandle >= 0)
+            {
+                NET_DVR_StopRealPlay(playHandle);
+                playHandle = -1;
+            }
+            realDataCallBack ??= new CHCNetSDK.REALDATACALLBACK(DataCallBack);
             // The action is added to any listeners that are already registered rather than
             // replacing them.
             FrameDataCallBackAction += action;
@@ -86,8 +91,12 @@ namespace ObvoDex.HikLibrary.Sdk
 
         public override void Dispose()
         {
-            // Cleared only after the play handle should be stopped; clearing it while native code
-            // still calls back would let the delegate be collected.
+            // The preview is stopped before the delegate is cleared, so native code no longer
+            // calls it once it can be collected.
+            if (playHandle >= 0)
+            {
+                NET_DVR_StopRealPlay(playHandle);
+            }
             realDataCallBack = null;
             base.Dispose();
         }

@@ -10,6 +10,10 @@ namespace ObvoDex.HikLibrary.Sdk
     /// </summary>
     public class RemoteBackPlayModule : PreviewModule, IRemoteBackPlayModule
     {
+        /// <summary>
+        /// Set by a successful slow or fast play; ChangePlayAsync reads it to restore normal speed
+        /// before switching.
+        /// </summary>
         private bool _needNormalPlay;
 
         /// <summary>
@@ -264,13 +268,15 @@ namespace ObvoDex.HikLibrary.Sdk
             try
             {
                 // Each step runs even when an earlier one fails, so only the last error is
-                // returned.
+                // returned. Handle and port are reset afterwards, so a new playback opens its own
+                // port and a second close frees nothing twice.
                 if (playHandle >= 0)
                 {
                     if (!CHCNetSDK.NET_DVR_StopPlayBack(playHandle))
                     {
                         result = _errorService.GetError();
                     }
+                    playHandle = -1;
                 }
 
                 if (rendPort >= 0)
@@ -293,6 +299,7 @@ namespace ObvoDex.HikLibrary.Sdk
                     {
                         result = _errorService.GetError();
                     }
+                    rendPort = -1;
                 }
             }
             catch (Exception)
@@ -354,6 +361,7 @@ namespace ObvoDex.HikLibrary.Sdk
                     var res = PlayCtrl.PlayM4_Slow(rendPort);
                     if (res)
                     {
+                        _needNormalPlay = true;
                         return new HikDoResult(res);
                     }
                     else
@@ -379,6 +387,7 @@ namespace ObvoDex.HikLibrary.Sdk
                     var res = PlayCtrl.PlayM4_Fast(rendPort);
                     if (res)
                     {
+                        _needNormalPlay = true;
                         return new HikDoResult(res);
                     }
                     else
@@ -404,6 +413,7 @@ namespace ObvoDex.HikLibrary.Sdk
                     var res = PlayCtrl.PlayM4_Play(rendPort, IntPtr.Zero);
                     if (res)
                     {
+                        _needNormalPlay = false;
                         return new HikDoResult(res);
                     }
                     else
@@ -480,8 +490,18 @@ namespace ObvoDex.HikLibrary.Sdk
         /// </summary>
         public override void Dispose()
         {
-            // Only the local state is cleared here; the port is not freed, and the delegates are
-            // dropped before the base class disposes.
+            // The playback and the decode port (left open, for example, by a failed switch) are
+            // released before the state is cleared and the delegates are dropped.
+            if (playHandle >= 0)
+            {
+                CHCNetSDK.NET_DVR_StopPlayBack(playHandle);
+            }
+            if (rendPort >= 0)
+            {
+                PlayCtrl.PlayM4_Stop(rendPort);
+                PlayCtrl.PlayM4_CloseStream(rendPort);
+                PlayCtrl.PlayM4_FreePort(rendPort);
+            }
             rendPort = -1;
             DeccbFUN = null;
             PlayDataCallBackDelegate = null;

@@ -51,6 +51,22 @@ namespace VALNOTEC.Tests.Hik
         }
 
         [Fact]
+        public async Task Live_view_stops_its_session_when_started_again_or_disposed()
+        {
+            var login = Login();
+            var module = new RealPlayModule(new ErrorService());
+
+            Assert.True((await module.Start_RealPlay_V40(login, 1)).Success);
+            var first = module.PlayHandle;
+            Assert.True((await module.Start_RealPlay_V40(login, 1)).Success);
+            var second = module.PlayHandle;
+            Assert.False(CHCNetSDK.NET_DVR_StopRealPlay(first));
+
+            module.Dispose();
+            Assert.False(CHCNetSDK.NET_DVR_StopRealPlay(second));
+        }
+
+        [Fact]
         public async Task Live_view_on_a_missing_channel_fails()
         {
             var result = await new RealPlayModule(new ErrorService()).Start_RealPlay_V40(Login(), 5);
@@ -73,6 +89,43 @@ namespace VALNOTEC.Tests.Hik
             Assert.True((await module.ChangePlayAsync(later, later.AddHours(1))).Success);
             Assert.InRange(await ClockAsync(module, later), later, later.AddSeconds(5));
 
+            Assert.True((await module.ClosePreviewAsync()).Success);
+        }
+
+        [Fact]
+        public async Task Playback_closed_twice_plays_again()
+        {
+            var login = Login();
+            IRemoteBackPlayModule module = new RemoteBackPlayModule(new ErrorService());
+
+            Assert.True((await module.PlayBackByTime_V40(login, 1, HikDevice.Recorded, HikDevice.Recorded.AddHours(5))).Success);
+            Assert.InRange(await ClockAsync(module, HikDevice.Recorded), HikDevice.Recorded, HikDevice.Recorded.AddSeconds(5));
+            Assert.True((await module.ClosePreviewAsync()).Success);
+            Assert.True((await module.ClosePreviewAsync()).Success);
+
+            var later = HikDevice.Recorded.AddHours(2);
+            Assert.True((await module.PlayBackByTime_V40(login, 1, later, later.AddHours(1))).Success);
+            Assert.InRange(await ClockAsync(module, later), later, later.AddSeconds(5));
+            Assert.True((await module.ClosePreviewAsync()).Success);
+        }
+
+        [Fact]
+        public async Task Playback_switch_returns_to_normal_speed()
+        {
+            var login = Login();
+            var module = new RemoteBackPlayModule(new ErrorService());
+
+            Assert.True((await module.PlayBackByTime_V40(login, 1, HikDevice.Recorded, HikDevice.Recorded.AddHours(5))).Success);
+            Assert.InRange(await ClockAsync(module, HikDevice.Recorded), HikDevice.Recorded, HikDevice.Recorded.AddSeconds(5));
+            // Four doublings reach the fastest speed, 16 times.
+            for (var i = 0; i < 4; i++)
+            {
+                Assert.True((await module.FastPlay()).Success);
+            }
+
+            var later = HikDevice.Recorded.AddHours(2);
+            Assert.True((await module.ChangePlayAsync(later, later.AddHours(1))).Success);
+            Assert.True((await module.FastPlay()).Success);
             Assert.True((await module.ClosePreviewAsync()).Success);
         }
 
