@@ -42,7 +42,7 @@ namespace ObvoDex.HikLibrary.Wpf
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return HashCode.Combine(UserName, UserPwd, IPAddress, DPort);
         }
 
         public DvrDevice(string ip,int port,string userName,string userPassword)

@@ -84,6 +84,10 @@ namespace ObvoDex.HikLibrary.Wpf
 
                 if (!PlayCtrl.PlayM4_OpenFile(rendPort, filePath))
                 {
+                    // The port is freed and cleared, since no stop will follow a file that never
+                    // opened.
+                    PlayCtrl.PlayM4_FreePort(rendPort);
+                    rendPort = -1;
                     return new HikDoResult(false, "打开文件失败");
                 }
 

@@ -146,6 +146,9 @@ namespace ObvoDex.HikLibrary.Wpf
 
         public override void Dispose()
         {
+            // The session is stopped first, so no callback decodes with a released decoder.
+            base.Dispose();
+
             // A zero handle means the init call gave nothing back, so there is nothing to release.
             if (decoderIntPtr != IntPtr.Zero)
             {
@@ -156,8 +159,6 @@ namespace ObvoDex.HikLibrary.Wpf
             {
                 CHCNetSDK.NET_DVR_ReleaseG722Encoder(encoderIntPtr);
             }
-
-            base.Dispose();
         }
     }
 }

@@ -155,11 +155,12 @@ namespace ObvoDex.HikLibrary.Wpf
 
         /// <summary>
         /// Logs out every listed session one after another, then clears the list and shuts the
-        /// native library down. It returns success whatever each logout returned.
+        /// native library down. It returns success whatever each logout returned; after a failed
+        /// init the list is null and there is nothing to log out.
         /// </summary>
         public async Task<HikDoResult> CleanUpAsync()
         {
-            foreach (var item in LoginedList)
+            foreach (var item in LoginedList ?? Enumerable.Empty<DvrDevice>())
             {
                 await Task.Run(() =>
                 {
@@ -170,7 +171,7 @@ namespace ObvoDex.HikLibrary.Wpf
             }
             LoginedList?.Clear();
             NET_DVR_Cleanup();
-            System.Diagnostics.Trace.TraceInformation($"CleanUpAsync LoginedList:{LoginedList.Count}===ManagedThreadId:{System.Threading.Thread.CurrentThread.ManagedThreadId}");
+            System.Diagnostics.Trace.TraceInformation($"CleanUpAsync LoginedList:{LoginedList?.Count}===ManagedThreadId:{System.Threading.Thread.CurrentThread.ManagedThreadId}");
             return await Task.FromResult(new HikDoResult());
         }
         #endregion

@@ -140,14 +140,22 @@ namespace ObvoDex.HikLibrary.Wpf
 
                     Marshal.StructureToPtr(struWorkState, ptrWorkStat, true);
                     Byte[] byTemp = new byte[4];
-                    IntPtr intBytes= Marshal.UnsafeAddrOfPinnedArrayElement(byTemp, 0);
-                    if (NET_DVR_GetDeviceConfig(loginHandId, Convert.ToUInt32(6189/*NET_DVR_GET_WORK_STATUS_V40*/),
-                        0, ptrWoreker, (uint)m_iNum, intBytes, ptrWorkStat, (uint)m_iNum2))
+                    unsafe
                     {
-                        // The state is copied out of native memory before the finally frees it, so
-                        // the returned Data is a managed copy.
-                        struWorkState = (NET_DVR_WORKSTATE_V40)Marshal.PtrToStructure(ptrWorkStat, typeof(NET_DVR_WORKSTATE_V40));
-                        return new HikDoResult(struWorkState);
+                        // Pinned for the native call, so a compacting GC cannot move the array
+                        // while the status bytes are written into it.
+                        fixed (byte* pTemp = byTemp)
+                        {
+                            IntPtr intBytes = (IntPtr)pTemp;
+                            if (NET_DVR_GetDeviceConfig(loginHandId, Convert.ToUInt32(6189/*NET_DVR_GET_WORK_STATUS_V40*/),
+                                0, ptrWoreker, (uint)m_iNum, intBytes, ptrWorkStat, (uint)m_iNum2))
+                            {
+                                // The state is copied out of native memory before the finally frees
+                                // it, so the returned Data is a managed copy.
+                                struWorkState = (NET_DVR_WORKSTATE_V40)Marshal.PtrToStructure(ptrWorkStat, typeof(NET_DVR_WORKSTATE_V40));
+                                return new HikDoResult(struWorkState);
+                            }
+                        }
                     }
                     return errorService.GetError();
                 }

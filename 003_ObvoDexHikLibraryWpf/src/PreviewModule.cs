@@ -127,10 +127,14 @@ namespace ObvoDex.HikLibrary.Wpf
 
                             System.Diagnostics.Trace.WriteLine($"ChangePlayTimeAsync======lRealHandle:========{lRealHandle}=========rendPort:{rendPort}");
 
+                            // On these two failures the port is freed and cleared, so the session
+                            // is not reported playing and a later header can open it again.
                             //设置流播放模式
                             if (!PlayCtrl.PlayM4_SetStreamOpenMode(rendPort, 1))
                             {
                                 ErrorAction?.Invoke("设置码流打开模式失败");
+                                PlayCtrl.PlayM4_FreePort(rendPort);
+                                rendPort = -1;
                                 break;
                             }
 
@@ -139,6 +143,8 @@ namespace ObvoDex.HikLibrary.Wpf
                             if (!PlayCtrl.PlayM4_OpenStream(rendPort, pBuffer, dwBufSize, 4 * 1024 * 1024))
                             {
                                 ErrorAction?.Invoke("打开码流失败");
+                                PlayCtrl.PlayM4_FreePort(rendPort);
+                                rendPort = -1;
                                 break;
                             }
 
@@ -176,7 +182,8 @@ namespace ObvoDex.HikLibrary.Wpf
 
                             // Retries while the decoder's buffer is full: at most 999 tries with 2
                             // ms sleeps, roughly 2 seconds, after which the packet is dropped.
-                            for (int i = 0; i < 999; i++)
+                            // Without an open decode port the packet is not fed at all.
+                            for (int i = 0; rendPort >= 0 && i < 999; i++)
                             {
                                 if (PlayCtrl.PlayM4_InputData(rendPort, pBuffer, dwBufSize))
                                 {
@@ -198,7 +205,7 @@ namespace ObvoDex.HikLibrary.Wpf
                                 System.Runtime.InteropServices.Marshal.Copy(pBuffer, bytes, 0, (int)dwBufSize);
                                 VideoStreamCallbackFun.Invoke(bytes, (int)dwBufSize);
                             }
-                            for (int i = 0; i < 999; i++)
+                            for (int i = 0; rendPort >= 0 && i < 999; i++)
                             {
                                 if (PlayCtrl.PlayM4_InputData(rendPort, pBuffer, dwBufSize))
                                 {

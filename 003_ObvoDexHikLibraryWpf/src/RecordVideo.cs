@@ -22,7 +22,7 @@ namespace ObvoDex.HikLibrary.Wpf
         }
 
         /// <summary>
-        /// Closes the file; a later write would reuse the closed stream and fail silently, so a new
+        /// Closes the file; a later write would reuse the closed stream and throw, so a new
         /// instance is needed per recording.
         /// </summary>
         internal void StopRecordVideo()
@@ -40,19 +40,19 @@ namespace ObvoDex.HikLibrary.Wpf
         /// 录制视频
         /// </summary>
         /// <param name="recordVideo">码流数据</param>
+        /// <remarks>
+        /// A file that cannot be opened or written (bad path, no rights, full disk) throws to the
+        /// caller, so a recording never loses its data unnoticed.
+        /// </remarks>
         public void WriteRecordVideo(byte[] recordVideo)
         {
-            try
+            if (fileStream == null)
             {
-                if (fileStream == null)
-                {
-                    // Opened lazily on the first write; FileMode.Create overwrites an existing
-                    // file, and readers may open it meanwhile.
-                    fileStream = new FileStream(recordFileName, FileMode.Create, FileAccess.Write, System.IO.FileShare.Read);
-                }
-                fileStream.Write(recordVideo, 0, recordVideo.Length);
+                // Opened lazily on the first write; FileMode.Create overwrites an existing
+                // file, and readers may open it meanwhile.
+                fileStream = new FileStream(recordFileName, FileMode.Create, FileAccess.Write, System.IO.FileShare.Read);
             }
-            catch { }
+            fileStream.Write(recordVideo, 0, recordVideo.Length);
         }
 
 

@@ -354,8 +354,13 @@ namespace ObvoDex.HikLibrary.Wpf
         public override async Task<HikDoResult> ClarityAsync(StreamType streamType)
         {
             // Read before stopping so the restart resumes where it was; the new window runs one
-            // day ahead, e.g. 10:00 to 10:00 next day. Null throws at .Value.
+            // day ahead, e.g. 10:00 to 10:00 next day. Without a current time the switch fails
+            // before anything is stopped, so playback goes on.
             DateTime? currentPlayTime = GetSystemTime();
+            if (currentPlayTime == null)
+            {
+                return new HikDoResult(false, "获取当前播放时间失败");
+            }
             var res = await StopPlayAsync();
             if (!res.Success)
             {//切换依赖 休眠就Disopse
@@ -453,7 +458,10 @@ namespace ObvoDex.HikLibrary.Wpf
                 uint iOutValue = 0;
                 if (!CHCNetSDK.NET_DVR_PlayBackControl_V40(downHandler, CHCNetSDK.NET_DVR_PLAYSTART, System.IntPtr.Zero, 0, System.IntPtr.Zero, ref iOutValue))
                 {
-                    return errorService.GetError();
+                    // The error is read before the handle, which the caller never gets, is stopped.
+                    var error = errorService.GetError();
+                    CHCNetSDK.NET_DVR_StopGetFile(downHandler);
+                    return error;
                 }
                 return new HikDoResult(downHandler);
             });
@@ -469,9 +477,9 @@ namespace ObvoDex.HikLibrary.Wpf
             return await Task.Run(() =>
             {
                 var pos = CHCNetSDK.NET_DVR_GetDownloadPos(downHandler);
-                // A position of 200 means the download ended abnormally; other values are returned
-                // as-is.
-                if (pos == 200)//下载异常终止
+                // A negative position means the query failed (e.g. a closed handle) and 200 means
+                // the download ended abnormally; both are errors, other values are returned as-is.
+                if (pos < 0 || pos == 200)//下载异常终止
                 {
                     return errorService.GetError();
                 }
@@ -487,7 +495,7 @@ namespace ObvoDex.HikLibrary.Wpf
         public HikDoResult GetDownloadPos(int downHandler)
         {
             var pos = CHCNetSDK.NET_DVR_GetDownloadPos(downHandler);
-            if (pos == 200)//下载异常终止
+            if (pos < 0 || pos == 200)//下载异常终止
             {
                 return errorService.GetError();
             }

@@ -18,8 +18,10 @@ namespace ObvoDex.HikLibrary.Wpf
                 try
                 {
                     // The callback passed here ignores all data, so this session receives no
-                    // audio; on success the handle itself is returned as the result data.
-                    voiceHandle = CHCNetSDK.NET_DVR_StartVoiceCom_V30(loginId, channel, false, new CHCNetSDK.VOICEDATACALLBACKV30((handle, buffer, size, flag, user) => { }), IntPtr.Zero);
+                    // audio; on success the handle itself is returned as the result data. It is
+                    // kept in the field so it is not collected while native code can call it.
+                    voiceDataCallBackEvent = new CHCNetSDK.VOICEDATACALLBACKV30((handle, buffer, size, flag, user) => { });
+                    voiceHandle = CHCNetSDK.NET_DVR_StartVoiceCom_V30(loginId, channel, false, voiceDataCallBackEvent, IntPtr.Zero);
                     if (voiceHandle < 0)
                     {
                         // Any negative SDK return is normalised to -1, the value the rest of

@@ -51,6 +51,7 @@ namespace ObvoDex.HikLibrary.Wpf
 
             if (success)
             {
+                voiceHandle = -1;
                 return new HikDoResult();
             }
 
@@ -156,8 +157,15 @@ namespace ObvoDex.HikLibrary.Wpf
             return new HikDoResult(false, "倾向打开对讲");
         }
 
+        /// <summary>
+        /// Stops an open session first, so native code no longer calls the callback it drops.
+        /// </summary>
         public virtual void Dispose()
         {
+            if (voiceHandle > -1)
+            {
+                CHCNetSDK.NET_DVR_StopVoiceCom(voiceHandle);
+            }
             voiceDataCallBackEvent = null;
             ReceivedVoiceDataAction = null;
             voiceHandle = -1;

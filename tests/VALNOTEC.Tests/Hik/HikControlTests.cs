@@ -57,6 +57,25 @@ namespace VALNOTEC.Tests.Hik
         }
 
         [Fact]
+        public async Task Voice_talk_close_clears_the_handle_and_dispose_ends_an_open_session()
+        {
+            using var container = HikDevice.Container();
+            var login = (int)(await container.Resolve<IHikAccountService>().TryLoginAsync(HikDevice.Address, HikDevice.Port, HikDevice.User, HikDevice.Password)).Data;
+            var voice = container.Resolve<G711VoiceMRModule>();
+
+            Assert.True((await voice.OpenVoice(login, 1)).Success);
+            Assert.True((await voice.CloseVoice()).Success);
+            Assert.False(voice.GetVoiceHandle().Success);
+            Assert.True((await voice.CloseVoice()).Success);
+
+            Assert.True((await voice.OpenVoice(login, 1)).Success);
+            voice.Dispose();
+            var other = container.Resolve<G711VoiceMRModule>();
+            Assert.True((await other.OpenVoice(login, 1)).Success);
+            await other.CloseVoice();
+        }
+
+        [Fact]
         public async Task Device_config_set_then_get_returns_the_values()
         {
             using var container = HikDevice.Container();

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading.Tasks;
 using Autofac;
 using ObvoDex.HikLibrary.Wpf;
@@ -59,6 +60,28 @@ namespace VALNOTEC.Tests.Hik
             Assert.True((await account.CleanUpAsync()).Success);
 
             Assert.False(container.Resolve<IParamsConfigModule>().GetDeviceWorkState((int)login.Data).Success);
+        }
+
+        /// <summary>
+        /// The device stand-in's init always succeeds, so the list a failed init leaves unset is
+        /// cleared by hand.
+        /// </summary>
+        [Fact]
+        public async Task Clean_up_after_a_failed_init_succeeds()
+        {
+            using var container = HikDevice.Container();
+            var account = container.Resolve<IHikAccountService>();
+            typeof(HikAccountService).GetProperty("LoginedList", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(account, null);
+
+            Assert.True((await account.CleanUpAsync()).Success);
+        }
+
+        [Fact]
+        public void A_recording_file_that_cannot_be_opened_throws_to_the_caller()
+        {
+            var record = new RecordVideo(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "record.mp4"));
+
+            Assert.Throws<DirectoryNotFoundException>(() => record.WriteRecordVideo(new byte[] { 1, 2, 3 }));
         }
 
         [Fact]
