@@ -128,8 +128,16 @@ namespace VALNOTEC.Client
             if (fpath != null)
             {
                 var sourceFile = await DownloadHikPlaybackAsync();
-                await ConvertH264Async(sourceFile, fpath);
-                result = true;
+                try
+                {
+                    await ConvertH264Async(sourceFile, fpath);
+                    result = true;
+                }
+                finally
+                {
+                    // The downloaded temp file is only the conversion's source.
+                    File.Delete(sourceFile);
+                }
             }
             return result;
         }

@@ -154,16 +154,22 @@ namespace VALNOTEC.Client
 		/// </summary>
 		public bool MatchingValnotecFile(Guid pcaseId, out string valnotecFilePath)
 		{
-			// This lookup opens the metadata file without taking valnotecLocker, unlike the other index
-			// methods.
-			using (var lw = new LocalMetaWorker(LocalMetaFile))
+			try
 			{
-				var localMeta = lw.GetLocalMetaCache(pcaseId);
-				if (localMeta != null)
+				valnotecLocker.Wait();
+				using (var lw = new LocalMetaWorker(LocalMetaFile))
 				{
-					valnotecFilePath = localMeta.ValnotecPath;
-					return true;
+					var localMeta = lw.GetLocalMetaCache(pcaseId);
+					if (localMeta != null)
+					{
+						valnotecFilePath = localMeta.ValnotecPath;
+						return true;
+					}
 				}
+			}
+			finally
+			{
+				valnotecLocker.Release();
 			}
 			valnotecFilePath = null;
 			return false;

@@ -24,15 +24,17 @@ namespace VALNOTEC.Client
 
         public static IImage NextFrame(this DicomImage di, bool disableCyclic = false)
         {
-            // Wraps forward: with 5 frames, frame 4 steps to 0.
-            int frame = di.CurrentFrame + 1 < di.NumberOfFrames ? (di.CurrentFrame + 1) : 0;            
+            // Wraps forward: with 5 frames, frame 4 steps to 0, or stays at 4 when cyclic stepping
+            // is disabled.
+            int frame = di.CurrentFrame + 1 < di.NumberOfFrames ? (di.CurrentFrame + 1) : (disableCyclic ? di.CurrentFrame : 0);            
             return di.RenderImage(frame);
         }
 
         public static IImage PrevFrame(this DicomImage di, bool disableCyclic = false)
         {
-            // Wraps backward: with 5 frames, frame 0 steps to 4.
-            int frame = di.CurrentFrame != 0 ? (di.CurrentFrame - 1) : di.NumberOfFrames - 1;           
+            // Wraps backward: with 5 frames, frame 0 steps to 4, or stays at 0 when cyclic stepping
+            // is disabled.
+            int frame = di.CurrentFrame != 0 ? (di.CurrentFrame - 1) : (disableCyclic ? 0 : di.NumberOfFrames - 1);           
             return di.RenderImage(frame);
         }
     }

@@ -151,7 +151,7 @@ namespace VALNOTEC.Client
                         }
                         if (info == null)
                         {
-                            Trace.TraceWarning("同步文件不存在。file = {0}", info);
+                            Trace.TraceWarning("同步文件不存在。file = {0}", okey?.FileName);
                         }
                         // A record with no matching link or local file is deleted, so it is never
                         // retried.

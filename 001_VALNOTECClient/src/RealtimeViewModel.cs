@@ -425,16 +425,16 @@ namespace VALNOTEC.Client
             // ArrowAngle of 0.45 rad sets each barb about 26 degrees off the shaft.
             ArrowLength = SelectedLineThickness * 2 + 7;
             // The slope is computed as dy/dx, so a vertical drag (equal X) divides by zero and
-            // Atan yields plus or minus pi/2, which still gives a usable head; a zero-length drag
-            // gives NaN and the head points are NaN.
+            // Atan yields plus or minus pi/2 in the drag's direction; a zero-length drag gives NaN
+            // and the head points are NaN.
             double _k = Math.Atan((end.Y - start.Y) / (end.X - start.X));
             double angelUp = _k - ArrowAngle;
             double angelDown = _k + ArrowAngle;
 
             // Atan only returns angles in (-pi/2, pi/2), so it cannot tell a rightward drag from a
             // leftward one; this sign flips the head back toward the start when the drag goes
-            // right, and forward when it goes left.
-            int _relativePosition = end.X > start.X ? -1 : 1;
+            // right or straight up or down, and forward when it goes left.
+            int _relativePosition = end.X >= start.X ? -1 : 1;
             // The names are swapped on purpose: the "Y" values hold X coordinates and the "X"
             // values hold Y coordinates, as the Point constructors below show.
             double aY = end.X + _relativePosition * ArrowLength * Math.Cos(angelUp);

@@ -674,10 +674,11 @@ namespace VALNOTEC.Client
 
         internal TimeSpan GetPackThumbstackRange()
         {
-            // Fewer than two pins give zero. Pins at 10:00, 10:02 and 10:07 give seven minutes.
-            if (Thumbtacks.Count >= 2)
+            // Pins without a time are left out, and fewer than two timed pins give zero. Pins at
+            // 10:00, 10:02 and 10:07 give seven minutes.
+            var od = Thumbtacks.Where(dd => dd.ThumbtackTime.HasValue).OrderBy(dd => dd.ThumbtackTime).ToArray();
+            if (od.Length >= 2)
             {
-                var od = Thumbtacks.OrderBy(dd => dd.ThumbtackTime);
                 var first = od.First().ThumbtackTime.Value;
                 var last = od.Last().ThumbtackTime.Value;
                 return last - first;
@@ -812,11 +813,13 @@ namespace VALNOTEC.Client
         {
             // Disposes any earlier timer so that two autosave loops never run together.
             autoSaveObserver?.Dispose();
-            // The first tick fires immediately, then one every three minutes. TrySaveCourseware
-            // catches its own errors, so a failed save does not end the subscription.
+            // The first tick fires immediately, then one every three minutes. The timer ticks on a
+            // pool thread, so the save runs on the UI thread, where the pins and materials change.
+            // TrySaveCourseware catches its own errors, so a failed save does not end the
+            // subscription.
             autoSaveObserver = Observable.Timer(TimeSpan.Zero, TimeSpan.FromMinutes(3)).Subscribe(async dd =>
             {
-                await TrySaveCourseware(false);
+                await Execute.OnUIThreadAsync(() => TrySaveCourseware(false));
             });
         }
 

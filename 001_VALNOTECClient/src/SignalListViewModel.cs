@@ -175,10 +175,14 @@ namespace VALNOTEC.Client
                     {
                         var result = await httpAccessor.GetSignalListAsync(httpAccessor.UserInfo.Mobile, IsPlayBack);
                         // Only this status code counts as success; any other code leaves the
-                        // server list empty without showing a message.
+                        // server list empty and shows the server's message.
                         if (result.StatusCode == "000000")
                         {
                             signalList.AddRange(result.Data);
+                        }
+                        else
+                        {
+                            await eventAggregator.PublishOnUIThreadAsync(new ToastMsg("获取信号列表失败:" + result.StatusMessage));
                         }
                         SetProcessMessage("");
                     }

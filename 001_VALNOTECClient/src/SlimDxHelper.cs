@@ -52,17 +52,17 @@ namespace VALNOTEC.Client
         {
             string uninstallkeypath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UserData\S-1-5-18\Products";
             // Registry64 reads the 64-bit view even from a 32-bit process.
-            RegistryKey uninstallKey_Win = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-            uninstallKey_Win = uninstallKey_Win.OpenSubKey(uninstallkeypath);
+            using RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+            using RegistryKey uninstallKey_Win = baseKey.OpenSubKey(uninstallkeypath);
 
             foreach (var item in uninstallKey_Win.GetSubKeyNames())
             {
                 object displayNameVal = null;
-                RegistryKey SubKey = uninstallKey_Win.OpenSubKey(item);
+                using RegistryKey SubKey = uninstallKey_Win.OpenSubKey(item);
 
                 foreach (var subitem in SubKey.GetSubKeyNames())
                 {
-                    RegistryKey key = SubKey.OpenSubKey(subitem);
+                    using RegistryKey key = SubKey.OpenSubKey(subitem);
                      displayNameVal = key.GetValue("DisplayName");
 
                     if (displayNameVal != null && displayNameVal.ToString().Contains("SlimDX Runtime .NET 4.0 x86"))

@@ -14,8 +14,8 @@ namespace VALNOTEC.Client
         {
             if (System.IO.File.Exists(filePath))
             {
-                ShellFile shellFile = ShellFile.FromFilePath(filePath);
-                var ss=   shellFile.Thumbnail.ExtraLargeBitmap;
+                using ShellFile shellFile = ShellFile.FromFilePath(filePath);
+                using var ss=   shellFile.Thumbnail.ExtraLargeBitmap;
              return   ImageHelper.FromBitmap(ss);
             }
             else

@@ -11,7 +11,7 @@ namespace Microsoft.WindowsAPICodePack.Shell
     /// <summary>
     /// A file in the shell.
     /// </summary>
-    public class ShellFile
+    public class ShellFile : IDisposable
     {
         private ShellFile(string path)
         {
@@ -30,6 +30,13 @@ namespace Microsoft.WindowsAPICodePack.Shell
                 throw new FileNotFoundException("The file does not exist.", path);
             }
             return new ShellFile(System.IO.Path.GetFullPath(path));
+        }
+
+        /// <summary>
+        /// Nothing native is held here.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 

@@ -88,13 +88,13 @@ namespace VALNOTEC.Client.Models {
             // A null FileType falls through to the default folder icon.
             switch (FileType ?? 0) {
                 case AssetResourceType.Office: {
-                        // The extension comparison is case-sensitive, so ".PPTX" or ".DOC" gets
-                        // the generic icon; a FileUrl with no extension yields an empty extension
-                        // and also gets the generic icon.
+                        // The extension comparison ignores case, so ".PPTX" or ".DOC" gets its
+                        // icon too; a FileUrl with no extension yields an empty extension and
+                        // gets the generic icon.
                         var extension = Path.GetExtension(FileUrl);
-                        if (new[] { ".ppt", ".pptx" }.Contains(extension)) {
+                        if (new[] { ".ppt", ".pptx" }.Contains(extension, StringComparer.OrdinalIgnoreCase)) {
                             return "pack://application:,,,/Resources/ObvoDex/ppt.png";
-                        } else if (new[] { ".doc", ".docx" }.Contains(extension)) {
+                        } else if (new[] { ".doc", ".docx" }.Contains(extension, StringComparer.OrdinalIgnoreCase)) {
                             return "pack://application:,,,/Resources/ObvoDex/word.png";
                         }
                         return "pack://application:,,,/Resources/valnotec.ico";

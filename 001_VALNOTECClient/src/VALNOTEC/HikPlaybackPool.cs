@@ -23,24 +23,31 @@ namespace VALNOTEC
         public HikPlaybackPoolItem Get(HikDeviceKey key)
         {
             // CreateItem runs on every call. When the key already exists, that new item is dropped
-            // and the stored one is returned.
-            var item = items.GetOrAdd(key, CreateItem(key));
-            var x = item.InnerGet();
-            System.Diagnostics.Trace.TraceInformation("HikPlaybackPool.Get(). count = {0}, add = {1}", x.ToString(), key.Address);
-            return item;
+            // and the stored one is returned. Get and Return share one lock, so an item cannot be
+            // removed between its lookup and its count going up.
+            lock (items)
+            {
+                var item = items.GetOrAdd(key, CreateItem(key));
+                var x = item.InnerGet();
+                System.Diagnostics.Trace.TraceInformation("HikPlaybackPool.Get(). count = {0}, add = {1}", x.ToString(), key.Address);
+                return item;
+            }
         }
 
         public void Return(HikPlaybackPoolItem item)
         {
             if (item == null) return;
 
-            var count = item.InnerReturn();
-            System.Diagnostics.Trace.TraceInformation("HikPlaybackPool.Return(). count = {0}, add = {1}", count.ToString(), item.DeviceKey.Address);
-            // At zero references the item leaves the pool and is torn down. A later Get with the
-            // same key builds a fresh one.
-            if (count <= 0 && items.TryRemove(item.DeviceKey, out var removed))
+            lock (items)
             {
-                removed.Destory();
+                var count = item.InnerReturn();
+                System.Diagnostics.Trace.TraceInformation("HikPlaybackPool.Return(). count = {0}, add = {1}", count.ToString(), item.DeviceKey.Address);
+                // At zero references the item leaves the pool and is torn down. A later Get with
+                // the same key builds a fresh one.
+                if (count <= 0 && items.TryRemove(item.DeviceKey, out var removed))
+                {
+                    removed.Destory();
+                }
             }
         }
     }

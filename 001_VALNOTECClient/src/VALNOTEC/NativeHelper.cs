@@ -12,8 +12,8 @@ namespace VALNOTEC
         [DllImport("kernel32.dll", EntryPoint = "SetProcessWorkingSetSize")]
         public static extern bool SetProcessWorkingSetSize(
           IntPtr proc,
-          int min,
-          int max);
+          IntPtr min,
+          IntPtr max);
 
         public static void FlushMemory()
         {
@@ -24,7 +24,7 @@ namespace VALNOTEC
             if (Environment.OSVersion.Platform != PlatformID.Win32NT)
                 return;
             // Passing -1 for both sizes asks Windows to trim the working set as far as it can.
-            SetProcessWorkingSetSize(Process.GetCurrentProcess().Handle, -1, -1);
+            SetProcessWorkingSetSize(Process.GetCurrentProcess().Handle, (IntPtr)(-1), (IntPtr)(-1));
         }
     }
 }

@@ -8,7 +8,7 @@ namespace VALNOTEC
         /// Each character of the label sits on its own line, separated by carriage returns, so the
         /// text reads vertically.
         /// </summary>
-        [Description("新\r建\r病\r\r例")]
+        [Description("新\r建\r病\r例")]
         New,
         [Description("保\r存\r病\r例")]
         Save,

@@ -757,7 +757,7 @@ namespace VALNOTEC.Client.Views
                 // recordings get different file names.
                 SaveName = $"{CurrentPatientcase?.CaseName}_{CurrentThumbtack.Name}_{DateTime.Now:HHmmss}";
 
-                if (CurrentPatientcase.Background != null)
+                if (CurrentPatientcase?.Background != null)
                 {
                     var fullPath = dataAccessor.GetMaterialFile(CurrentPatientcase.Background);
                     SetBackground(fullPath);
