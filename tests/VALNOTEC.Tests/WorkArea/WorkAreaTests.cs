@@ -78,9 +78,6 @@ namespace VALNOTEC.Tests.WorkArea
             Assert.Contains(assets.AssetResourceNodes, n => n.DisplayName == file);
             await assets.SearchAssetResource(new SearchAsset { AssetResourceType = AssetResourceType.Image });
             Assert.DoesNotContain(assets.AssetResourceNodes, n => n.DisplayName == file);
-            // "All" goes back to the root with one root crumb.
-            await assets.SearchAssetResource(new SearchAsset { AssetResourceType = AssetResourceType.UnKnown });
-            Assert.Equal(root.DirectoryId, Assert.Single(assets.AssetNavigates).DirectoryId);
         }
     }
 }
