@@ -44,7 +44,7 @@ internal class StartupWorker
             {
                 // When the server string is not a valid version, any textual difference counts as
                 // an update.
-                flag = (res.Data is not null && currentVersion.ToString() != newVersion);
+                flag = currentVersion.ToString() != newVersion;
             }
 
             if (flag)
