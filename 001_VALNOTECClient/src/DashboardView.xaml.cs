@@ -3,7 +3,7 @@ using System.Windows.Controls;
 namespace VALNOTEC.Client
 {
     /// <summary>
-    /// Interaction logic for 0_dashboardview.xaml
+    /// Interaction logic for DashboardView.xaml
     /// </summary>
     public partial class DashboardView : UserControl
     {

@@ -21,7 +21,7 @@ namespace VALNOTEC
     {
     }
 
-    public ObvodexCommand(Action excuteAction) => ExecuteAction = excuteAction;
+    public ObvodexCommand(Action executeAction) => ExecuteAction = executeAction;
 
     public ObvodexCommand(Action executeAction, Func<bool> canExecuteAction)
     {
@@ -29,11 +29,11 @@ namespace VALNOTEC
       CanExecuteAction = canExecuteAction;
     }
 
-    public ObvodexCommand(Func<Task> excuteTask) => this.ExecuteTask = excuteTask;
+    public ObvodexCommand(Func<Task> executeTask) => this.ExecuteTask = executeTask;
 
-    public ObvodexCommand(Func<Task> excuteTask, Func<bool> canExecuteAction)
+    public ObvodexCommand(Func<Task> executeTask, Func<bool> canExecuteAction)
     {
-      this.ExecuteTask = excuteTask;
+      this.ExecuteTask = executeTask;
       CanExecuteAction = canExecuteAction;
     }
 
@@ -65,7 +65,7 @@ namespace VALNOTEC
       set
       {
         // Setters raise PropertyChanged only on a real change, and the same value is ignored.
-        if (object.Equals((object) this._ExecuteAction, (object) value))
+        if (object.Equals(this._ExecuteAction, value))
           return;
         this._ExecuteAction = value;
         this.OnPropertyChanged("ExecuteAction");
@@ -77,7 +77,7 @@ namespace VALNOTEC
       get => this._ExecuteTask;
       set
       {
-        if (object.Equals((object) this.ExecuteTask, (object) value))
+        if (object.Equals(this.ExecuteTask, value))
           return;
         this._ExecuteTask = value;
         this.OnPropertyChanged("ExecuteTask");
@@ -89,7 +89,7 @@ namespace VALNOTEC
       get => this._CanExecuteAction;
       set
       {
-        if (object.Equals((object) this.CanExecuteAction, (object) value))
+        if (object.Equals(this.CanExecuteAction, value))
           return;
         this._CanExecuteAction = value;
         this.OnPropertyChanged("CanExecuteAction");
@@ -101,7 +101,7 @@ namespace VALNOTEC
       get => this._Text;
       set
       {
-        if (!(this._Text != value))
+        if (this._Text == value)
           return;
         this._Text = value;
         this.OnPropertyChanged("Text");
@@ -112,10 +112,7 @@ namespace VALNOTEC
 
     protected virtual void OnPropertyChanged(string name)
     {
-      PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
-      if (propertyChanged == null)
-        return;
-      propertyChanged((object) this, new PropertyChangedEventArgs(name));
+      this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
     }
 
     /// <summary>
@@ -132,9 +129,7 @@ namespace VALNOTEC
     /// </summary>
     public virtual async void Execute(object parameter)
     {
-      Action excuteAction = this.ExecuteAction;
-      if (excuteAction != null)
-        excuteAction();
+      this.ExecuteAction?.Invoke();
       if (this.ExecuteTask == null)
         return;
       await this.ExecuteTask();

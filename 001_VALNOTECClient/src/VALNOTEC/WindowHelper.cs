@@ -10,15 +10,15 @@ namespace VALNOTEC
     /// </summary>
     public static T GetVisualChild<T>(this DependencyObject parent) where T : Visual
     {
-      T visualChild = default (T);
+      T visualChild = default(T);
       int childrenCount = VisualTreeHelper.GetChildrenCount(parent);
       for (int childIndex = 0; childIndex < childrenCount; ++childIndex)
       {
         Visual child = (Visual) VisualTreeHelper.GetChild(parent, childIndex);
         visualChild = child as T;
-        if ((object) visualChild == null)
+        if (visualChild == null)
           visualChild = GetVisualChild<T>(child);
-        if ((object) visualChild != null)
+        if (visualChild != null)
           break;
       }
       return visualChild;

@@ -35,19 +35,19 @@ internal class StartupWorker
             // A leading "v" is dropped, so "V1.2.3" parses as 1.2.3.
             var newVersion = res.Data.Version.ToLower().Replace("v", "");
 
-            var flag = false;
+            var hasUpdate = false;
             if (Version.TryParse(newVersion, out var v))
             {
-                flag = v > currentVersion;
+                hasUpdate = v > currentVersion;
             }
             else
             {
                 // When the server string is not a valid version, any textual difference counts as
                 // an update.
-                flag = currentVersion.ToString() != newVersion;
+                hasUpdate = currentVersion.ToString() != newVersion;
             }
 
-            if (flag)
+            if (hasUpdate)
             {
                 var buttons = MessageBoxButton.OKCancel;
                 // A forced update shows only OK, so the user cannot decline.
