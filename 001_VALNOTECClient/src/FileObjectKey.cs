@@ -15,13 +15,13 @@ namespace VALNOTEC.Client
             ObjectKey = fileObjectKey ?? throw new ArgumentNullException(nameof(fileObjectKey));
             // Either slash separator is accepted, so "138/a.mp4" and "138\a.mp4" both split into
             // two parts.
-            var array = fileObjectKey.Split(new[] { '/', '\\' });
+            var parts = fileObjectKey.Split(new[] { '/', '\\' });
             // Exactly two parts are required; a bare file name or a nested path throws.
-            if(array.Length != 2)
+            if(parts.Length != 2)
                 throw new ArgumentOutOfRangeException("object key must be 【手机/文件名】");
 
-            Mobile = array[0];
-            FileName = array[1];
+            Mobile = parts[0];
+            FileName = parts[1];
         }
 
         public FileObjectKey(string mobile, string fileName)

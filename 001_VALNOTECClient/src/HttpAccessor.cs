@@ -33,7 +33,7 @@ namespace VALNOTEC.Client
                 var path = $"api/server/account/login";
                 var loginResult = await this.PostDataAsync<LoginResponse>(path, login, token);
 
-                if (loginResult.StatusCode == "000000")
+                if (loginResult.StatusCode == ConstValue.SuccessCode)
                 {
                     LoginAccount = loginResult.Data;
                 }
@@ -44,7 +44,7 @@ namespace VALNOTEC.Client
 
                 path = $"/api/server/profile/info";
                 var userInfoResult = await this.GetDataAsync<ProfileInfoResponse>(path, token);
-                if(userInfoResult.StatusCode == "000000")
+                if(userInfoResult.StatusCode == ConstValue.SuccessCode)
                 {
                     UserInfo = userInfoResult.Data;
                 }
@@ -59,7 +59,7 @@ namespace VALNOTEC.Client
                 LoginAccount = null;
                 UserInfo = null;
 
-                return new ValnotecResponse<ProfileInfoResponse>("999999", ex.Message);
+                return new ValnotecResponse<ProfileInfoResponse>(ConstValue.FailedCode, ex.Message);
             }
 
         }

@@ -110,7 +110,7 @@ namespace VALNOTEC.Client
                     this.SetProcessWaitMessage("登录中...");
                     var response = await httpAccessor.LoginAsync(LoginPhone, LoginPassword);
                     this.SetProcessWaitMessage("");
-                    if (response.StatusCode == "000000")
+                    if (response.StatusCode == ConstValue.SuccessCode)
                     {
                         await eventAggregator.PublishOnUIThreadAsync(new LoginStateChangedMsg(true));
                         Execute.OnUIThread(() => SaveLoginInfoStorage());

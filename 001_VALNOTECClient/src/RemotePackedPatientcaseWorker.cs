@@ -40,7 +40,7 @@ namespace VALNOTEC.Client
             //拉取病例信息和素材信息
             var data = await this.httpAccessor.GetPatientcaseDetailAsync(this.patientCaseId);
             // Any other status code makes PullAsync return an empty string and write nothing.
-            if (data.StatusCode == "000000")
+            if (data.StatusCode == ConstValue.SuccessCode)
             {
                 var pdata = data.Data;
 

@@ -176,7 +176,7 @@ namespace VALNOTEC.Client
                         var result = await httpAccessor.GetSignalListAsync(httpAccessor.UserInfo.Mobile, IsPlayBack);
                         // Only this status code counts as success; any other code leaves the
                         // server list empty and shows the server's message.
-                        if (result.StatusCode == "000000")
+                        if (result.StatusCode == ConstValue.SuccessCode)
                         {
                             signalList.AddRange(result.Data);
                         }

@@ -83,14 +83,14 @@ namespace VALNOTEC.Client.Accessors
                         return new ValnotecResponse<T>(errRes.StatusCode, errRes.StatusMessage);
                     }
                     // Fallback when the error body has no readable content.
-                    return new ValnotecResponse<T>("999999", "系统异常");
+                    return new ValnotecResponse<T>(ConstValue.FailedCode, "系统异常");
 
                 }
             }
             catch (Exception ex)
             {
                 logger.Error($"PostDataAsync:===url:{url}====requestData:{request.ToJsonString()}====Exception:{ex.Message}");
-                return new ValnotecResponse<T>("999999", ex.Message);
+                return new ValnotecResponse<T>(ConstValue.FailedCode, ex.Message);
             }
         }
 
@@ -111,13 +111,13 @@ namespace VALNOTEC.Client.Accessors
                     {
                         return new ValnotecResponse<T>(errRes.StatusCode, errRes.StatusMessage);
                     }
-                    return new ValnotecResponse<T>("999999", "系统异常");
+                    return new ValnotecResponse<T>(ConstValue.FailedCode, "系统异常");
                 }
             }
             catch (Exception ex)
             {
                 logger.Error($"PostDataAsync:===url:{url}====Exception:{ex.Message}");
-                return new ValnotecResponse<T>("999999", ex.Message);
+                return new ValnotecResponse<T>(ConstValue.FailedCode, ex.Message);
             }
         }
 

@@ -29,7 +29,7 @@ internal class StartupWorker
         var httpAccessor = this.lifetimeScope.Resolve<HttpAccessor>();
         var res = await httpAccessor.GetValnotecVersions();
 
-        if (res.StatusCode == "000000" && res.Data is not null)
+        if (res.StatusCode == ConstValue.SuccessCode && res.Data is not null)
         {
             var currentVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
             // A leading "v" is dropped, so "V1.2.3" parses as 1.2.3.
