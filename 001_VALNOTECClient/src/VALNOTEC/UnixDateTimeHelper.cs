@@ -13,9 +13,8 @@ namespace VALNOTEC
       // 08:00.
       DateTime dateTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
       // The stamp is in seconds, not milliseconds.
-      DateTime dtResult = dateTime.AddSeconds((double)unixTimeStamp);
+      DateTime dtResult = dateTime.AddSeconds(unixTimeStamp);
       Console.WriteLine(dtResult.ToString("yyyy/MM/dd HH:mm:ss:ffff"));
-      dtResult.ToString("yyyy/MM/dd HH:mm:ss:ffff");
       return dtResult;
     }
   }

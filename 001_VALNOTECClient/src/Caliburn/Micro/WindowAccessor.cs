@@ -111,7 +111,7 @@ namespace Caliburn.Micro
             Nullable<bool> result = dlg.ShowDialog();
             // A null result means the dialog closed without a choice, and the method then returns
             // null.
-            if ((result == true))
+            if (result == true)
             {
                 filenames = dlg.FileNames;
             }
