@@ -46,17 +46,17 @@ namespace ObvoDex.HikLibrary.Sdk
         public HikDoResult GetDVRConfig(int loginHand, ref NET_DVR_COMPRESSION_AUDIO compression)
         {
             uint bytesReturned = 0;
-            int dwTVOutStateSize = Marshal.SizeOf(compression);
-            IntPtr ptrTVOutState = Marshal.AllocHGlobal(dwTVOutStateSize);
+            int dwCompressionSize = Marshal.SizeOf(compression);
+            IntPtr ptrCompression = Marshal.AllocHGlobal(dwCompressionSize);
             try
             {
                 // The buffer is fresh from AllocHGlobal, so passing true asks Marshal to release
                 // structures it never created.
-                Marshal.StructureToPtr(compression, ptrTVOutState, true);
+                Marshal.StructureToPtr(compression, ptrCompression, true);
                 // Channel 0xFF is passed unchanged to the SDK for this command.
-                if (NET_DVR_GetDVRConfig(loginHand, NET_DVR_GET_COMPRESSCFG_AUD, 0xFF, ptrTVOutState, (uint)dwTVOutStateSize, ref bytesReturned))
+                if (NET_DVR_GetDVRConfig(loginHand, NET_DVR_GET_COMPRESSCFG_AUD, 0xFF, ptrCompression, (uint)dwCompressionSize, ref bytesReturned))
                 {
-                    compression = (NET_DVR_COMPRESSION_AUDIO)Marshal.PtrToStructure(ptrTVOutState, typeof(NET_DVR_COMPRESSION_AUDIO));
+                    compression = (NET_DVR_COMPRESSION_AUDIO)Marshal.PtrToStructure(ptrCompression, typeof(NET_DVR_COMPRESSION_AUDIO));
                     return new HikDoResult();
                 }
                 return errorService.GetError();
@@ -65,7 +65,7 @@ namespace ObvoDex.HikLibrary.Sdk
             {
                 // Freed on every path, including exceptions, because AllocHGlobal memory is not
                 // tracked by the GC.
-                Marshal.FreeHGlobal(ptrTVOutState);
+                Marshal.FreeHGlobal(ptrCompression);
             }
         }
         /// <summary>
@@ -125,23 +125,23 @@ namespace ObvoDex.HikLibrary.Sdk
             struGetWorkStateCond.byFindChanByCond = 0;
             struGetWorkStateCond.dwFindChanNo = new uint[CHCNetSDK.MAX_CHANNUM_V40];
 
-            int dwStatusSize = Marshal.SizeOf(struGetWorkStateCond);
-            IntPtr ptrStatus = Marshal.AllocHGlobal(dwStatusSize);
+            int dwCondSize = Marshal.SizeOf(struGetWorkStateCond);
+            IntPtr ptrCond = Marshal.AllocHGlobal(dwCondSize);
             try
             {
-                Marshal.StructureToPtr(struGetWorkStateCond, ptrStatus, true);
+                Marshal.StructureToPtr(struGetWorkStateCond, ptrCond, true);
                 NET_DVR_WORKSTATE_V40 lpDeviceWorkStateV40 = new NET_DVR_WORKSTATE_V40();
                 int dwOutBuffSize = Marshal.SizeOf(lpDeviceWorkStateV40);
                 IntPtr ptrOutBuff = Marshal.AllocHGlobal(dwOutBuffSize);
-                IntPtr pInBuf = IntPtr.Zero;
+                IntPtr ptrStatusList = IntPtr.Zero;
                 try
                 {
                     Marshal.StructureToPtr(lpDeviceWorkStateV40, ptrOutBuff, true);
                     // The status list is unmanaged memory, so the GC cannot move or collect it while
                     // native code writes into it.
-                    pInBuf = Marshal.AllocHGlobal(4);
+                    ptrStatusList = Marshal.AllocHGlobal(4);
                     // Command 6189 is passed as a bare number rather than a named constant.
-                    if (NET_DVR_GetDeviceConfig(userId, 6189, 0, ptrStatus, (UInt32)dwStatusSize, pInBuf, ptrOutBuff, (uint)dwOutBuffSize))
+                    if (NET_DVR_GetDeviceConfig(userId, 6189, 0, ptrCond, (UInt32)dwCondSize, ptrStatusList, ptrOutBuff, (uint)dwOutBuffSize))
                     {
                         lpDeviceWorkStateV40 = (NET_DVR_WORKSTATE_V40)Marshal.PtrToStructure(ptrOutBuff, typeof(NET_DVR_WORKSTATE_V40));
                         return new HikDoResult(lpDeviceWorkStateV40);
@@ -151,12 +151,12 @@ namespace ObvoDex.HikLibrary.Sdk
                 finally
                 {
                     Marshal.FreeHGlobal(ptrOutBuff);
-                    Marshal.FreeHGlobal(pInBuf);
+                    Marshal.FreeHGlobal(ptrStatusList);
                 }
             }
             finally
             {
-                Marshal.FreeHGlobal(ptrStatus);
+                Marshal.FreeHGlobal(ptrCond);
             }
         }
         /// <summary>
