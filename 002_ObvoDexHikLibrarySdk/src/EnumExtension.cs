@@ -11,7 +11,7 @@ namespace ObvoDex.HikLibrary.Sdk
         /// </summary>
         public static T[] ToArray<T>() where T : Enum
         {
-            return ((T[])Enum.GetValues(typeof(T))).Cast<T>().ToArray();
+            return Enum.GetValues(typeof(T)).Cast<T>().ToArray();
         }
 
         /// <summary>

@@ -74,7 +74,7 @@ namespace ObvoDex.HikLibrary.Sdk
             };
             // The latest system header is kept so listeners that join later can get it from
             // GetHeaderData before they decode frames.
-            if (dwDataType == (uint)(NET_DVR_SYSHEAD))
+            if (dwDataType == NET_DVR_SYSHEAD)
             {
                 sysHeaderData = frameData;
             }

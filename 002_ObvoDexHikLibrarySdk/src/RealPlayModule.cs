@@ -75,8 +75,7 @@ namespace ObvoDex.HikLibrary.Sdk
                 playHandle = NET_DVR_RealPlay_V40(loginId, ref lpPreviewInfo, realDataCallBack, pUser);
                 if (playHandle < 0)
                 {
-                    var errorValue = _errorService.GetError();
-                    return errorValue;
+                    return _errorService.GetError();
                 }
                 return new HikDoResult(playHandle);
             }).ConfigureAwait(false);
