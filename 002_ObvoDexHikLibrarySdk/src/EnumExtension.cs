@@ -29,9 +29,9 @@ namespace ObvoDex.HikLibrary.Sdk
                 //Enum.IsDefined(Type,Object)可以检查对象是否具有设置为常量的特定值
                 if (Enum.IsDefined(type, enumSubitem))
                 {
-                    var dncattrArray = type.GetField(desc).GetCustomAttributes(typeof(System.ComponentModel.DescriptionAttribute), false);
-                    if (dncattrArray != null && dncattrArray.Length > 0)
-                        fallbackValue = ((System.ComponentModel.DescriptionAttribute)dncattrArray[0]).Description;
+                    var descAttributes = type.GetField(desc).GetCustomAttributes(typeof(System.ComponentModel.DescriptionAttribute), false);
+                    if (descAttributes != null && descAttributes.Length > 0)
+                        fallbackValue = ((System.ComponentModel.DescriptionAttribute)descAttributes[0]).Description;
                 }
                 return fallbackValue;
             }

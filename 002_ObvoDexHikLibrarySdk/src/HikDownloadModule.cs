@@ -14,14 +14,14 @@ namespace ObvoDex.HikLibrary.Sdk
         {
             return await Task.Run(() =>
             {
-                CHCNetSDK.NET_DVR_PLAYCOND m_strTime = new CHCNetSDK.NET_DVR_PLAYCOND();
-                m_strTime.dwChannel = channel;
-                DvrExtension.SetDateTime(ref m_strTime.struStartTime, startTime);
-                DvrExtension.SetDateTime(ref m_strTime.struStopTime, endTime);
+                CHCNetSDK.NET_DVR_PLAYCOND downloadCond = new CHCNetSDK.NET_DVR_PLAYCOND();
+                downloadCond.dwChannel = channel;
+                DvrExtension.SetDateTime(ref downloadCond.struStartTime, startTime);
+                DvrExtension.SetDateTime(ref downloadCond.struStopTime, endTime);
 
                 // A negative handle means the request was refused; the error code must be read
                 // before any other SDK call overwrites it.
-                int downhandler = CHCNetSDK.NET_DVR_GetFileByTime_V40(loginId, filePath, ref m_strTime);
+                int downhandler = CHCNetSDK.NET_DVR_GetFileByTime_V40(loginId, filePath, ref downloadCond);
                 if (downhandler < 0)
                 {
                     return GetError();

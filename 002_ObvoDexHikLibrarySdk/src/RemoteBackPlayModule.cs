@@ -249,10 +249,10 @@ namespace ObvoDex.HikLibrary.Sdk
             // time is not used.
             Task.Run(() =>
             {
-                var temp = PlayCtrl.PlayM4_GetSpecialData(rendPort);
-                if (temp > 0)
+                var nTime = PlayCtrl.PlayM4_GetSpecialData(rendPort);
+                if (nTime > 0)
                 {
-                    PlayCtrl.ConverUiTimeToDateTime(temp);
+                    PlayCtrl.ConverUiTimeToDateTime(nTime);
                 }
             }).ConfigureAwait(false);
         }
