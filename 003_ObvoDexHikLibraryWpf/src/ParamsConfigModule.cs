@@ -49,7 +49,7 @@ namespace ObvoDex.HikLibrary.Wpf
             try
             {
                 Marshal.StructureToPtr(compression, ptrCompression, true);
-                var res = NET_DVR_GetDVRConfig(loginHand, 1058, 255, ptrCompression, (uint)nSize, ref dwReturnLen);
+                var res = NET_DVR_GetDVRConfig(loginHand, NET_DVR_GET_COMPRESSCFG_AUD, 255, ptrCompression, (uint)nSize, ref dwReturnLen);
                 if (res)
                 {
                     // The native result is copied back into compression only on success; on
@@ -118,9 +118,9 @@ namespace ObvoDex.HikLibrary.Wpf
             NET_DVR_GETWORKSTATE_COND strWorkStateCond = new NET_DVR_GETWORKSTATE_COND
             {
                 byFindHardByCond=0,
-                dwFindHardStatus=new uint[33],
+                dwFindHardStatus=new uint[MAX_DISKNUM_V30],
                 byFindChanByCond=0,
-                dwFindChanNo=new uint[512]
+                dwFindChanNo=new uint[MAX_CHANNUM_V40]
             };
             int m_iNum = Marshal.SizeOf(strWorkStateCond);
             IntPtr ptrWoreker = Marshal.AllocHGlobal(m_iNum);
@@ -147,7 +147,7 @@ namespace ObvoDex.HikLibrary.Wpf
                         fixed (byte* pTemp = byTemp)
                         {
                             IntPtr intBytes = (IntPtr)pTemp;
-                            if (NET_DVR_GetDeviceConfig(loginHandId, Convert.ToUInt32(6189/*NET_DVR_GET_WORK_STATUS_V40*/),
+                            if (NET_DVR_GetDeviceConfig(loginHandId, 6189/*NET_DVR_GET_WORK_STATUS_V40*/,
                                 0, ptrWoreker, (uint)m_iNum, intBytes, ptrWorkStat, (uint)m_iNum2))
                             {
                                 // The state is copied out of native memory before the finally frees
