@@ -122,33 +122,33 @@ namespace ObvoDex.HikLibrary.Wpf
                 byFindChanByCond=0,
                 dwFindChanNo=new uint[MAX_CHANNUM_V40]
             };
-            int m_iNum = Marshal.SizeOf(strWorkStateCond);
-            IntPtr ptrWoreker = Marshal.AllocHGlobal(m_iNum);
+            int condSize = Marshal.SizeOf(strWorkStateCond);
+            IntPtr ptrCond = Marshal.AllocHGlobal(condSize);
 
             // Nested finally blocks free the buffers in reverse order, so a failure with the
             // second buffer still frees the first.
             try
             {
-                Marshal.StructureToPtr(strWorkStateCond, ptrWoreker, true);
+                Marshal.StructureToPtr(strWorkStateCond, ptrCond, true);
 
                 NET_DVR_WORKSTATE_V40 struWorkState = new NET_DVR_WORKSTATE_V40();
-                int m_iNum2 = Marshal.SizeOf(struWorkState);
-                IntPtr ptrWorkStat = Marshal.AllocHGlobal(m_iNum2);
+                int workStateSize = Marshal.SizeOf(struWorkState);
+                IntPtr ptrWorkStat = Marshal.AllocHGlobal(workStateSize);
 
                 try
                 {
 
                     Marshal.StructureToPtr(struWorkState, ptrWorkStat, true);
-                    Byte[] byTemp = new byte[4];
+                    Byte[] statusList = new byte[4];
                     unsafe
                     {
                         // Pinned for the native call, so a compacting GC cannot move the array
                         // while the status bytes are written into it.
-                        fixed (byte* pTemp = byTemp)
+                        fixed (byte* pStatusList = statusList)
                         {
-                            IntPtr intBytes = (IntPtr)pTemp;
+                            IntPtr ptrStatusList = (IntPtr)pStatusList;
                             if (NET_DVR_GetDeviceConfig(loginHandId, 6189/*NET_DVR_GET_WORK_STATUS_V40*/,
-                                0, ptrWoreker, (uint)m_iNum, intBytes, ptrWorkStat, (uint)m_iNum2))
+                                0, ptrCond, (uint)condSize, ptrStatusList, ptrWorkStat, (uint)workStateSize))
                             {
                                 // The state is copied out of native memory before the finally frees
                                 // it, so the returned Data is a managed copy.
@@ -166,7 +166,7 @@ namespace ObvoDex.HikLibrary.Wpf
             }
             finally
             {
-                Marshal.FreeHGlobal(ptrWoreker);
+                Marshal.FreeHGlobal(ptrCond);
             }
         }
     }
