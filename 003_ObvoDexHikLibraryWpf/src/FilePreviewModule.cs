@@ -54,8 +54,7 @@ namespace ObvoDex.HikLibrary.Wpf
             this.FileEndCallback = new PlayCtrl.FILEENDCALLBACK(FileEndCallbackEvent);
             this.SetFileRefCallback = new PlayCtrl.PFILEREFDONE(SetFileRefCallbackEvent);
             this.DeccbFUN = new PlayCtrl.DECCBFUN(DecCallbackFUN);
-            var taskRes = await PlayAsync();
-            return taskRes;
+            return await PlayAsync();
         }
 
         /// <summary>

@@ -20,8 +20,7 @@ namespace ObvoDex.HikLibrary.Wpf
 
         public HikDoResult ClientGetVideoEffect(int realHandle, ref uint bright, ref uint contrast, ref uint saturation, ref uint hueValue)
         {
-            var res = CHCNetSDK.NET_DVR_ClientGetVideoEffect(realHandle, ref bright, ref contrast, ref saturation, ref hueValue);
-            if (res)
+            if (CHCNetSDK.NET_DVR_ClientGetVideoEffect(realHandle, ref bright, ref contrast, ref saturation, ref hueValue))
             {
                 return new HikDoResult();
             }
@@ -30,8 +29,7 @@ namespace ObvoDex.HikLibrary.Wpf
 
         public HikDoResult ClientSetVideoEffect(int realHandle, uint bright, uint contrast, uint saturation, uint hueValue)
         {
-            var res = NET_DVR_ClientSetVideoEffect(realHandle, bright, contrast, saturation, hueValue);
-            if (res)
+            if (NET_DVR_ClientSetVideoEffect(realHandle, bright, contrast, saturation, hueValue))
             {
                 return new HikDoResult();
             }
@@ -49,8 +47,7 @@ namespace ObvoDex.HikLibrary.Wpf
             try
             {
                 Marshal.StructureToPtr(compression, ptrCompression, true);
-                var res = NET_DVR_GetDVRConfig(loginHand, NET_DVR_GET_COMPRESSCFG_AUD, 255, ptrCompression, (uint)nSize, ref dwReturnLen);
-                if (res)
+                if (NET_DVR_GetDVRConfig(loginHand, NET_DVR_GET_COMPRESSCFG_AUD, 255, ptrCompression, (uint)nSize, ref dwReturnLen))
                 {
                     // The native result is copied back into compression only on success; on
                     // failure the caller's value is left unchanged.
@@ -69,8 +66,7 @@ namespace ObvoDex.HikLibrary.Wpf
 
         public HikDoResult GetVideoEffect(int realHandle, int channel, ref uint bright, ref uint contrast, ref uint saturation, ref uint hueValue)
         {
-            var res = CHCNetSDK.NET_DVR_GetVideoEffect(realHandle, channel, ref bright, ref contrast, ref saturation, ref hueValue);
-            if (res)
+            if (CHCNetSDK.NET_DVR_GetVideoEffect(realHandle, channel, ref bright, ref contrast, ref saturation, ref hueValue))
             {
                 return new HikDoResult();
             }
@@ -79,8 +75,7 @@ namespace ObvoDex.HikLibrary.Wpf
 
         public HikDoResult SetVideoEffect(int realHandle, int channel, uint bright, uint contrast, uint saturation, uint hueValue)
         {
-            var res = CHCNetSDK.NET_DVR_SetVideoEffect(realHandle, channel, bright, contrast, saturation, hueValue);
-            if (res)
+            if (CHCNetSDK.NET_DVR_SetVideoEffect(realHandle, channel, bright, contrast, saturation, hueValue))
             {
                 return new HikDoResult();
             }
@@ -89,8 +84,7 @@ namespace ObvoDex.HikLibrary.Wpf
 
         public HikDoResult SetSDKLocalCfg(NET_SDK_LOCAL_CFG_TYPE eT_SDK_LOCAL_CFG_TYPE, ref NET_DVR_LOCAL_GENERAL_CFG nET_DVR_LOCAL_GENERAL)
         {
-            var res = NET_DVR_SetSDKLocalCfg(eT_SDK_LOCAL_CFG_TYPE, ref nET_DVR_LOCAL_GENERAL);
-            if (res)
+            if (NET_DVR_SetSDKLocalCfg(eT_SDK_LOCAL_CFG_TYPE, ref nET_DVR_LOCAL_GENERAL))
             {
                 return new HikDoResult();
             }
@@ -100,8 +94,7 @@ namespace ObvoDex.HikLibrary.Wpf
 
         public HikDoResult GetSDKLocalCfg(NET_SDK_LOCAL_CFG_TYPE eT_SDK_LOCAL_CFG_TYPE, ref NET_DVR_LOCAL_GENERAL_CFG nET_DVR_LOCAL_GENERAL)
         {
-            var res = NET_DVR_GetSDKLocalCfg(eT_SDK_LOCAL_CFG_TYPE, ref nET_DVR_LOCAL_GENERAL);
-            if (res)
+            if (NET_DVR_GetSDKLocalCfg(eT_SDK_LOCAL_CFG_TYPE, ref nET_DVR_LOCAL_GENERAL))
             {
                 return new HikDoResult();
             }

@@ -27,17 +27,16 @@ namespace ObvoDex.HikLibrary.Wpf
                         // Any negative SDK return is normalised to -1, the value the rest of
                         // VoiceModule treats as closed.
                         voiceHandle = -1;
-                        var error = errorService.GetError();
-                        return error;
+                        return errorService.GetError();
                     }
                     else
                     {
                         return new HikDoResult(voiceHandle);
                     }
                 }
-                catch (Exception _)
+                catch (Exception ex)
                 {
-                    return new HikDoResult(false, _.Message);
+                    return new HikDoResult(false, ex.Message);
                 }
             });
         }

@@ -151,7 +151,7 @@ namespace ObvoDex.HikLibrary.Wpf
         {
             if (voiceHandle > -1)
             {
-                return new HikDoResult((object)voiceHandle);
+                return new HikDoResult(voiceHandle);
             }
 
             return new HikDoResult(false, "倾向打开对讲");
