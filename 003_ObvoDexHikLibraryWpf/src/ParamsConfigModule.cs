@@ -20,8 +20,7 @@ namespace ObvoDex.HikLibrary.Wpf
 
         public HikDoResult ClientGetVideoEffect(int realHandle, ref uint bright, ref uint contrast, ref uint saturation, ref uint hueValue)
         {
-            var res = CHCNetSDK.NET_DVR_ClientGetVideoEffect(realHandle, ref bright, ref contrast, ref saturation, ref hueValue);
-            if (res)
+            if (CHCNetSDK.NET_DVR_ClientGetVideoEffect(realHandle, ref bright, ref contrast, ref saturation, ref hueValue))
             {
                 return new HikDoResult();
             }
@@ -30,8 +29,7 @@ namespace ObvoDex.HikLibrary.Wpf
 
         public HikDoResult ClientSetVideoEffect(int realHandle, uint bright, uint contrast, uint saturation, uint hueValue)
         {
-            var res = NET_DVR_ClientSetVideoEffect(realHandle, bright, contrast, saturation, hueValue);
-            if (res)
+            if (NET_DVR_ClientSetVideoEffect(realHandle, bright, contrast, saturation, hueValue))
             {
                 return new HikDoResult();
             }
@@ -49,8 +47,7 @@ namespace ObvoDex.HikLibrary.Wpf
             try
             {
                 Marshal.StructureToPtr(compression, ptrCompression, true);
-                var res = NET_DVR_GetDVRConfig(loginHand, 1058, 255, ptrCompression, (uint)nSize, ref dwReturnLen);
-                if (res)
+                if (NET_DVR_GetDVRConfig(loginHand, NET_DVR_GET_COMPRESSCFG_AUD, 255, ptrCompression, (uint)nSize, ref dwReturnLen))
                 {
                     // The native result is copied back into compression only on success; on
                     // failure the caller's value is left unchanged.
@@ -69,8 +66,7 @@ namespace ObvoDex.HikLibrary.Wpf
 
         public HikDoResult GetVideoEffect(int realHandle, int channel, ref uint bright, ref uint contrast, ref uint saturation, ref uint hueValue)
         {
-            var res = CHCNetSDK.NET_DVR_GetVideoEffect(realHandle, channel, ref bright, ref contrast, ref saturation, ref hueValue);
-            if (res)
+            if (CHCNetSDK.NET_DVR_GetVideoEffect(realHandle, channel, ref bright, ref contrast, ref saturation, ref hueValue))
             {
                 return new HikDoResult();
             }
@@ -79,8 +75,7 @@ namespace ObvoDex.HikLibrary.Wpf
 
         public HikDoResult SetVideoEffect(int realHandle, int channel, uint bright, uint contrast, uint saturation, uint hueValue)
         {
-            var res = CHCNetSDK.NET_DVR_SetVideoEffect(realHandle, channel, bright, contrast, saturation, hueValue);
-            if (res)
+            if (CHCNetSDK.NET_DVR_SetVideoEffect(realHandle, channel, bright, contrast, saturation, hueValue))
             {
                 return new HikDoResult();
             }
@@ -89,8 +84,7 @@ namespace ObvoDex.HikLibrary.Wpf
 
         public HikDoResult SetSDKLocalCfg(NET_SDK_LOCAL_CFG_TYPE eT_SDK_LOCAL_CFG_TYPE, ref NET_DVR_LOCAL_GENERAL_CFG nET_DVR_LOCAL_GENERAL)
         {
-            var res = NET_DVR_SetSDKLocalCfg(eT_SDK_LOCAL_CFG_TYPE, ref nET_DVR_LOCAL_GENERAL);
-            if (res)
+            if (NET_DVR_SetSDKLocalCfg(eT_SDK_LOCAL_CFG_TYPE, ref nET_DVR_LOCAL_GENERAL))
             {
                 return new HikDoResult();
             }
@@ -100,8 +94,7 @@ namespace ObvoDex.HikLibrary.Wpf
 
         public HikDoResult GetSDKLocalCfg(NET_SDK_LOCAL_CFG_TYPE eT_SDK_LOCAL_CFG_TYPE, ref NET_DVR_LOCAL_GENERAL_CFG nET_DVR_LOCAL_GENERAL)
         {
-            var res = NET_DVR_GetSDKLocalCfg(eT_SDK_LOCAL_CFG_TYPE, ref nET_DVR_LOCAL_GENERAL);
-            if (res)
+            if (NET_DVR_GetSDKLocalCfg(eT_SDK_LOCAL_CFG_TYPE, ref nET_DVR_LOCAL_GENERAL))
             {
                 return new HikDoResult();
             }
@@ -118,37 +111,37 @@ namespace ObvoDex.HikLibrary.Wpf
             NET_DVR_GETWORKSTATE_COND strWorkStateCond = new NET_DVR_GETWORKSTATE_COND
             {
                 byFindHardByCond=0,
-                dwFindHardStatus=new uint[33],
+                dwFindHardStatus=new uint[MAX_DISKNUM_V30],
                 byFindChanByCond=0,
-                dwFindChanNo=new uint[512]
+                dwFindChanNo=new uint[MAX_CHANNUM_V40]
             };
-            int m_iNum = Marshal.SizeOf(strWorkStateCond);
-            IntPtr ptrWoreker = Marshal.AllocHGlobal(m_iNum);
+            int condSize = Marshal.SizeOf(strWorkStateCond);
+            IntPtr ptrCond = Marshal.AllocHGlobal(condSize);
 
             // Nested finally blocks free the buffers in reverse order, so a failure with the
             // second buffer still frees the first.
             try
             {
-                Marshal.StructureToPtr(strWorkStateCond, ptrWoreker, true);
+                Marshal.StructureToPtr(strWorkStateCond, ptrCond, true);
 
                 NET_DVR_WORKSTATE_V40 struWorkState = new NET_DVR_WORKSTATE_V40();
-                int m_iNum2 = Marshal.SizeOf(struWorkState);
-                IntPtr ptrWorkStat = Marshal.AllocHGlobal(m_iNum2);
+                int workStateSize = Marshal.SizeOf(struWorkState);
+                IntPtr ptrWorkStat = Marshal.AllocHGlobal(workStateSize);
 
                 try
                 {
 
                     Marshal.StructureToPtr(struWorkState, ptrWorkStat, true);
-                    Byte[] byTemp = new byte[4];
+                    Byte[] statusList = new byte[4];
                     unsafe
                     {
                         // Pinned for the native call, so a compacting GC cannot move the array
                         // while the status bytes are written into it.
-                        fixed (byte* pTemp = byTemp)
+                        fixed (byte* pStatusList = statusList)
                         {
-                            IntPtr intBytes = (IntPtr)pTemp;
-                            if (NET_DVR_GetDeviceConfig(loginHandId, Convert.ToUInt32(6189/*NET_DVR_GET_WORK_STATUS_V40*/),
-                                0, ptrWoreker, (uint)m_iNum, intBytes, ptrWorkStat, (uint)m_iNum2))
+                            IntPtr ptrStatusList = (IntPtr)pStatusList;
+                            if (NET_DVR_GetDeviceConfig(loginHandId, 6189/*NET_DVR_GET_WORK_STATUS_V40*/,
+                                0, ptrCond, (uint)condSize, ptrStatusList, ptrWorkStat, (uint)workStateSize))
                             {
                                 // The state is copied out of native memory before the finally frees
                                 // it, so the returned Data is a managed copy.
@@ -166,7 +159,7 @@ namespace ObvoDex.HikLibrary.Wpf
             }
             finally
             {
-                Marshal.FreeHGlobal(ptrWoreker);
+                Marshal.FreeHGlobal(ptrCond);
             }
         }
     }
