@@ -8,11 +8,11 @@ namespace VALNOTEC.Client
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             object result;
-            var cc = value as string;
+            var text = value as string;
             // "0" means the friend is not starred, so the button offers to set the star. Any other
             // string, or a non-string or null value, shows the cancel text.
-            if (cc != null)
-                switch (cc)
+            if (text != null)
+                switch (text)
                 {
                     case "0":
                         result = "设为星标朋友";

@@ -9,11 +9,11 @@ namespace VALNOTEC.Client
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             object result;
-            var cc = value as string;
+            var text = value as string;
             // "0" collapses the star, and any other string shows it. Null or a non-string value
             // also collapses it, which is the reverse of the button converter's fallback.
-            if (cc != null)
-                switch (cc)
+            if (text != null)
+                switch (text)
                 {
                     case "0":
                         result = Visibility.Collapsed;

@@ -15,8 +15,8 @@ namespace VALNOTEC.Client
             if (System.IO.File.Exists(filePath))
             {
                 using ShellFile shellFile = ShellFile.FromFilePath(filePath);
-                using var ss=   shellFile.Thumbnail.ExtraLargeBitmap;
-             return   ImageHelper.FromBitmap(ss);
+                using var bitmap = shellFile.Thumbnail.ExtraLargeBitmap;
+                return ImageHelper.FromBitmap(bitmap);
             }
             else
             {

@@ -31,7 +31,7 @@ namespace VALNOTEC.Client.Converters
             }
 
             // Seconds to ticks, at ten million ticks per second: 1.5 gives 15,000,000 ticks.
-            TimeSpan timeSpan = TimeSpan.FromTicks(System.Convert.ToInt64(10000000 * (double)value));
+            TimeSpan timeSpan = TimeSpan.FromTicks(System.Convert.ToInt64(TimeSpan.TicksPerSecond * (double)value));
 
             if (targetType == typeof(TimeSpan))
             {

@@ -68,10 +68,10 @@ internal class InitializeWorker
         }
 
         logger.Fatal(ex);
-        var ss = ex?.Message;
-        if (!string.IsNullOrWhiteSpace(ss))
+        var message = ex?.Message;
+        if (!string.IsNullOrWhiteSpace(message))
         {
-            MessageBox.Show(ss, "未捕获的异常");
+            MessageBox.Show(message, "未捕获的异常");
         }
         // Always true, so every unobserved task exception is marked observed and does not end the
         // process.
