@@ -107,7 +107,7 @@ namespace VALNOTEC.Client
         {
             get
             {
-                if (((ViewAware)this).GetView() is DashboardView view)
+                if (this.GetView() is DashboardView view)
                     return view.TimeBarCtrl;
                 else
                     return null;
@@ -284,7 +284,7 @@ namespace VALNOTEC.Client
                 // recording is already running does nothing instead of starting a second process.
                 bool inRecording = FFmpegHelper.IsRecordingProcessRunning;
 
-                var rv = (this.realtimeScreen as ViewAware)?.GetView() as RealtimeView;
+                var rv = this.realtimeScreen?.GetView() as RealtimeView;
 
                 if (FFmpegHelper.CheckFFmpegFileExist())
                 {
@@ -351,13 +351,11 @@ namespace VALNOTEC.Client
                 if (string.IsNullOrEmpty(deviceName))
                 {
                     logger.Warn("未发现声音输入设备，录制可能一直保持静音。");
-                    var r = FFmpegHelper.ScreenAreaRecord_NoMic_Execute(recordArea.Item1, recordArea.Item2, recordArea.Item3, recordArea.Item4, VALNOTEC.Models.Setting.Config.VideoSaveDir, fileName);
-                    result = r.Success;
+                    result = FFmpegHelper.ScreenAreaRecord_NoMic_Execute(recordArea.Item1, recordArea.Item2, recordArea.Item3, recordArea.Item4, VALNOTEC.Models.Setting.Config.VideoSaveDir, fileName).Success;
                 }
                 else
                 {
-                    var r = FFmpegHelper.ScreenAreaRecord_Execute(recordArea.Item1, recordArea.Item2, recordArea.Item3, recordArea.Item4, deviceName, VALNOTEC.Models.Setting.Config.VideoSaveDir, fileName);
-                    result = r.Success;
+                    result = FFmpegHelper.ScreenAreaRecord_Execute(recordArea.Item1, recordArea.Item2, recordArea.Item3, recordArea.Item4, deviceName, VALNOTEC.Models.Setting.Config.VideoSaveDir, fileName).Success;
                 }
 
                 if (result)
@@ -590,7 +588,7 @@ namespace VALNOTEC.Client
                 await eventAggregator.PublishOnUIThreadAsync(new SaveCoursewareMsg());
 
 
-                await ((Application.Current.FindResource("bootstrapper") as AppBootstrapper)).DisplayXPlayerAsync(dataAccessor.CurrentEbsx.ValnotecFile, true);
+                await (Application.Current.FindResource("bootstrapper") as AppBootstrapper).DisplayXPlayerAsync(dataAccessor.CurrentEbsx.ValnotecFile, true);
             }
             catch (System.Exception E)
             {
@@ -674,10 +672,9 @@ namespace VALNOTEC.Client
             {
                 if (materialScreen is IPlayByTimeAsync screen)
                 {
-                    var task = OnPauseEvent(button, screen);
                     // The inner work is limited to 10 seconds; a timeout is ignored, other errors
                     // are only logged as warnings, and the sender is always enabled again.
-                    await task.TimeoutAfter(10000);
+                    await OnPauseEvent(button, screen).TimeoutAfter(10000);
                 }
             }
             catch (TimeoutException)
@@ -869,12 +866,12 @@ namespace VALNOTEC.Client
         {
             // FinalChecked is used instead of IsChecked, so the state that applies is the one the
             // radio button settles on.
-            var p = radioButton.FinalChecked == true;
+            var isChecked = radioButton.FinalChecked == true;
 
             // Material commands are cleared in both branches; they are shown again only when
             // mosaic editing ends.
             MaterialCommands.Clear();
-            if (p)
+            if (isChecked)
             {
                 // Entering mosaic mode turns off normal editing and tools, and turns on ink
                 // pixelation for every item.
@@ -904,7 +901,7 @@ namespace VALNOTEC.Client
                 }
 
             }
-            IsEditingMosaic = p;
+            IsEditingMosaic = isChecked;
         }
 
         /// <summary>
@@ -1063,29 +1060,28 @@ namespace VALNOTEC.Client
 
         public bool TryGetTimeBarValue(out DateTime time)
         {
-            var t1 = Timebar;
+            var bar = Timebar;
             // When there is no time bar, time is DateTime.MinValue and the method returns false;
             // callers should check the result.
-            time = t1?.GetShowTime() ?? DateTime.MinValue;
-            return (t1 != null);
+            time = bar?.GetShowTime() ?? DateTime.MinValue;
+            return (bar != null);
         }
 
         private async Task OpenSelectDateScreenAsync()
         {
-            var args = lifetimeScope.Resolve<SelectDateWinViewModel>();
+            var screen = lifetimeScope.Resolve<SelectDateWinViewModel>();
             // A new dialog instance is resolved each time, so this handler is attached once per
             // instance.
-            args.SelectDateCallBackEvent += SelectDateWinScreen_SelectDateCallBackEvent;
-            await windowManager.ShowDialogAsync(args);
+            screen.SelectDateCallBackEvent += SelectDateWinScreen_SelectDateCallBackEvent;
+            await windowManager.ShowDialogAsync(screen);
         }
 
-        private async Task SelectDateWinScreen_SelectDateCallBackEvent(Nullable<DateTime> newTime)
+        private async Task SelectDateWinScreen_SelectDateCallBackEvent(DateTime? newTime)
         {
             //存在改变
             if (newTime.HasValue)
             {
-                DateTime p = newTime.Value;
-                await eventAggregator.PublishOnUIThreadAsync(new ChangeSelectDatetimeMsg(p));
+                await eventAggregator.PublishOnUIThreadAsync(new ChangeSelectDatetimeMsg(newTime.Value));
             }
         }
 
