@@ -427,26 +427,24 @@ namespace VALNOTEC.Client
             // The slope is computed as dy/dx, so a vertical drag (equal X) divides by zero and
             // Atan yields plus or minus pi/2 in the drag's direction; a zero-length drag gives NaN
             // and the head points are NaN.
-            double _k = Math.Atan((end.Y - start.Y) / (end.X - start.X));
-            double angelUp = _k - ArrowAngle;
-            double angelDown = _k + ArrowAngle;
+            double angle = Math.Atan((end.Y - start.Y) / (end.X - start.X));
+            double angleUp = angle - ArrowAngle;
+            double angleDown = angle + ArrowAngle;
 
             // Atan only returns angles in (-pi/2, pi/2), so it cannot tell a rightward drag from a
             // leftward one; this sign flips the head back toward the start when the drag goes
             // right or straight up or down, and forward when it goes left.
-            int _relativePosition = end.X >= start.X ? -1 : 1;
-            // The names are swapped on purpose: the "Y" values hold X coordinates and the "X"
-            // values hold Y coordinates, as the Point constructors below show.
-            double aY = end.X + _relativePosition * ArrowLength * Math.Cos(angelUp);
-            double aX = end.Y + _relativePosition * ArrowLength * Math.Sin(angelUp);
+            int direction = end.X >= start.X ? -1 : 1;
+            double aX = end.X + direction * ArrowLength * Math.Cos(angleUp);
+            double aY = end.Y + direction * ArrowLength * Math.Sin(angleUp);
 
-            double bY = end.X + _relativePosition * ArrowLength * Math.Cos(angelDown);
-            double bX = end.Y + _relativePosition * ArrowLength * Math.Sin(angelDown);
+            double bX = end.X + direction * ArrowLength * Math.Cos(angleDown);
+            double bY = end.Y + direction * ArrowLength * Math.Sin(angleDown);
 
             // The outline runs start, a point a quarter of the way from barb A to barb B, barb A,
             // tip, barb B, a point three quarters of the way, and back to start, so the shaft is a
             // thin wedge half as wide as the head base and the filled shape closes.
-            return new List<Point> { start, new Point(aY + 0.25 * (bY - aY), aX + 0.25 * (bX - aX)), new Point(aY, aX), end, new Point(bY, bX), new Point(aY + 0.75 * (bY - aY), aX + 0.75 * (bX - aX)), start };
+            return new List<Point> { start, new Point(aX + 0.25 * (bX - aX), aY + 0.25 * (bY - aY)), new Point(aX, aY), end, new Point(bX, bY), new Point(aX + 0.75 * (bX - aX), aY + 0.75 * (bY - aY)), start };
         }
 
 
@@ -518,24 +516,24 @@ namespace VALNOTEC.Client
 
         internal async Task UpdateMaterialsThumbtackAsync(ThumbtackRack rack)
         {
-            await Task.WhenAll(Items.Select(async ji => await ji.UpdateThumbtackAsync(rack)));
+            await Task.WhenAll(Items.Select(async item => await item.UpdateThumbtackAsync(rack)));
         }
         internal async Task UpdateMaterialsThumbtackAndPlayAsync(ThumbtackRack rack)
         {
-            await Task.WhenAll(Items.Select(async ji =>
+            await Task.WhenAll(Items.Select(async item =>
             {
                 //记录旧值
-                var oldIsHiddenValue = ji.IsHidden;
-                await ji.UpdateThumbtackAsync(rack);
+                var oldIsHiddenValue = item.IsHidden;
+                await item.UpdateThumbtackAsync(rack);
                 // A rack without a time only updates visibility and starts nothing.
                 if (rack.ThumbtackTime == null)
                 {
                     return;
                 }
-                var dt = rack.ThumbtackTime.Value;
-                if (oldIsHiddenValue && !ji.IsHidden && ji is IPlayByTimeAsync ipba)
+                var time = rack.ThumbtackTime.Value;
+                if (oldIsHiddenValue && !item.IsHidden && item is IPlayByTimeAsync playable)
                 {
-                    await ipba.PlayAsync(dt);
+                    await playable.PlayAsync(time);
                 }
             }));
         }
@@ -577,8 +575,8 @@ namespace VALNOTEC.Client
                 material.IsHidden = true;
                 // Hiding keeps the material in Items but stops playback so a hidden stream does
                 // not keep running.
-                if (material is IStopAsync isa)
-                    await isa.StopAsync();
+                if (material is IStopAsync stoppable)
+                    await stoppable.StopAsync();
             }
         }
 
@@ -593,9 +591,9 @@ namespace VALNOTEC.Client
             {
                 // Materials are deleted one at a time, stopping each before it is closed and its
                 // files cleared.
-                foreach (var ji in materials.ToArray())
+                foreach (var material in materials.ToArray())
                 {
-                    await DeleteMaterialAndFileAsync(ji);
+                    await DeleteMaterialAndFileAsync(material);
                 }
             }
         }
@@ -606,8 +604,8 @@ namespace VALNOTEC.Client
 
             // Playback is stopped before deactivation so the player is not torn down while
             // running.
-            if (material is IStopAsync isa)
-                await isa.StopAsync();
+            if (material is IStopAsync stoppable)
+                await stoppable.StopAsync();
 
             await DeactivateItemAsync(material, close: true);
             material.ClearFileWhenDelete();
@@ -634,7 +632,7 @@ namespace VALNOTEC.Client
             }
         }
 
-        internal async Task RecordToFile(string filePath, TimeSpan duration, CancellationToken cancellation = default(CancellationToken))
+        internal async Task RecordToFile(string filePath, TimeSpan duration, CancellationToken cancellation = default)
         {
             await Task.CompletedTask;
             if (string.IsNullOrEmpty(filePath))
@@ -642,7 +640,7 @@ namespace VALNOTEC.Client
 
             // The record area comes from the view, so this must run after the view is attached;
             // Item1 to Item4 are passed straight through as the screen region.
-            var recordArea = this.GetView<RealtimeView>(null).GetRecordArea();
+            var recordArea = this.GetView<RealtimeView>().GetRecordArea();
 
             FFmpegHelper.ScreenAreaRecord_NoMic_Execute(
                 recordArea.Item1
@@ -687,11 +685,11 @@ namespace VALNOTEC.Client
 
             try
             {
-                var d = new MaterialDataObject() { Id = this.SelectedMaterial.Id };
+                var dataObject = new MaterialDataObject() { Id = this.SelectedMaterial.Id };
                 // Only the material Id goes to the clipboard, so paste works only while the source
                 // is still in Items; clipboard COM errors from another process holding it are
                 // ignored.
-                Clipboard.SetData(DataFormats.Serializable, d);
+                Clipboard.SetData(DataFormats.Serializable, dataObject);
             }
             catch (COMException)
             {
@@ -716,10 +714,10 @@ namespace VALNOTEC.Client
 
                 if (Clipboard.ContainsData(DataFormats.Serializable))
                 {
-                    var d = Clipboard.GetData(DataFormats.Serializable) as MaterialDataObject;
-                    if (d != null)
+                    var dataObject = Clipboard.GetData(DataFormats.Serializable) as MaterialDataObject;
+                    if (dataObject != null)
                     {
-                        await this.CloneMaterialAsync(d.Id);
+                        await this.CloneMaterialAsync(dataObject.Id);
                     }
                 }
             }
@@ -805,8 +803,8 @@ namespace VALNOTEC.Client
             //复用海康回放监视器
             if (material is HikPlaybackMaterialViewModel hikvm)
             {
-                var cmpr = new HikPlaybackMaterialSignalEqualityComparer();
-                this.Items.OfType<HikPlaybackMaterialViewModel>().Where(dd => cmpr.Equals(dd, hikvm))
+                var comparer = new HikPlaybackMaterialSignalEqualityComparer();
+                this.Items.OfType<HikPlaybackMaterialViewModel>().Where(dd => comparer.Equals(dd, hikvm))
                     .ForFirst(dd => { isReusing = true; material = dd; });
             }
             if (!isReusing)
@@ -842,12 +840,12 @@ namespace VALNOTEC.Client
                 await eventAggregator.PublishOnUIThreadAsync(new SaveCoursewareMsg(true));
             // A playback monitor added while the dashboard is playing starts at the current
             // time-bar value so it lines up with the other playbacks.
-            if (material is HikPlaybackMaterialViewModel hpmm
-                && this.lifetimeScope.TryResolve<DashboardViewModel>(out var dvm)
-                && dvm.IsPlaying
-                && dvm.TryGetTimeBarValue(out var vt))
+            if (material is HikPlaybackMaterialViewModel playback
+                && this.lifetimeScope.TryResolve<DashboardViewModel>(out var dashboard)
+                && dashboard.IsPlaying
+                && dashboard.TryGetTimeBarValue(out var time))
             {
-                await hpmm.PlayAsync(vt);
+                await playback.PlayAsync(time);
             }
         }
 
