@@ -20,7 +20,6 @@ using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using LocalMergeCaseStatusMsg = VALNOTEC.Client.LocalMergeCaseStatusMsg;
 
 namespace VALNOTEC.Client
 {
@@ -280,26 +279,26 @@ namespace VALNOTEC.Client
                             {
                                 await eventAggregator.PublishOnUIThreadAsync(new OpenValnotecFileMsg(valnotecFile));
                                 //打开病例后开始同步
-                                var m = WorkScreen?.SceneScreen;
-                                if (m != null)
+                                var sceneScreen = WorkScreen?.SceneScreen;
+                                if (sceneScreen != null)
                                 {
-                                    await m.CheckSync();
+                                    await sceneScreen.CheckSync();
                                 }
                             }
                             else //否则从服务器下载新的病例
                             {
-                                var wvm = lifetimeScope.Resolve<WorkViewModel>();
-                                if (wvm != null)
+                                var workViewModel = lifetimeScope.Resolve<WorkViewModel>();
+                                if (workViewModel != null)
                                 {
                                     if (data is RemotePatientcaseNode remote)
                                     {
                                         var patientcase = await httpAccessor.GetPatientcaseAsync(remote.Id);
-                                        await wvm.NewCoursewareAsync(patientcase.Id, patientcase.CaseName);
+                                        await workViewModel.NewCoursewareAsync(patientcase.Id, patientcase.CaseName);
                                     }
                                     else if (data is LocalPatientcaseNode local)
                                     {
                                         PatientcaseTiny localcase = local.Patientcase;
-                                        await wvm.NewCoursewareAsync(localcase.Id, localcase.Name);
+                                        await workViewModel.NewCoursewareAsync(localcase.Id, localcase.Name);
                                     }
                                     else
                                     {
@@ -335,18 +334,18 @@ namespace VALNOTEC.Client
             };
             screen.SubmitTask = async () =>
             {
-                var pname = screen.CoursewareName;
+                var caseName = screen.CoursewareName;
                 EbsxWorker worker;
                 // When logged in, the server assigns the id and author before the local file is
                 // made. Offline cases get a fresh Guid and no author.
                 if (httpAccessor.IsLogin)
                 {
-                    var dto = await httpAccessor.InsertPatientcaseAsync(pname);
+                    var dto = await httpAccessor.InsertPatientcaseAsync(caseName);
                     worker = dataAccessor.CreateEbsx(dto.Id, dto.CaseName);
                     var info = new LocalMetaCacheInfo()
                     {
                         Id = dto.Id,
-                        Name = pname,
+                        Name = caseName,
                         ValnotecPath = worker.ValnotecFile,
                         Author = dto.UserName
                     };
@@ -356,11 +355,11 @@ namespace VALNOTEC.Client
                 else
                 {
                     var id = Guid.NewGuid();
-                    worker = dataAccessor.CreateEbsx(id, pname);
+                    worker = dataAccessor.CreateEbsx(id, caseName);
                     var info = new LocalMetaCacheInfo()
                     {
                         Id = id,
-                        Name = pname,
+                        Name = caseName,
                         ValnotecPath = worker.ValnotecFile,
                     };
                     dataAccessor.UpsertEbsxLocalMeta(info);
@@ -479,7 +478,7 @@ namespace VALNOTEC.Client
             }
         }
 
-        public override async Task<bool> CanCloseAsync(CancellationToken cancellationToken = new CancellationToken())
+        public override async Task<bool> CanCloseAsync(CancellationToken cancellationToken = default)
         {
             try
             {
@@ -587,7 +586,7 @@ namespace VALNOTEC.Client
                 var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ValnotecCaseMaker.exe");
                 // An ValnotecCaseMaker process that is already running is reused rather than started a
                 // second time. The hub connection is started either way.
-                var p = Process.GetProcesses().FirstOrDefault(d => d.ProcessName.Equals("ValnotecCaseMaker"));
+                var running = Process.GetProcesses().FirstOrDefault(d => d.ProcessName.Equals("ValnotecCaseMaker"));
                 ProcessStartInfo info = new ProcessStartInfo()
                 {
                     FileName = exe,
@@ -597,10 +596,10 @@ namespace VALNOTEC.Client
                     CreateNoWindow = true,
                     Arguments = "FB367602-1F28-48C3-AF42-90F8E716248C"
                 };
-                if (p == null)
+                if (running == null)
                 {
-                    Process p1 = new Process { StartInfo = info };
-                    p1.Start();
+                    Process process = new Process { StartInfo = info };
+                    process.Start();
                 }
                 // Handlers are registered before StartAsync so that no status message sent just
                 // after connecting goes unhandled.
@@ -690,24 +689,24 @@ namespace VALNOTEC.Client
             try
             {
                 await CheckStateStart();
-                var tc = dataAccessor.CurrentEbsx.Worker.GetSingle<PatientcaseDto>();
-                var tds = dataAccessor.CurrentEbsx.Worker.GetMany<ThumbtackDetailDto>();
-                var ms = dataAccessor.CurrentEbsx.Worker.GetMany<MaterialDto>(d => d.Type == MaterialSource.Hik).OfType<HikMaterial>();
+                var patientcase = dataAccessor.CurrentEbsx.Worker.GetSingle<PatientcaseDto>();
+                var thumbtacks = dataAccessor.CurrentEbsx.Worker.GetMany<ThumbtackDetailDto>();
+                var materials = dataAccessor.CurrentEbsx.Worker.GetMany<MaterialDto>(d => d.Type == MaterialSource.Hik).OfType<HikMaterial>();
                 // An export is sent only when the case has an author, at least one thumbtack and
                 // at least one Hik material. Anything else gives the "下载数据错误" toast.
-                if (tc != null && tc.UserName != null && tds != null && tds.Any() && ms != null && ms.Any())
+                if (patientcase != null && patientcase.UserName != null && thumbtacks != null && thumbtacks.Any() && materials != null && materials.Any())
                 {
-                    var pc = _mapper.Map<PatientcaseDto, PatientCaseForMp4Download>(tc);
-                    pc.ThumbTacks = tds.ToList();
-                    pc.Materials = ms.ToList();
-                    pc.OutputPath = message.OutputPath;
-                    if (!string.IsNullOrEmpty(pc.Background))
+                    var download = _mapper.Map<PatientcaseDto, PatientCaseForMp4Download>(patientcase);
+                    download.ThumbTacks = thumbtacks.ToList();
+                    download.Materials = materials.ToList();
+                    download.OutputPath = message.OutputPath;
+                    if (!string.IsNullOrEmpty(download.Background))
                     {
                         // The background is replaced by a 1920x1080 JPEG copy. If that fails, the
                         // background becomes null and the export is still sent.
-                        pc.Background = GetAbsolutePath(pc.Background);
+                        download.Background = CreateScaledCopy(download.Background);
                     }
-                    await _hub.InvokeAsync("AddPatientcase", pc);
+                    await _hub.InvokeAsync("AddPatientcase", download);
                     await eventAggregator.PublishOnUIThreadAsync(new ToastMsg("开始下载"));
                 }
                 else
@@ -737,7 +736,7 @@ namespace VALNOTEC.Client
         /// </summary>
         /// <param name="path">原始图片</param>
         /// <returns>临时文件路径，失败时为null</returns>
-        private string GetAbsolutePath(string path)
+        private string CreateScaledCopy(string path)
         {
             try
             {
