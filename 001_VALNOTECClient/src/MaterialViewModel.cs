@@ -541,14 +541,14 @@ namespace VALNOTEC.Client
                 {
                     // Panoramic is handled separately and fills the whole width. Any ratio not
                     // listed here falls back to 1:1.
-                    var rotio = this.DisplayRatio switch
+                    var ratio = this.DisplayRatio switch
                     {
                         MaterialRatio._1to1 => 1,
                         MaterialRatio._4to3 => (double)4 / 3,
                         MaterialRatio._16to9 => (double)16 / 9,
                         _ => 1,
                     };
-                    this.Width = Height * rotio;
+                    this.Width = Height * ratio;
                     this.Left = (1920 - Width) / 2;
                 }
             }
@@ -642,13 +642,13 @@ namespace VALNOTEC.Client
             {
                 // The thumbtack has no saved location for this material, so the material is
                 // hidden. Its position is left as it was and not reset.
-                if (thumbtack.Thumbtack?.MaterialLocations?.FirstOrDefault(dd => dd.MaterialId == Id) is MaterialLocationDto material_dto)
+                if (thumbtack.Thumbtack?.MaterialLocations?.FirstOrDefault(dd => dd.MaterialId == Id) is MaterialLocationDto location)
                 {
-                    Width = material_dto.Width;
-                    Height = material_dto.Height;
-                    Left = material_dto.Left;
-                    Top = material_dto.Top;
-                    await UpdateDisplayStateAsync(material_dto.IsHidden);
+                    Width = location.Width;
+                    Height = location.Height;
+                    Left = location.Left;
+                    Top = location.Top;
+                    await UpdateDisplayStateAsync(location.IsHidden);
                 }
                 else
                 {
