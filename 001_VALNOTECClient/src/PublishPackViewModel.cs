@@ -170,14 +170,14 @@ namespace VALNOTEC.Client
             {
                 throw new ValidationException("路径已存在，请更改保存位置。");
             }
-            var dds = this.dataAccessor.CurrentEbsx.Worker.GetMany<ThumbtackDetailDto>();
-            if(dds==null)
+            var thumbtacks = this.dataAccessor.CurrentEbsx.Worker.GetMany<ThumbtackDetailDto>();
+            if(thumbtacks==null)
             {
                 throw new ValidationException("未找到本地图钉信息");
             }
             // At least two thumbtacks are required because DownloadVideoAsync takes the playback
             // window from the earliest and latest thumbtack times.
-            if (dds.Count() <2)
+            if (thumbtacks.Count() <2)
             {
                 throw new ValidationException("图钉数量必须大于两个");
             }
@@ -269,16 +269,16 @@ namespace VALNOTEC.Client
         private async Task PublishAsCloudPackAsync()
         {
             var currentEbsx = dataAccessor.CurrentEbsx;
-            var pc = currentEbsx.Worker.GetSingle<PatientcaseDto>();
+            var patientcase = currentEbsx.Worker.GetSingle<PatientcaseDto>();
             // Nothing happens, and no message is shown, when the case or its user name is missing.
-            if (pc != null&&pc.UserName!=null)
+            if (patientcase != null&&patientcase.UserName!=null)
             {
                 //拿到父目录的ID，来创建目录
                 Guid parentDirId = RemoteSaveFolder.DirectoryId;
-                var response = await httpAccessor.CreateRemotePackPatientcaseAsync(parentDirId, pc.Id,this.RemoteName);
+                var response = await httpAccessor.CreateRemotePackPatientcaseAsync(parentDirId, patientcase.Id,this.RemoteName);
                 // "000000" is the status code treated as success; any other code shows the server
                 // message and leaves the dialog open.
-                if (response.StatusCode == "000000")
+                if (response.StatusCode == ConstValue.SuccessCode)
                 {
                     windowAccessor.Toast("云端保存任务已添加");
                     await this.TryCloseAsync(true);
@@ -299,12 +299,12 @@ namespace VALNOTEC.Client
         {
             logger.Debug("即将下载回放视频");
             // 过滤和当前文件关联的视频
-            var xebsx = new EbsxWorker(ebsfile);
-            ThumbtackDetailDto[] tdtos = this.dataAccessor.CurrentEbsx.Worker.GetMany<ThumbtackDetailDto>().OrderBy(dd=>dd.Time).ToArray();
-            DateTime startTime = tdtos.FirstOrDefault().Time.Value;
+            var packWorker = new EbsxWorker(ebsfile);
+            ThumbtackDetailDto[] thumbtacks = this.dataAccessor.CurrentEbsx.Worker.GetMany<ThumbtackDetailDto>().OrderBy(dd=>dd.Time).ToArray();
+            DateTime startTime = thumbtacks.FirstOrDefault().Time.Value;
             // The playback window runs from the earliest thumbtack to two minutes after the
             // latest, e.g. 10:00 to 10:30 gives 10:00 to 10:32.
-            DateTime endTime = tdtos.LastOrDefault().Time.Value.AddMinutes(2);
+            DateTime endTime = thumbtacks.LastOrDefault().Time.Value.AddMinutes(2);
             
             var hikMats = dataAccessor.CurrentEbsx.Worker.GetMany<MaterialDto>().OfType<HikMaterial>();
             var hikBacks = hikMats.Where(x => x.Type == MaterialType.IPCameraHik);
@@ -313,16 +313,16 @@ namespace VALNOTEC.Client
             // packed and success is reported straight away.
             if(hikBacks.IsNullOrEmpty())
             {
-                var (packed, message) = ConvertMaterialType(xebsx, new List<VideoBackPlayMaterial>());
+                var (packed, message) = ConvertMaterialType(packWorker, new List<VideoBackPlayMaterial>());
                 windowAccessor.Toast(packed ? "保存成功" : "保存失败:" + message);
                 try
                 {
                     ProcessHelper.ExplorerSelect(ebsfile);
                 }
-                catch(Exception xx)
+                catch(Exception ex)
                 {
-                    logger.Error("Process.Start:"+xx.Message);
-                    windowAccessor.Toast(xx.Message);
+                    logger.Error("Process.Start:"+ex.Message);
+                    windowAccessor.Toast(ex.Message);
                 }
                 
                 return ;
@@ -331,26 +331,26 @@ namespace VALNOTEC.Client
             // Each camera material becomes a playback material that keeps its Id and layout; the
             // Id is what lets ConvertMaterialType swap the records.
             var hikVideoList = hikMats.Where(t => t.Type == MaterialType.IPCameraHik)
-                .Select(jm =>
+                .Select(camera =>
                 new VideoBackPlayMaterial()
                 {
                     StartTime = startTime,
                     EndTime = endTime,
                     Type = MaterialType.VideoBack,
-                    Ratio = jm.Ratio,
-                    Id = jm.Id,
-                    Name = jm.Name,
-                    Left = jm.Left,
-                    Top = jm.Top,
-                    Width = jm.Width,
-                    Height = jm.Height,
-                    PatientcaseId = jm.PatientcaseId,
+                    Ratio = camera.Ratio,
+                    Id = camera.Id,
+                    Name = camera.Name,
+                    Left = camera.Left,
+                    Top = camera.Top,
+                    Width = camera.Width,
+                    Height = camera.Height,
+                    PatientcaseId = camera.PatientcaseId,
                     Urls = { Path.GetRandomFileName() },
-                    Channel = jm.Channel,
-                    IPAddress = jm.IPAddress,
-                    Port = jm.Port,
-                    LoginPwd = jm.LoginPwd,
-                    LoginName = jm.LoginName
+                    Channel = camera.Channel,
+                    IPAddress = camera.IPAddress,
+                    Port = camera.Port,
+                    LoginPwd = camera.LoginPwd,
+                    LoginName = camera.LoginName
                 }).ToList();
             var vm = lifetimeScope.Resolve<CircularProgressBarViewModel>(
                 new NamedParameter("videoBackPlayMaterials", hikVideoList),
@@ -362,10 +362,10 @@ namespace VALNOTEC.Client
                     // Materials are rewritten only after every video downloads successfully, so a
                     // failed or cancelled download leaves the copied file unchanged until the
                     // folder is deleted.
-                    var (f, s) = ConvertMaterialType(xebsx, hikVideoList); // 替换Materials
-                    if (!f)
+                    var (packed, message) = ConvertMaterialType(packWorker, hikVideoList); // 替换Materials
+                    if (!packed)
                     {
-                        windowAccessor.Toast("保存失败:"+s);
+                        windowAccessor.Toast("保存失败:"+message);
                         if (Directory.Exists(destFolder))
                         {
                             Directory.Delete(destFolder, true);
@@ -378,9 +378,9 @@ namespace VALNOTEC.Client
                         {
                             ProcessHelper.ExplorerSelect(ebsfile);
                         }
-                        catch(Exception xx)
+                        catch(Exception ex)
                         {
-                            logger.Error("Process.Start:"+xx.Message);
+                            logger.Error("Process.Start:"+ex.Message);
                         }
                     }
                 }
@@ -412,7 +412,7 @@ namespace VALNOTEC.Client
                 this.windowAccessor.Toast("请选择保存目录");
                 return;
             }
-            var file = Path.Combine((SaveFolder), Name + ".mp4");
+            var file = Path.Combine(SaveFolder, Name + ".mp4");
             // The dialog writes no file itself; it only publishes the target path as a message and
             // closes.
             await this.eventAggregator.PublishOnUIThreadAsync(new DownloadMp4Msg(file));
@@ -459,13 +459,13 @@ namespace VALNOTEC.Client
         {
             // Returns the asset folder SaveFolder\Name\<valnotec name>, which is where
             // DownloadVideoAsync writes the videos.
-            var f = dataAccessor.CurrentEbsx.ValnotecFile;
+            var sourceFile = dataAccessor.CurrentEbsx.ValnotecFile;
             // 封装目录，复制内容
-            var valnotecFile = new FileInfo(f);
-            var valnotecFolderName = Path.GetFileNameWithoutExtension(f);
-            var oldTarget = Path.GetDirectoryName(f);
+            var valnotecFile = new FileInfo(sourceFile);
+            var valnotecFolderName = Path.GetFileNameWithoutExtension(sourceFile);
+            var oldTarget = Path.GetDirectoryName(sourceFile);
             // A missing source file only shows a toast; copying still goes ahead afterwards.
-            if (!File.Exists(f)){
+            if (!File.Exists(sourceFile)){
                 windowAccessor.Toast("文件不存在：EBS元数据文件");
             }
             // 创建生成目录
@@ -490,7 +490,7 @@ namespace VALNOTEC.Client
             // stored URLs point to.
             var valnotecFolderName = Path.GetFileNameWithoutExtension(valnotecFile.Name);
             var ebsxWorker = new EbsxWorker(valnotecFile.FullName);
-            var pc=ebsxWorker.GetSingle<PatientcaseDto>();
+            var patientcase=ebsxWorker.GetSingle<PatientcaseDto>();
             var imagePaths = ebsxWorker.GetMany<MaterialDto>()
                 .OfType<FileMaterial>().SelectMany(dd => dd.Urls)
                 .Select(dd=>Path.GetFileName(dd));
@@ -501,9 +501,9 @@ namespace VALNOTEC.Client
             {
                 filesNeedCopy.Add(imagePath);
             }
-            if (pc?.Background != null)
+            if (patientcase?.Background != null)
             {
-                filesNeedCopy.Add(Path.GetFileName(pc.Background));
+                filesNeedCopy.Add(Path.GetFileName(patientcase.Background));
             }
 
             var voicePaths = ebsxWorker.GetMany<ThumbtackDetailDto>()
@@ -521,14 +521,14 @@ namespace VALNOTEC.Client
             
             var dirInfo = Directory.CreateDirectory(Path.Combine(destPath, valnotecFolderName));
             valnotecFile.CopyTo(Path.Combine(destPath,valnotecFile.Name), true);
-            foreach (var f in filesNeedCopy)
+            foreach (var fileName in filesNeedCopy)
             {
-                var sourcePath =Path.Combine(srcPath, valnotecFolderName,f);
+                var sourcePath =Path.Combine(srcPath, valnotecFolderName,fileName);
                 // Referenced files that are missing are skipped silently, so the pack can be
                 // incomplete without any error.
                 if (File.Exists(sourcePath))
                 {
-                    var targetPath=Path.Combine(dirInfo.FullName, f);
+                    var targetPath=Path.Combine(dirInfo.FullName, fileName);
                     File.Copy(sourcePath, targetPath, true);
                 }
                 
