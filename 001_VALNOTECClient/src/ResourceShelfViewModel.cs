@@ -92,8 +92,8 @@ namespace VALNOTEC.Client
 			}
 			else
 			{
-				LoginViewModel li = lifetimeScope.Resolve<LoginViewModel>();
-				await windowAccessor.ShowDialogAsync(li);
+				LoginViewModel loginViewModel = lifetimeScope.Resolve<LoginViewModel>();
+				await windowAccessor.ShowDialogAsync(loginViewModel);
 			}
 		}
 
@@ -173,13 +173,13 @@ namespace VALNOTEC.Client
 
 
 			//choose one File
-			var fs = windowAccessor.OpenFileDialog();
+			var files = windowAccessor.OpenFileDialog();
 
-			if (fs.HaveItems())
+			if (files.HaveItems())
 			{
-				string ff = fs[0];
+				string file = files[0];
 
-				if (DicomHelper.IsDicomFile(ff))
+				if (DicomHelper.IsDicomFile(file))
 				{
 					mvm = lifetimeScope.Resolve<DicomMaterialViewModel>();
 
@@ -187,9 +187,9 @@ namespace VALNOTEC.Client
 
 					// DICOM copies are renamed to .dcm whatever the source file was called, so
 					// later code can find them by extension.
-					await CopyLocalToMaterialFolderAsync(mvm.Material, new[] { ff }, ".dcm");
+					await CopyLocalToMaterialFolderAsync(mvm.Material, new[] { file }, ".dcm");
 
-					mvm.DisplayName = Path.GetFileNameWithoutExtension(ff);
+					mvm.DisplayName = Path.GetFileNameWithoutExtension(file);
 
 					await eventAggregator.PublishOnUIThreadAsync(new MaterialResourceMsg(mvm));
 				}
@@ -265,8 +265,8 @@ namespace VALNOTEC.Client
 				return;
 			}
 
-			var fs = FileHelper.OpenPictureFilesDialog(true);
-			if (fs.HaveItems())
+			var files = FileHelper.OpenPictureFilesDialog(true);
+			if (files.HaveItems())
 			{
 				var mvm = lifetimeScope.Resolve<ImageMaterialViewModel>();
 
@@ -274,7 +274,7 @@ namespace VALNOTEC.Client
 
 				// All selected pictures go into one image material as several URLs, unlike video
 				// and office, where one file makes one material.
-				await CopyLocalToMaterialFolderAsync(mvm.Material, fs);
+				await CopyLocalToMaterialFolderAsync(mvm.Material, files);
 
 				mvm.DisplayRatio = MaterialRatio.Ratio4_3;
 
@@ -295,22 +295,22 @@ namespace VALNOTEC.Client
 			}
 
 			//choose one File
-			var fs = FileHelper.OpenFileDialog("Office文件|*.docx;*.pptx;*.xlsx");
-			if (fs.HaveItems())
+			var files = FileHelper.OpenFileDialog("Office文件|*.docx;*.pptx;*.xlsx");
+			if (files.HaveItems())
 			{
 				// Only the first selected file decides the material type and name, while the whole
 				// selection is copied.
-				string ff = fs[0];
+				string file = files[0];
 
 				var mvm = lifetimeScope.Resolve<OfficeMaterialViewModel>();
 
 				ConfigDefaultImportMaterial(mvm);
 
-				await CopyLocalToMaterialFolderAsync(mvm.Material, fs);
+				await CopyLocalToMaterialFolderAsync(mvm.Material, files);
 
-				mvm.Material.Type = GetMaterialType(ff);
+				mvm.Material.Type = GetMaterialType(file);
 
-				mvm.DisplayName = Path.GetFileNameWithoutExtension(ff);
+				mvm.DisplayName = Path.GetFileNameWithoutExtension(file);
 				await eventAggregator.PublishOnUIThreadAsync(new MaterialResourceMsg(mvm));
 			}
 		}
@@ -324,15 +324,15 @@ namespace VALNOTEC.Client
 			}
 
 			//choose one File
-			var fs = FileHelper.OpenVideoFilesDialog();
-			if (fs.HaveItems())
+			var files = FileHelper.OpenVideoFilesDialog();
+			if (files.HaveItems())
 			{
-				string ff = fs[0];
+				string file = files[0];
 
 				// 限制文件大小
-				if (FileHelper.FileSizeGreaterThan(ff, limit_video_file_size))
+				if (FileHelper.FileSizeGreaterThan(file, limit_video_file_size))
 				{
-					var fname = Path.GetFileName(ff);
+					var fname = Path.GetFileName(file);
 					_ = windowAccessor.AlertAsync($"对于视频素材，文件 {fname} 不能大于 100MiB", Resources.SFileTooLarge);
 					return;
 				}
@@ -341,10 +341,10 @@ namespace VALNOTEC.Client
 
 				ConfigDefaultImportMaterial(mvm);
 
-				await CopyLocalToMaterialFolderAsync(mvm.Material, fs);
+				await CopyLocalToMaterialFolderAsync(mvm.Material, files);
 
 				mvm.DisplayRatio = MaterialRatio.Ratio16_10;
-				mvm.DisplayName = Path.GetFileNameWithoutExtension(ff);
+				mvm.DisplayName = Path.GetFileNameWithoutExtension(file);
 				await eventAggregator.PublishOnUIThreadAsync(new MaterialResourceMsg(mvm));
 			}
 		}
@@ -403,13 +403,13 @@ namespace VALNOTEC.Client
 		{
 			var cos = lifetimeScope.Resolve<CosAccessor>();
 
-			var fn = System.IO.Path.GetFileName(fileKey);
+			var fileName = System.IO.Path.GetFileName(fileKey);
 			var toFolder = dataAccessor.CurrentEbsx.MaterialsFolder;
 			// An existing file with the same name is reused and not downloaded again, so two keys
 			// that share a file name map to one local file.
-			if (!System.IO.File.Exists(System.IO.Path.Combine(toFolder, fn)))
+			if (!System.IO.File.Exists(System.IO.Path.Combine(toFolder, fileName)))
 			{
-				await cos.DownloadObjectAsync(fileKey, toFolder, fn);
+				await cos.DownloadObjectAsync(fileKey, toFolder, fileName);
 			}
 
 		}
