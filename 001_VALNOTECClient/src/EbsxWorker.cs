@@ -98,8 +98,7 @@ namespace VALNOTEC.Client
 
                 using (var valnotecDb = new LiteDatabase(this.valnotecConnection))
                 {
-                    var entity = valnotecDb.GetCollection<T>().FindAll().FirstOrDefault();
-                    return entity;
+                    return valnotecDb.GetCollection<T>().FindAll().FirstOrDefault();
                 }
             }
             finally
@@ -119,8 +118,7 @@ namespace VALNOTEC.Client
                 {
                     // ToArray runs the query while the database is still open; a lazy sequence
                     // returned here would be read after the connection is disposed.
-                    var entities = valnotecDb.GetCollection<T>().FindAll().ToArray();
-                    return entities;
+                    return valnotecDb.GetCollection<T>().FindAll().ToArray();
                 }
             }
             finally
@@ -138,10 +136,9 @@ namespace VALNOTEC.Client
                 using (var valnotecDb = new LiteDatabase(this.valnotecConnection))
                 {
                     // Skip 0 and limit int.MaxValue return every match.
-                    var entities = valnotecDb.GetCollection<T>()
+                    return valnotecDb.GetCollection<T>()
                         .Find(predicate, 0, int.MaxValue)
                         .ToArray();
-                    return entities;
                 }
             }
             finally
@@ -312,22 +309,22 @@ namespace VALNOTEC.Client
 
                 using (var valnotecDb = new LiteDatabase(this.valnotecConnection))
                 {
-                    var pc_collection = valnotecDb.GetCollection<PatientcaseDto>();
-                    var pcase = mapper.Map<PatientcaseDto>(pcase_details);
-                    pc_collection.DeleteAll();
-                    pc_collection.Insert(pcase);
+                    var patientcaseCollection = valnotecDb.GetCollection<PatientcaseDto>();
+                    var patientcase = mapper.Map<PatientcaseDto>(pcase_details);
+                    patientcaseCollection.DeleteAll();
+                    patientcaseCollection.Insert(patientcase);
 
-                    var mtcollection = valnotecDb.GetCollection<MaterialDto>();
+                    var materialCollection = valnotecDb.GetCollection<MaterialDto>();
                     var materials = pcase_details.Materials;
-                    mtcollection.DeleteAll();
+                    materialCollection.DeleteAll();
                     // Unlike ResetMany there is no empty check here, so null Materials or
                     // ThumbTacks reach InsertBulk directly.
-                    mtcollection.InsertBulk(materials);
+                    materialCollection.InsertBulk(materials);
 
-                    var tackcollection = valnotecDb.GetCollection<ThumbtackDetailDto>();
+                    var thumbtackCollection = valnotecDb.GetCollection<ThumbtackDetailDto>();
                     var thumbtacks = pcase_details.ThumbTacks;
-                    tackcollection.DeleteAll();
-                    tackcollection.InsertBulk(thumbtacks);
+                    thumbtackCollection.DeleteAll();
+                    thumbtackCollection.InsertBulk(thumbtacks);
                 }
             }
             finally
@@ -350,18 +347,18 @@ namespace VALNOTEC.Client
                 using (var valnotecDb = new LiteDatabase(this.valnotecConnection))
                 {
                     var collection = valnotecDb.GetCollection<FileSyncInfo>();
-                    foreach (var jfk in fileObjectKeys)
+                    foreach (var objectKey in fileObjectKeys)
                     {
-                        if (string.IsNullOrEmpty(jfk)) continue;
+                        if (string.IsNullOrEmpty(objectKey)) continue;
 
                         // Each key is checked against the stored records, not against earlier keys
                         // in the same list, because each new key is inserted before the next
                         // check.
-                        var exist = collection.Exists(dd => dd.ObjectKey == jfk);
+                        var exist = collection.Exists(dd => dd.ObjectKey == objectKey);
 
                         if (!exist)
                         {
-                            collection.Insert(new FileSyncInfo { ObjectKey = jfk });
+                            collection.Insert(new FileSyncInfo { ObjectKey = objectKey });
                         }
                     }
                 }
