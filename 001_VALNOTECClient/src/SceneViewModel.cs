@@ -175,7 +175,6 @@ namespace VALNOTEC.Client
         {
             RealtimeScreen.SelectedMaterial = null;
             var selecteds = RealtimeScreen.Items.Where(dd => dd.IsChecked);
-            var len = selecteds.Count();
 
             await eventAggregator.PublishOnUIThreadAsync(new RealtimeScreenSelectMeterialMsg(null, selecteds));
         }
@@ -190,7 +189,6 @@ namespace VALNOTEC.Client
 
             try
             {
-                var did = material.Material.Id;
                 await RealtimeScreen.HideMaterial(material);
             }
             catch (Exception exc)
@@ -210,7 +208,6 @@ namespace VALNOTEC.Client
 
             try
             {
-                var did = material.Material.Id;
                 await RealtimeScreen.DeleteMaterialAsync(material);
             }
             catch (Exception exc)
@@ -275,10 +272,10 @@ namespace VALNOTEC.Client
                     item.Id = Guid.NewGuid();
                     item.ThumbTackId = thumb.Id;
                 }
-                var tt2_vm = new ThumbtackRack(thumb);
-                this.Thumbtacks.Add(tt2_vm);
+                var rack = new ThumbtackRack(thumb);
+                this.Thumbtacks.Add(rack);
                 await eventAggregator.PublishOnUIThreadAsync(new AddThumbtackMsg(thumb.Id, thumb.Name, thumb.Time.Value));
-                await ClickThumbtack(tt2_vm);
+                await ClickThumbtack(rack);
             }
         }
         [Bindable(true)]
@@ -306,7 +303,7 @@ namespace VALNOTEC.Client
             {
                 // The index is taken before removal. The pin after the removed one slides into
                 // that index. If the last pin was removed, the previous one is used instead.
-                var thindex = Thumbtacks.IndexOf(thumbtack);
+                var index = Thumbtacks.IndexOf(thumbtack);
                 if (Thumbtacks.Remove(thumbtack))
                 {
                     await eventAggregator.PublishOnUIThreadAsync(new DeleteThumbtackMsg(thumbtack));
@@ -319,13 +316,13 @@ namespace VALNOTEC.Client
                     }
                     else if (this.CheckedThumbtackRack == thumbtack)
                     {
-                        if (Thumbtacks.TryGetElement(thindex, out var rack))
+                        if (Thumbtacks.TryGetElement(index, out var rack))
                         {
                             await this.ClickThumbtack(rack);
                         }
-                        else if (Thumbtacks.TryGetElement(thindex - 1, out var rack1))
+                        else if (Thumbtacks.TryGetElement(index - 1, out var previousRack))
                         {
-                            await this.ClickThumbtack(rack1);
+                            await this.ClickThumbtack(previousRack);
                         }
                     }
                     windowAccessor.Toast("删除图钉成功");
@@ -494,12 +491,12 @@ namespace VALNOTEC.Client
         /// </summary>
         internal async Task TryOfflineToSyncPatient()
         {
-            var eworker = this.dataAccessor.CurrentEbsx.Worker;
-            var pdata = eworker.GetSingle<PatientcaseDto>();
-            if (pdata is null)
+            var worker = this.dataAccessor.CurrentEbsx.Worker;
+            var patientcase = worker.GetSingle<PatientcaseDto>();
+            if (patientcase is null)
                 return;
             // Only cases with no owner are bound, and only while logged in.
-            if (!string.IsNullOrEmpty(pdata.UserName) || !this.httpAccessor.IsLogin)
+            if (!string.IsNullOrEmpty(patientcase.UserName) || !this.httpAccessor.IsLogin)
                 return;
             if (this.currentCourseware != null && this.currentCourseware.IsPacked)
                 return;
@@ -509,65 +506,65 @@ namespace VALNOTEC.Client
                 return;
             try
             {
-                if (string.IsNullOrEmpty(pdata.CaseName))
+                if (string.IsNullOrEmpty(patientcase.CaseName))
                 {
                     // An empty case name stops binding before any server call is made.
-                    this.windowAccessor.Toast(pdata.CaseName + "不能为空");
+                    this.windowAccessor.Toast(patientcase.CaseName + "不能为空");
                     return;
                 }
 
-                var bindgcase = await this.httpAccessor.InsertPatientcaseAsync(pdata.CaseName);
+                var boundCase = await this.httpAccessor.InsertPatientcaseAsync(patientcase.CaseName);
                 var materials = this.RealtimeScreen.Items.Select(dd => dd.Material);
                 var thumbtacks = this.Thumbtacks.Select(dd => dd.Thumbtack);
 
-                var oid = pdata.Id;
-                // The case takes the server id. The old id is kept in oid to remove the old local
+                var oldId = patientcase.Id;
+                // The case takes the server id. The old id is kept in oldId to remove the old local
                 // meta entry.
-                pdata.Id = bindgcase.Id;
-                pdata.UserName = mobile;
-                pdata.AuthorId = bindgcase.AuthorId;
+                patientcase.Id = boundCase.Id;
+                patientcase.UserName = mobile;
+                patientcase.AuthorId = boundCase.AuthorId;
 
                 var fileKeys = new List<string>();
-                if (!String.IsNullOrEmpty(pdata.Background))
+                if (!String.IsNullOrEmpty(patientcase.Background))
                 {
                     // File keys are rewritten as the owner's mobile, a slash, and the bare file
                     // name. For example, "D:\cases\a.png" becomes "<mobile>/a.png". These keys are
                     // then queued for upload.
-                    pdata.Background = mobile + "/" + Path.GetFileName(pdata.Background);
-                    fileKeys.Add(pdata.Background);
+                    patientcase.Background = mobile + "/" + Path.GetFileName(patientcase.Background);
+                    fileKeys.Add(patientcase.Background);
                 }
-                eworker.ResetSingle(pdata);
-                this.dataAccessor.DeleteEbsxLocalMeta(oid);
+                worker.ResetSingle(patientcase);
+                this.dataAccessor.DeleteEbsxLocalMeta(oldId);
 
                 this.dataAccessor.UpsertEbsxLocalMeta(new LocalMetaCacheInfo
                 {
-                    Id = pdata.Id,
-                    Author = pdata.UserName,
-                    Name = pdata.CaseName,
-                    ValnotecPath = eworker.ValnotecFile
+                    Id = patientcase.Id,
+                    Author = patientcase.UserName,
+                    Name = patientcase.CaseName,
+                    ValnotecPath = worker.ValnotecFile
                 });
 
 
                 foreach (var item in materials)
                 {
-                    item.PatientcaseId = bindgcase.Id;
-                    if (item is FileMaterial fmd && fmd.Urls.HaveItems())
+                    item.PatientcaseId = boundCase.Id;
+                    if (item is FileMaterial fileMaterial && fileMaterial.Urls.HaveItems())
                     {
-                        var urls = fmd.Urls.Select(dd => mobile + "/" + Path.GetFileName(dd));
-                        fmd.Urls = urls.ToList();
-                        fileKeys.AddRange(fmd.Urls);
+                        var urls = fileMaterial.Urls.Select(dd => mobile + "/" + Path.GetFileName(dd));
+                        fileMaterial.Urls = urls.ToList();
+                        fileKeys.AddRange(fileMaterial.Urls);
                     }
                 }
                 foreach (var item in thumbtacks)
                 {
-                    item.PatientcaseId = bindgcase.Id;
+                    item.PatientcaseId = boundCase.Id;
                     if (String.IsNullOrEmpty(item.VoiceUrl))
                         continue;
                     item.VoiceUrl = mobile + "/" + Path.GetFileName(item.VoiceUrl);
                     fileKeys.Add(item.VoiceUrl);
                 }
 
-                eworker.PutFileSyncIfNotExist(fileKeys);
+                worker.PutFileSyncIfNotExist(fileKeys);
             }
             catch (Exception exc)
             {
@@ -581,32 +578,32 @@ namespace VALNOTEC.Client
         /// </summary>
         internal async Task DeletePatientCase()
         {
-            var pdata = CurrentPatientcase;
-            if (pdata is null)
+            var patientcase = CurrentPatientcase;
+            if (patientcase is null)
                 return;
 
             // Decided before CloseValnotecAsync clears the current case. The cloud copy is deleted only
             // when the logged-in user owns it.
-            var needDeleteCloud = !string.IsNullOrEmpty(pdata.UserName)
+            var needDeleteCloud = !string.IsNullOrEmpty(patientcase.UserName)
                 && this.httpAccessor.IsLogin
-                && pdata.UserName == this.httpAccessor.UserInfo.Mobile;
+                && patientcase.UserName == this.httpAccessor.UserInfo.Mobile;
 
-            if (await windowAccessor.ConfirmAsync(pdata.CaseName + "\n同时会删除本地已存在的数据", "删除病例", MessageBoxImage.Exclamation))
+            if (await windowAccessor.ConfirmAsync(patientcase.CaseName + "\n同时会删除本地已存在的数据", "删除病例", MessageBoxImage.Exclamation))
             {
                 // The case is closed first so its files are released before the folder is deleted.
                 await CloseValnotecAsync();
-                await DelPatientcaseFolder(pdata.Id);
+                await DelPatientcaseFolder(patientcase.Id);
                 await eventAggregator.PublishOnUIThreadAsync(new DeletePatientcaseMsg(
-                    pdata.Id, pdata.CaseName));
+                    patientcase.Id, patientcase.CaseName));
 
                 if (needDeleteCloud)
                 {
                     // The local folder is already gone at this point. A cloud failure is only
                     // shown as a toast.
-                    var response = await this.httpAccessor.DeletePatientcaseAsync(pdata.Id);
-                    if (response.StatusCode != "000000")
+                    var response = await this.httpAccessor.DeletePatientcaseAsync(patientcase.Id);
+                    if (response.StatusCode != ConstValue.SuccessCode)
                     {
-                        windowAccessor.Toast("云端病例" + pdata.CaseName + "删除失败;" + response.StatusMessage);
+                        windowAccessor.Toast("云端病例" + patientcase.CaseName + "删除失败;" + response.StatusMessage);
                     }
                 }
             }
@@ -626,33 +623,33 @@ namespace VALNOTEC.Client
             if (!App.Data.EbsxKeepEdit && this.currentCourseware != null && this.currentCourseware.IsPacked)
                 return;   // 已封包的病例不做自动保存
 
-            var ework = this.dataAccessor.CurrentEbsx.Worker;
-            var worker_case = ework.GetSingle<VALNOTEC.Core.Models.PatientcaseDto>();
+            var worker = this.dataAccessor.CurrentEbsx.Worker;
+            var patientcase = worker.GetSingle<VALNOTEC.Core.Models.PatientcaseDto>();
             // Thrown on purpose. TrySaveCourseware catches it and reports the data as corrupt.
-            if (worker_case is null)
+            if (patientcase is null)
                 throw new NullReferenceException(Core.Properties.Resources.SDataCorrupt);
 
             // 保存病例场景信息
-            var m1 = RealtimeScreen.Items.Select(dd => dd.Material).ToArray();
-            var msms = RealtimeScreen.Items.Where(dd => dd.Strokes.HaveItems()).Select(dd => dd.GetMosaicMaterial());
+            var itemMaterials = RealtimeScreen.Items.Select(dd => dd.Material).ToArray();
+            var mosaicMaterials = RealtimeScreen.Items.Where(dd => dd.Strokes.HaveItems()).Select(dd => dd.GetMosaicMaterial());
 
             // Mosaic materials are saved next to their owners. Entries with the same Id collapse
             // to one before ResetMany replaces the stored set.
-            var materials = m1.Concat(msms)
+            var materials = itemMaterials.Concat(mosaicMaterials)
                 .Distinct(new HaveGuidIdEqualityComparer<MaterialDto>()).ToArray();
-            materials.Apply(dd => dd.PatientcaseId = worker_case.Id);
-            ework.ResetMany(materials);
+            materials.Apply(dd => dd.PatientcaseId = patientcase.Id);
+            worker.ResetMany(materials);
             var thumbtacks = Thumbtacks.Select(dd => dd.Thumbtack).Distinct(new HaveGuidIdEqualityComparer<ThumbtackDetailDto>()).ToArray();
-            ework.ResetMany(thumbtacks);
+            worker.ResetMany(thumbtacks);
             // The local edit time is stamped only for unbound cases or when logged out. Otherwise
             // the time returned by the server on the last sync is kept, so CheckSync compares like
             // with like.
-            if (worker_case.UserName == null || !this.httpAccessor.IsLogin)
-                worker_case.LastEditTime = DateTime.Now;
-            ework.Update(worker_case);
+            if (patientcase.UserName == null || !this.httpAccessor.IsLogin)
+                patientcase.LastEditTime = DateTime.Now;
+            worker.Update(patientcase);
 
             // Reassigned so bindings pick up the stored copy.
-            CurrentPatientcase = worker_case;
+            CurrentPatientcase = patientcase;
 
             if (needToast)
                 windowAccessor.Toast(Core.Properties.Resources.SSaveFinish);
@@ -676,11 +673,11 @@ namespace VALNOTEC.Client
         {
             // Pins without a time are left out, and fewer than two timed pins give zero. Pins at
             // 10:00, 10:02 and 10:07 give seven minutes.
-            var od = Thumbtacks.Where(dd => dd.ThumbtackTime.HasValue).OrderBy(dd => dd.ThumbtackTime).ToArray();
-            if (od.Length >= 2)
+            var timedRacks = Thumbtacks.Where(dd => dd.ThumbtackTime.HasValue).OrderBy(dd => dd.ThumbtackTime).ToArray();
+            if (timedRacks.Length >= 2)
             {
-                var first = od.First().ThumbtackTime.Value;
-                var last = od.Last().ThumbtackTime.Value;
+                var first = timedRacks.First().ThumbtackTime.Value;
+                var last = timedRacks.Last().ThumbtackTime.Value;
                 return last - first;
             }
             return TimeSpan.Zero;
@@ -729,30 +726,30 @@ namespace VALNOTEC.Client
 
             try
             {
-                var ework = this.dataAccessor.CurrentEbsx.Worker;
-                var courseware = ework.GetSingle<CoursewareInfo>();
-                var pcase = ework.GetSingle<VALNOTEC.Core.Models.PatientcaseDto>();
-                Name = pcase.CaseName;
+                var worker = this.dataAccessor.CurrentEbsx.Worker;
+                var courseware = worker.GetSingle<CoursewareInfo>();
+                var patientcase = worker.GetSingle<VALNOTEC.Core.Models.PatientcaseDto>();
+                Name = patientcase.CaseName;
 
                 // Files are pulled before the background and materials are built, so those reads
                 // can find their local copies.
                 await this.materialSyncAccessor.CheckSyncPullFilesAsync();
 
-                if (pcase.Background != null)
+                if (patientcase.Background != null)
                 {
-                    RealtimeScreen.SetBackground(pcase.Background);
+                    RealtimeScreen.SetBackground(patientcase.Background);
                 }
 
                 // 读取图钉点
-                var sacks = ework.GetMany<ThumbtackDetailDto>()
+                var racks = worker.GetMany<ThumbtackDetailDto>()
                     .OrderBy(dd => dd.Time)
                     .GroupBy(dd => dd.Id)
-                    .Select(dg => new ThumbtackRack(dg.First()));
-                Thumbtacks.AddRange(sacks);
+                    .Select(group => new ThumbtackRack(group.First()));
+                Thumbtacks.AddRange(racks);
                 var dashboard = this.lifetimeScope.Resolve<DashboardViewModel>();
                 dashboard.RefreshTimeBarThumbtack();
 
-                var distinctItems = ework.GetMany<MaterialDto>()
+                var distinctItems = worker.GetMany<MaterialDto>()
                     .Distinct(new HaveGuidIdEqualityComparer<MaterialDto>()).ToArray();
 
                 var mosaicMaterials = distinctItems.OfType<MosaicMaterial>();
@@ -760,7 +757,7 @@ namespace VALNOTEC.Client
                 // ForeignMaterialId points at them. A material with two mosaics produces two view
                 // models, and a material with none produces one view model with a null mosaic.
                 // Mosaic materials never become view models on their own.
-                var defines = distinctItems.Cast<MaterialDto>().Where(dd => dd is not MosaicMaterial).GroupJoin(
+                var viewModels = distinctItems.Where(dd => dd is not MosaicMaterial).GroupJoin(
                         mosaicMaterials,
                         dd => dd.Id,
                         mo => mo.ForeignMaterialId,
@@ -774,9 +771,9 @@ namespace VALNOTEC.Client
                         c => c.ms.DefaultIfEmpty(),
                         (c, mo) => materialFactory.CreateMaterialViewModel(c.dd, mo)
                     );
-                await RealtimeScreen.ActivateManyAsync(defines);
+                await RealtimeScreen.ActivateManyAsync(viewModels);
 
-                logger.Debug("已加载病例：name = {0}, id = {1}", pcase?.CaseName, pcase?.Id);
+                logger.Debug("已加载病例：name = {0}, id = {1}", patientcase?.CaseName, patientcase?.Id);
                 // The first pin becomes checked, and every loaded material is moved to its state
                 // for that pin.
                 await Thumbtacks.ForFirstAsync(async dd =>
@@ -791,7 +788,7 @@ namespace VALNOTEC.Client
                 // The courseware and case are assigned only after everything has loaded.
                 // CanCheckSync and SaveCourseware stay inactive until then.
                 currentCourseware = courseware;
-                CurrentPatientcase = pcase;
+                CurrentPatientcase = patientcase;
 
                 // Autosave starts only for unpacked cases that the logged-in user owns.
                 if (CanCheckSync())
@@ -875,12 +872,12 @@ namespace VALNOTEC.Client
                 {
                     Trace.TraceInformation($"云病例比本地新。remoteTime = {remoteCase.LastEditTime}, localTime = {localEditTime}");
                     var message = $"病例（{remoteCase.CaseName}）云端最后编辑时间为\n{remoteCase.LastEditTime:yyyy-MM-dd HH:mm:ss}，您希望覆盖本地么？";
-                    var confirm_vm = new VALNOTEC.Client.Views.ConfirmPatientcaseSyncViewModel
+                    var confirmViewModel = new VALNOTEC.Client.Views.ConfirmPatientcaseSyncViewModel
                     {
                         Message = message,
                     };
-                    await this.windowAccessor.ShowDialogAsync(confirm_vm);
-                    var mode = confirm_vm.SelectedOverwriteMode;
+                    await this.windowAccessor.ShowDialogAsync(confirmViewModel);
+                    var mode = confirmViewModel.SelectedOverwriteMode;
 
                     // The dialog result has three states: true overwrites local data from the
                     // cloud, false pushes local data up, and null does nothing. The return below
@@ -890,10 +887,9 @@ namespace VALNOTEC.Client
                         var res = await this.httpAccessor.GetPatientcaseDetailAsync(this.CurrentPatientcase.Id);
                         if (res.IsSuccessCode)
                         {
-                            var data = res.Data;
                             // Local data is replaced and the same file is reopened through the
                             // message, so the screen is rebuilt from the cloud copy.
-                            this.dataAccessor.CurrentEbsx.Worker.ResetPatientcase(this.mapper, data);
+                            this.dataAccessor.CurrentEbsx.Worker.ResetPatientcase(this.mapper, res.Data);
                             await eventAggregator.PublishOnUIThreadAsync(new OpenValnotecFileMsg(dataAccessor.CurrentEbsx.ValnotecFile));
                         }
                         else
@@ -937,19 +933,19 @@ namespace VALNOTEC.Client
                 this.isBuzySyncPutDataAndFileAsync = true;
 
 
-                var ework = this.dataAccessor.CurrentEbsx.Worker;
-                var pl = this.CurrentPatientcase;
+                var worker = this.dataAccessor.CurrentEbsx.Worker;
+                var patientcase = this.CurrentPatientcase;
                 var req = new PatientcaseDetailPutRequest
                 {
-                    Id = pl.Id,
-                    CaseName = pl.CaseName,
-                    BeginTime = pl.BeginTime,
-                    EndTime = pl.EndTime,
-                    ShareStatus = pl.ShareStatus,
-                    MakeStatus = pl.MakeStatus,
-                    Background = pl.Background,
-                    Materials = ework.GetMany<MaterialDto>().ToArray(),
-                    ThumbTacks = ework.GetMany<ThumbtackDetailDto>().ToArray(),
+                    Id = patientcase.Id,
+                    CaseName = patientcase.CaseName,
+                    BeginTime = patientcase.BeginTime,
+                    EndTime = patientcase.EndTime,
+                    ShareStatus = patientcase.ShareStatus,
+                    MakeStatus = patientcase.MakeStatus,
+                    Background = patientcase.Background,
+                    Materials = worker.GetMany<MaterialDto>().ToArray(),
+                    ThumbTacks = worker.GetMany<ThumbtackDetailDto>().ToArray(),
                 };
 
                 if (req is null)
@@ -961,13 +957,13 @@ namespace VALNOTEC.Client
                 var response = await httpAccessor.PutPatientcaseDetailAsync(req);
                 if (response.IsSuccessCode)
                 {
-                    var n_pcase = response.Data;
+                    var savedCase = response.Data;
                     // The case returned by the server replaces the local one, including its edit
                     // time.
-                    ework.ResetSingle(n_pcase);
-                    this.CurrentPatientcase = n_pcase;
+                    worker.ResetSingle(savedCase);
+                    this.CurrentPatientcase = savedCase;
 
-                    Trace.TraceInformation($"已同步病例至云端。remoteTime = {n_pcase.LastEditTime}, localTime = {this.CurrentPatientcase.LastEditTime}");
+                    Trace.TraceInformation($"已同步病例至云端。remoteTime = {savedCase.LastEditTime}, localTime = {this.CurrentPatientcase.LastEditTime}");
                 }
                 else
                 {
