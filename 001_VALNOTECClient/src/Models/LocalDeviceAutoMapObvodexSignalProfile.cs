@@ -15,7 +15,6 @@ namespace VALNOTEC.Client.Models
                .ForMember(d => d.Port, opt => opt.MapFrom(s => s.DPort))
                .ForMember(d => d.DeviceName, opt => opt.MapFrom(s => s.DeviceName))
                .ForMember(d => d.UserName, opt => opt.MapFrom(s => s.DUserName))
-               .ForMember(d => d.Port, opt => opt.MapFrom(s => s.DPort))
                .ForMember(d => d.Channel, opt => opt.MapFrom(s => s.DCannel))
                .ForMember(d => d.Password, opt => opt.MapFrom(s => s.DPassword))
                .ForMember(d => d.CatheterRoomName, opt => opt.MapFrom(s => "本地信号"))

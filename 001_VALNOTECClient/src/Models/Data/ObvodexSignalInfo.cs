@@ -72,12 +72,12 @@ namespace VALNOTEC.Client.Models.Data
         /// <summary>
         /// Leaves the playback channel at zero until SetPlaybackDcannel is called.
         /// </summary>
-        public ObvoDexSignalInfo(string ip, int port, int channel, string logiName, string loginPassword)
+        public ObvoDexSignalInfo(string ip, int port, int channel, string loginName, string loginPassword)
         {
             IPAddress = ip;
             DPort = port;
             DCannel = channel;
-            DUser = logiName;
+            DUser = loginName;
             DPassword = loginPassword;
         }
 
