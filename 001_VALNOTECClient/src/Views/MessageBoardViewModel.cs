@@ -80,7 +80,7 @@ namespace VALNOTEC.Client.Views
                 var res = await httpAccessor.PostCaseCommentAsync(Patientcase.Id, Text, thumbtackId);
                 // "000000" is the only status treated as success; the new comment is appended
                 // locally and the input is cleared instead of reloading the list.
-                if (res.StatusCode == "000000")
+                if (res.StatusCode == ConstValue.SuccessCode)
                 {
                     var item = res.Data;
                     Items.Add(item);
@@ -115,7 +115,7 @@ namespace VALNOTEC.Client.Views
                 }
                 var caseid = this.Patientcase.Id;
                 var res = await httpAccessor.GetCaseCommentAsync(caseid, thumbtackId);
-                if (res.StatusCode == "000000" && res.Data is not null)
+                if (res.StatusCode == ConstValue.SuccessCode && res.Data is not null)
                 {
                     var page = res.Data;
                     this.Items.AddRange(page.Items);

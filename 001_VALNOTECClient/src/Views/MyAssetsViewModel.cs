@@ -196,7 +196,7 @@ namespace VALNOTEC.Client.Views
                     // directory id reported by the server rather than the current folder.
                     AssetResourceNodes.Clear();
                     var assetFilesResponse = await httpAccessor.SearchMaterialAssetByFileName(input);
-                    if (assetFilesResponse.StatusCode == "000000")
+                    if (assetFilesResponse.StatusCode == ConstValue.SuccessCode)
                     {
                         CreateAssetFileResourceNode(assetFilesResponse.Data);
                     }
@@ -246,7 +246,7 @@ namespace VALNOTEC.Client.Views
                 // non-success status code, the view shows nothing.
                 AssetResourceNodes.Clear();
                 var assetFilesResponse = await httpAccessor.SearchMaterialAssetByFileType(searchAsset.AssetResourceType);
-                if (assetFilesResponse.StatusCode == "000000")
+                if (assetFilesResponse.StatusCode == ConstValue.SuccessCode)
                 {
                     CreateAssetFileResourceNode(assetFilesResponse.Data);
                 }
@@ -277,7 +277,7 @@ namespace VALNOTEC.Client.Views
 
                 var res = await httpAccessor.GetMaterialLibraryDirectory(id);
 
-                if (res.StatusCode == "000000")
+                if (res.StatusCode == ConstValue.SuccessCode)
                 {
                     AssetResourceNodes.Clear();
 
@@ -419,7 +419,7 @@ namespace VALNOTEC.Client.Views
                     {
                         // 请求服务器
                         var res = await httpAccessor.CreateMaterialLibraryDir(entry.Text, item.DirectoryId);
-                        if (res.StatusCode == "000000")
+                        if (res.StatusCode == ConstValue.SuccessCode)
                         {
                             AssetResourceNodes.Add(new AssetResourceNode(res.Data.DirectoryId, res.Data.Name, AssetResourceType.Folder));
                         }
@@ -458,7 +458,7 @@ namespace VALNOTEC.Client.Views
                         // DirectoryId.Value throws on a folder node without an id; that is caught
                         // and shown as a delete failure.
                         var res = await httpAccessor.DelMaterialLibraryDir(new[] { item.DirectoryId.Value });
-                        if (res.StatusCode == "000000")
+                        if (res.StatusCode == ConstValue.SuccessCode)
                         {
                             // The node is removed locally only after the server confirms.
                             AssetResourceNodes.Remove(item);
@@ -476,7 +476,7 @@ namespace VALNOTEC.Client.Views
                         if (true == (await windowAccessor.ConfirmAsync(item.DisplayName, "删除素材", MessageBoxImage.Warning, null)))
                         {
                             var res = await httpAccessor.DelMaterialAssetFile(assetFile.ResourceId);
-                            if (res.StatusCode == "000000")
+                            if (res.StatusCode == ConstValue.SuccessCode)
                             {
                                 AssetResourceNodes.Remove(item);
                             }
@@ -530,7 +530,7 @@ namespace VALNOTEC.Client.Views
                     {
                         // The parent folder is the last crumb, which is the folder being shown.
                         var res = await httpAccessor.RenameMaterialLibraryDir(vm.Text, AssetNavigates.LastOrDefault().DirectoryId, item.DirectoryId.Value);
-                        if (res.StatusCode == "000000")
+                        if (res.StatusCode == ConstValue.SuccessCode)
                         {
                             // The node is renamed in place, so no reload is needed.
                             AssetResourceNodes.FirstOrDefault(t => t.DirectoryId == item.DirectoryId).DisplayName = vm.Text;
@@ -547,7 +547,7 @@ namespace VALNOTEC.Client.Views
                             // A file rename resends URL, type, size and directory unchanged; only
                             // the name differs.
                             var res = await httpAccessor.UpdateMaterialAssetFile(file.FileUrl, vm.Text, file.FileType.GetValueOrDefault(), file.FileSize, file.DirectoryId.Value, file.ResourceId);
-                            if (res.StatusCode == "000000")
+                            if (res.StatusCode == ConstValue.SuccessCode)
                             {
                                 (AssetResourceNodes.OfType<AssetFileResourceNode>().FirstOrDefault(t => t.ResourceId == file.ResourceId)).DisplayName = vm.Text;
                             }
@@ -674,7 +674,7 @@ namespace VALNOTEC.Client.Views
                                 // is the cover key when the thumbnail upload failed.
                                 var response = await httpAccessor.CreateMaterialAssetFile(fileItem.Item2, fileItem.Item1.Name,
                                     fileType, (int)fileItem.Item1.Length, fileItem.Item3, duration?.TotalSeconds, vCoverCos);
-                                if (response.StatusCode == "000000")
+                                if (response.StatusCode == ConstValue.SuccessCode)
                                 {
                                     var sfile = response.Data;
                                     // The node uses the batch's directoryId, not the current

@@ -218,7 +218,7 @@ namespace VALNOTEC.Client.Views
                         var response = await this.httpAccessor.DeletePatientcaseDirectory(rdir.Id);
                         // "000000" is the status code these server calls treat as success. Any
                         // other code leaves the list unchanged and shows the server's message.
-                        if (response.StatusCode == "000000")
+                        if (response.StatusCode == ConstValue.SuccessCode)
                         {
                             this.nodesCache.Remove(item);
                         }
@@ -233,7 +233,7 @@ namespace VALNOTEC.Client.Views
                     if (await this.windowAccessor.ConfirmAsync(rp.DisplayName + "\n此操作也会删除本地已存在的数据", "删除云端病例"))
                     {
                         var response = await this.httpAccessor.DeletePatientcaseAsync(rp.Id);
-                        if (response.StatusCode == "000000")
+                        if (response.StatusCode == ConstValue.SuccessCode)
                         {
                             this.nodesCache.Remove(item);
 
@@ -295,7 +295,7 @@ namespace VALNOTEC.Client.Views
                     if (item is RemotePatientcaseNode)
                     {
                         var result = await this.httpAccessor.CaseRenameAsync(item.Id, newName);
-                        if (result.StatusCode == "000000")
+                        if (result.StatusCode == ConstValue.SuccessCode)
                         {
                             dataAccessor.RenamePatientcase(item.Id, newName);
                         }
@@ -325,7 +325,7 @@ namespace VALNOTEC.Client.Views
                         }
                         clone_item.Name = vm.Text;
                         var result = await this.httpAccessor.UpdatePatientDirAsync(clone_item);
-                        if (result.StatusCode == "000000")
+                        if (result.StatusCode == ConstValue.SuccessCode)
                         {
                             rdir.PatientDir.Name = clone_item.Name;
                             item.DisplayName = clone_item.Name;
@@ -364,7 +364,7 @@ namespace VALNOTEC.Client.Views
                 if (node is not null)
                 {
                     var result = await this.httpAccessor.MovePatientDirAsync(item.Id, node.Id);
-                    if (result.StatusCode == "000000")
+                    if (result.StatusCode == ConstValue.SuccessCode)
                     {
                         await this.ReloadNodesAsync();
                     }
@@ -454,7 +454,7 @@ namespace VALNOTEC.Client.Views
                 if (true == await this.windowAccessor.ShowDialogAsync(entry))
                 {
                     var response = await this.httpAccessor.CreatePatientcaseDirectory(node.Id, entry.Text);
-                    if (response.StatusCode == "000000")
+                    if (response.StatusCode == ConstValue.SuccessCode)
                     {
                         var dt = response.Data;
                         this.nodesCache.AddOrUpdate(new RemoteFolderDirNode(dt));
@@ -597,7 +597,7 @@ namespace VALNOTEC.Client.Views
                     return;
                 }
                 var response = await this.httpAccessor.SearchPatientcase(this.SelectedPatientDirType, searchText);
-                if (response.StatusCode == "000000")
+                if (response.StatusCode == ConstValue.SuccessCode)
                 {
                     var pps = response.Data;
                     // Clearing and refilling inside Edit lets the list receive the new search
