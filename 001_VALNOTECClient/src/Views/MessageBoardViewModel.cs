@@ -30,30 +30,30 @@ namespace VALNOTEC.Client.Views
         /// Backing field for Patientcase; SubmitSend reads its Id without a null check, so a case
         /// must be set before sending.
         /// </summary>
-        PatientcaseDto? cos;
+        PatientcaseDto? patientcase;
 
         public PatientcaseDto? Patientcase
         {
-            get => cos;
+            get => patientcase;
             internal set
             {
-                if (Equals(cos, value)) return;
-                cos = value;
+                if (Equals(patientcase, value)) return;
+                patientcase = value;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(Patientcase)));
             }
         }
 
-        string? cot;
+        string? text;
 
         public string? Text
         {
-            get => cot;
+            get => text;
             set
             {
                 // Ordinal compare skips the notifications when the text is unchanged; a change
                 // notifies CanSubmitSend before Text so the send button re-evaluates.
-                if (string.Equals(cot, value, System.StringComparison.Ordinal)) return;
-                cot = value;
+                if (string.Equals(text, value, System.StringComparison.Ordinal)) return;
+                text = value;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(CanSubmitSend)));
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(Text)));
             }

@@ -60,10 +60,10 @@ namespace VALNOTEC.Client.Views
 
         public PatientDirType[] PatientDirTypes { get; } = EnumExtension.ToArray<PatientDirType>();
 
-        private Func<Task<bool>>? dbn;
+        private Func<Task<bool>>? submitTask;
         public Func<Task<bool>>? SubmitTask
         {
-            get => dbn;
+            get => submitTask;
             set
             {
                 // Delegates compare equal only when they have the same target and method, so
@@ -73,55 +73,55 @@ namespace VALNOTEC.Client.Views
                     return;
                 }
 
-                dbn = value;
+                submitTask = value;
                 NotifyOfPropertyChange(() => SubmitTask);
             }
         }
-        private bool dbo;
+        private bool isBusy;
         public bool IsBusy
         {
-            get => dbo;
+            get => isBusy;
             set
             {
-                if (dbo == value)
+                if (isBusy == value)
                 {
                     return;
                 }
 
-                dbo = value;
+                isBusy = value;
                 NotifyOfPropertyChange(() => IsBusy);
             }
         }
-        private PatientDirType dbp;
+        private PatientDirType selectedPatientDirType;
         public PatientDirType SelectedPatientDirType
         {
-            get => dbp;
+            get => selectedPatientDirType;
             set
             {
-                if (dbp == value)
+                if (selectedPatientDirType == value)
                 {
                     return;
                 }
 
-                dbp = value;
+                selectedPatientDirType = value;
                 // Sharing depends on both the selection and the folder type, so both setters must
                 // raise this notification.
                 NotifyOfPropertyChange(() => CanSharePatientcase);
                 NotifyOfPropertyChange(() => SelectedPatientDirType);
             }
         }
-        private CaseDirNode? dbq;
+        private CaseDirNode? selectedItem;
         public CaseDirNode? SelectedItem
         {
-            get => dbq;
+            get => selectedItem;
             set
             {
-                if (Equals(dbq, value))
+                if (Equals(selectedItem, value))
                 {
                     return;
                 }
 
-                dbq = value;
+                selectedItem = value;
                 NotifyOfPropertyChange(() => CanDeletePatientcase);
                 NotifyOfPropertyChange(() => CanMovePatientcase);
                 NotifyOfPropertyChange(() => CanSharePatientcase);

@@ -28,19 +28,19 @@ public class SquareViewModel : Screen, IShellModule
     /// </summary>
     public int Index => 2;
 
-    private string cky;
+    private string squareUrl;
     public string SquareUrl
     {
-        get => cky;
+        get => squareUrl;
         private set
         {
             // Ordinal comparison skips the change event when the address is unchanged, so the
             // browser does not reload.
-            if (string.Equals(cky, value, StringComparison.Ordinal))
+            if (string.Equals(squareUrl, value, StringComparison.Ordinal))
             {
                 return;
             }
-            this.cky = value;
+            this.squareUrl = value;
             this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(SquareUrl)));
         }
     }
