@@ -317,7 +317,7 @@ namespace VALNOTEC.Client.Views
             return false;
         }
 
-        public async Task<bool> NomalPlay()
+        public async Task<bool> NormalPlay()
         {
             if (!isPaused)
             {

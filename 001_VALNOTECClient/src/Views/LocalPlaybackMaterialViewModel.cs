@@ -226,7 +226,7 @@ namespace VALNOTEC.Client.Views
 
         private static readonly NLog.ILogger logger = NLog.LogManager.GetCurrentClassLogger();
 
-        public void ChangedPalySpeedRatio(double speed)
+        public void ChangedPlaySpeedRatio(double speed)
         {
             if (MediaElement != null)
             {

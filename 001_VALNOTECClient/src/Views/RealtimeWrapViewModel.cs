@@ -277,12 +277,12 @@ namespace VALNOTEC.Client.Views
             new ScreenShotWin
             {
                 baseSaveImageDir = Setting.Config.PhotoSaveDir,
-                SaveAsAction = PhotoSaveAsCallaback,
-                CompleteAction = PhotoSaveAsCallaback
+                SaveAsAction = PhotoSaveAsCallback,
+                CompleteAction = PhotoSaveAsCallback
             }.ShowDialog();
         }
 
-        private async Task PhotoSaveAsCallaback(bool isSuccess, string message)
+        private async Task PhotoSaveAsCallback(bool isSuccess, string message)
         {
             await Task.CompletedTask;
             windowAccessor.Toast(message);
@@ -714,7 +714,7 @@ namespace VALNOTEC.Client.Views
                 await ResetAllPlaybackAsync(playTime);
                 ResetTimeBarUpdateObserver(playTime);
                 // Comments and voice follow the seek, and a failure in either does not undo it.
-                await TryLoadCommetsAsync(thumbtack);
+                await TryLoadCommentsAsync(thumbtack);
                 // The voice is played on a thread-pool task without being awaited. A missing file
                 // is only logged.
                 TryPlayVoice(thumbtack);
@@ -749,7 +749,7 @@ namespace VALNOTEC.Client.Views
         /// </summary>
         /// <param name="thumbtack"></param>
         /// <returns></returns>
-        private async Task TryLoadCommetsAsync(ThumbtackRack thumbtack)
+        private async Task TryLoadCommentsAsync(ThumbtackRack thumbtack)
         {
             try
             {
@@ -809,7 +809,7 @@ namespace VALNOTEC.Client.Views
 
             if (this._isPreview)
             {
-                _locals.ForEach(d => d.ChangedPalySpeedRatio(this.SpeedRatio));
+                _locals.ForEach(d => d.ChangedPlaySpeedRatio(this.SpeedRatio));
             }
             else
             {
@@ -818,7 +818,7 @@ namespace VALNOTEC.Client.Views
                 {
                     // ForEach with an async lambda does not await these calls, and their
                     // exceptions are not observed here.
-                    _hiks.ForEach(async d => await d.NomalPlay());
+                    _hiks.ForEach(async d => await d.NormalPlay());
                 }
                 else
                 {
@@ -838,11 +838,11 @@ namespace VALNOTEC.Client.Views
             this.SpeedRatio = 1d;
             if (this._isPreview)
             {
-                _locals.ForEach(d => d.ChangedPalySpeedRatio(this.SpeedRatio));
+                _locals.ForEach(d => d.ChangedPlaySpeedRatio(this.SpeedRatio));
             }
             else
             {
-                _hiks.ForEach(async d => await d.NomalPlay());
+                _hiks.ForEach(async d => await d.NormalPlay());
             }
         }
 

@@ -35,7 +35,7 @@ namespace VALNOTEC.Client.Views
             var commands = new BindableCollection<ICommand>();
             // Play stays disabled until activation has taken a URL from the file collection.
             commands.Add(new MaterialCommand(() => TryPlayAsync(), () => videoUrl != null) { Text = "播放", PathData = Application.Current.TryFindResource("tPlay_播放") as Geometry });
-            commands.Add(new MaterialCommand(() => PauseAsync(), CannPause) { Text = "暂停", PathData = Application.Current.TryFindResource("tSuspend_暂停") as Geometry });
+            commands.Add(new MaterialCommand(() => PauseAsync(), CanPause) { Text = "暂停", PathData = Application.Current.TryFindResource("tSuspend_暂停") as Geometry });
             commands.Add(new MaterialCommand(() => CloseVideoAsync(), () => MediaElement != null) { Text = "停止", PathData = Application.Current.TryFindResource("tStop_停止") as Geometry });
             // Mute and cancel-mute use opposite predicates, so only one of them is enabled at a
             // time.
@@ -334,7 +334,7 @@ namespace VALNOTEC.Client.Views
         /// <summary>
         /// True only while the media state is Play.
         /// </summary>
-        private bool CannPause()
+        private bool CanPause()
         {
             if (MediaElement != null)
             {
