@@ -28,10 +28,9 @@ namespace VALNOTEC.Client.Views
         internal Int32Rect GetRecordArea()
         {
 
-            var frameworkElement = edit_grid as FrameworkElement;
             // PointToScreen returns device pixels, so only the size needs the DPI rates.
-            var p = frameworkElement.PointToScreen(new Point(0, 0));
-            var size = new Point(frameworkElement.ActualWidth * NativeMethods.DpiXRate, frameworkElement.ActualHeight * NativeMethods.DpiYRate);
+            var p = edit_grid.PointToScreen(new Point(0, 0));
+            var size = new Point(edit_grid.ActualWidth * NativeMethods.DpiXRate, edit_grid.ActualHeight * NativeMethods.DpiYRate);
             // Odd values are truncated and then lowered by one to make them even. For example,
             // 101.7 becomes 101 and then 100, and a width of 1280.4 becomes 1280. A negative odd
             // value such as -3 becomes -4.

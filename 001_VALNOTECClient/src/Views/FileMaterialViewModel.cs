@@ -50,15 +50,12 @@ public abstract class FileMaterialViewModel<T> : MaterialViewModel<T>
                 return;
             }
 
-            if (imageIndex != value)
-            {
-                // Out-of-range indexes wrap around. With 3 files, -1 becomes 2 and 3 becomes 0,
-                // and an empty list pins the index to 0.
-                imageIndex = FileCollection.IsNullOrEmpty() ? 0 :
-                    value < 0 ? FileCollection.Count - 1 :
-                    value > FileCollection.Count - 1 ? 0 : value;
-                NotifyOfPropertyChange(nameof(ImageIndex));
-            }
+            // Out-of-range indexes wrap around. With 3 files, -1 becomes 2 and 3 becomes 0,
+            // and an empty list pins the index to 0.
+            imageIndex = FileCollection.IsNullOrEmpty() ? 0 :
+                value < 0 ? FileCollection.Count - 1 :
+                value > FileCollection.Count - 1 ? 0 : value;
+            NotifyOfPropertyChange(nameof(ImageIndex));
 
             // This runs only when the value changed, yet it still runs when the wrapped result
             // equals the old index.

@@ -82,7 +82,7 @@ namespace VALNOTEC.Client.Views
                 return isPaused;
             }
 
-            return await Task.FromResult(true);
+            return true;
         }
 
         private async Task ChangeSignalAsync()

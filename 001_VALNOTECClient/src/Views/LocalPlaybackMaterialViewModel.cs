@@ -78,7 +78,7 @@ namespace VALNOTEC.Client.Views
             }
             else
             {
-                return await Task.FromResult(true);
+                return true;
             }
         }
 

@@ -586,7 +586,7 @@ namespace VALNOTEC.Client.Views
                         // The extension is lowercased because the list holds lowercase entries
                         // only; "Report.DOCX" is caught as ".docx".
                         return OFFICE_EXTENSION.Contains(Path.GetExtension(it).ToLower());
-                    }).Select(it => it).ToArray();
+                    }).ToArray();
 
                     if (officeDetected.Count() > 0)
                     {
