@@ -30,7 +30,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.TextFormatting;
 
-using ValueType = VALNOTEC.Core.Models.MaterialType;
+using MaterialType = VALNOTEC.Core.Models.MaterialType;
 
 namespace VALNOTEC.Client.Views
 {
@@ -59,7 +59,7 @@ namespace VALNOTEC.Client.Views
         /// fixed-length wait early and takes the cancellation path that stops ffmpeg and deletes
         /// the partial file.
         /// </summary>
-        CancellationTokenSource? cancel_recoding;
+        CancellationTokenSource? recordingCancellation;
 
         /// <summary>
         /// 病例
@@ -362,14 +362,14 @@ namespace VALNOTEC.Client.Views
 
             // The time shown before recording is captured so the time bar can be put back to it
             // afterwards, whatever happens.
-            var ttime = Timebar.GetShowTime();
+            var shownTime = Timebar.GetShowTime();
 
             try
             {
                 IsBusy = true;
                 IsRecording = true;
-                cancel_recoding = new CancellationTokenSource();
-                var cancel_token = cancel_recoding.Token;
+                recordingCancellation = new CancellationTokenSource();
+                var cancellationToken = recordingCancellation.Token;
 
                 var view_recordArea = this.GetView<CaseRecordView>();
                 if (view_recordArea == null)
@@ -382,7 +382,7 @@ namespace VALNOTEC.Client.Views
                 // Order matters. Media are first seeked to the shown time and the time bar starts
                 // ticking from it. Videos are then rewound to their own start, so every clip is in
                 // a known state before the screen capture begins.
-                await PlayByTimebarAsync(ttime);
+                await PlayByTimebarAsync(shownTime);
 
                 await ResetPlayAllAsync();
 
@@ -391,7 +391,7 @@ namespace VALNOTEC.Client.Views
                 {
                     // The clip length comes only from this wait; ffmpeg is stopped afterwards.
                     // Cancelling throws OperationCanceledException, handled below.
-                    await Task.Delay(recording_duration, cancel_token);
+                    await Task.Delay(recording_duration, cancellationToken);
 
                     await FFmpegHelper.StopRecordingProcessAsync();
 
@@ -467,7 +467,7 @@ namespace VALNOTEC.Client.Views
                 DestroyAutoUpdateTimer();
                 if (Timebar != null && IsActive)
                 {
-                    Timebar.SetShowTime(ttime);
+                    Timebar.SetShowTime(shownTime);
                     await StopAllAsync();
                 }
             }
@@ -670,7 +670,7 @@ namespace VALNOTEC.Client.Views
         /// <summary>
         /// 重置时间轴自动更新观察者
         /// </summary>
-        private void ResetTimeBarUpdateObserver(DateTime thumbtackTime)
+        private void ResetTimeBarUpdateObserver(DateTime fromTime)
         {
             timeBarUpdateObserver?.Dispose();
             timeBarUpdateObserver = null;
@@ -679,7 +679,7 @@ namespace VALNOTEC.Client.Views
             // at 10:00:00 shows 10:00:03 three seconds later.
             var startTime = DateTime.Now;
             timeBarUpdateObserver = Observable.Interval(TimeSpan.FromSeconds(1))
-                                              .Select(ll => thumbtackTime + (DateTime.Now - startTime))
+                                              .Select(_ => fromTime + (DateTime.Now - startTime))
                                               .Where(tt => tt.Year > 1753)
                                               .ObserveOnDispatcher()
                                               .Subscribe(
@@ -771,39 +771,39 @@ namespace VALNOTEC.Client.Views
 
                 // Hidden locations are excluded, and mosaic materials are loaded separately. They
                 // are attached to the material they cover instead of being shown on their own.
-                var ym_ids = CurrentThumbtack.MaterialLocations.Where(mm => mm is { IsHidden: false }).Select(mm => mm.MaterialId);
-                var materials = worker.GetMany<MaterialDto>(dd => ym_ids.Contains(dd.Id)
-                                                                  && dd.Type != ValueType.Mosaic
+                var shownMaterialIds = CurrentThumbtack.MaterialLocations.Where(mm => mm is { IsHidden: false }).Select(mm => mm.MaterialId);
+                var materials = worker.GetMany<MaterialDto>(dd => shownMaterialIds.Contains(dd.Id)
+                                                                  && dd.Type != MaterialType.Mosaic
                 ).ToArray();
 
                 // Each material takes the position and size stored on the pin. When several
                 // locations name the same material, only the first matching material receives each
                 // location's values.
-                foreach (var locationGroup in CurrentThumbtack.MaterialLocations)
+                foreach (var location in CurrentThumbtack.MaterialLocations)
                 {
-                    materials.Where(dd => dd.Id == locationGroup.MaterialId)
+                    materials.Where(dd => dd.Id == location.MaterialId)
                              .ForFirst(
                                  dd =>
                                  {
-                                     dd.Left = locationGroup.Left;
-                                     dd.Top = locationGroup.Top;
-                                     dd.Height = locationGroup.Height;
-                                     dd.Width = locationGroup.Width;
+                                     dd.Left = location.Left;
+                                     dd.Top = location.Top;
+                                     dd.Height = location.Height;
+                                     dd.Width = location.Width;
                                  }
                              );
                 }
 
-                var mosaics = worker.GetMany<MaterialDto>(dd => dd.Type == ValueType.Mosaic).Cast<MosaicMaterial>().ToArray();
+                var mosaics = worker.GetMany<MaterialDto>(dd => dd.Type == MaterialType.Mosaic).Cast<MosaicMaterial>().ToArray();
 
                 // Left outer join: a material with no mosaic gets null. A material with several
                 // mosaics yields one view model per mosaic.
-                var vms_material = from dd in materials.Cast<MaterialDto>()
-                                   join mo in mosaics
-                                       on dd.Id equals mo.ForeignMaterialId into ms1
-                                   from mo in ms1.DefaultIfEmpty()
-                                   select NewMaterialViewModel(dd, mo);
+                var materialViewModels = from dd in materials
+                                         join mo in mosaics
+                                             on dd.Id equals mo.ForeignMaterialId into materialMosaics
+                                         from mo in materialMosaics.DefaultIfEmpty()
+                                         select NewMaterialViewModel(dd, mo);
 
-                await this.ActivateManyAsync(vms_material);
+                await this.ActivateManyAsync(materialViewModels);
 
                 {
                     await ResetAllPlaybackAsync(CurrentThumbtack.Time.Value);
@@ -842,8 +842,8 @@ namespace VALNOTEC.Client.Views
             {
                 // Only a real close cancels an active recording and stops the ticker; a plain
                 // deactivation keeps both running.
-                cancel_recoding?.Cancel();
-                cancel_recoding = null;
+                recordingCancellation?.Cancel();
+                recordingCancellation = null;
 
                 DestroyAutoUpdateTimer();
             }

@@ -291,7 +291,7 @@ namespace VALNOTEC.Client.Views
         /// <summary>
         /// 重新初始化内容更新定时器
         /// </summary>
-        private void ResetTimeBarUpdateObserver(DateTime thumbtackTime)
+        private void ResetTimeBarUpdateObserver(DateTime fromTime)
         {
             DestroyAutoUpdateTimer();
             var startTime = DateTime.Now;
@@ -303,12 +303,12 @@ namespace VALNOTEC.Client.Views
             // start time. The result advances one second per real second, whatever SpeedRatio is.
             // Example: start at 09:35:00, and four ticks later the value is 09:35:04.
             this.timeBarUpdateObserver = Observable.Interval(TimeSpan.FromSeconds(1))
-                                                   .Select(ll => thumbtackTime + (DateTime.Now - startTime))
+                                                   .Select(_ => fromTime + (DateTime.Now - startTime))
                                                    .Where(tt => tt.Year > 1753)
                                                    .ObserveOnDispatcher()
                                                    .Subscribe(async tt =>
                                                               {
-                                                                  var xx = tt;
+                                                                  var shownTime = tt;
                                                                   try
                                                                   {
                                                                       if (Timebar is TimeBar bar)
@@ -319,7 +319,7 @@ namespace VALNOTEC.Client.Views
                                                                           // The computed tick value is then unused.
                                                                           if (this._isPreview)
                                                                           {
-                                                                              xx = bar.GetShowTime().AddSeconds(this.SpeedRatio);
+                                                                              shownTime = bar.GetShowTime().AddSeconds(this.SpeedRatio);
                                                                           }
                                                                           else
                                                                           {
@@ -331,12 +331,12 @@ namespace VALNOTEC.Client.Views
                                                                                                                     .GetCurrentPlayTimeAsync();
 
                                                                               // Value throws if the player returns null. The catch
-                                                                              // below leaves xx at the wall-clock tick value, so
+                                                                              // below leaves shownTime at the wall-clock tick value, so
                                                                               // the pin check still runs on that time.
-                                                                              xx = currentPlayTime.Value;
+                                                                              shownTime = currentPlayTime.Value;
                                                                           }
 
-                                                                          this.OnUIThread(() => bar.SetShowTime(xx));
+                                                                          this.OnUIThread(() => bar.SetShowTime(shownTime));
                                                                       }
                                                                   }
                                                                   catch (Exception e)
@@ -349,7 +349,7 @@ namespace VALNOTEC.Client.Views
                                                                   // switching on this tick.
                                                                   try
                                                                   {
-                                                                      if (this.GetNeedJumpThumbtack(xx, out var newThumbtack))
+                                                                      if (this.GetNeedJumpThumbtack(shownTime, out var newThumbtack))
                                                                       {
                                                                           this.CheckedThumbtackRack = newThumbtack;
                                                                           await this.UpdateMaterialsThumbtackAndPlayAsync(newThumbtack);
@@ -429,9 +429,9 @@ namespace VALNOTEC.Client.Views
         /// <returns></returns>
         internal async Task UpdateMaterialsThumbtackAsync(ThumbtackRack rack)
         {
-            await Task.WhenAll(this.Items.Select(async ji =>
+            await Task.WhenAll(this.Items.Select(async material =>
             {
-                await ji.UpdateThumbtackAsync(rack);
+                await material.UpdateThumbtackAsync(rack);
             }));
         }
 
@@ -443,10 +443,10 @@ namespace VALNOTEC.Client.Views
         /// <returns></returns>
         internal async Task UpdateMaterialsThumbtackAndPlayAsync(ThumbtackRack rack)
         {
-            await Task.WhenAll(this.Items.Select(async ji =>
+            await Task.WhenAll(this.Items.Select(async material =>
             {
-                var oldIsHiddenValue = ji.IsHidden;
-                await ji.UpdateThumbtackAsync(rack);
+                var oldIsHiddenValue = material.IsHidden;
+                await material.UpdateThumbtackAsync(rack);
 
                 // Pins without a time still update material state but start nothing.
                 if (rack.ThumbtackTime is DateTime value)
@@ -455,9 +455,9 @@ namespace VALNOTEC.Client.Views
                     // Only materials that were hidden and became visible through this pin are
                     // started at the pin time. Materials that were already showing keep their
                     // current position.
-                    if (oldIsHiddenValue && !ji.IsHidden)
+                    if (oldIsHiddenValue && !material.IsHidden)
                     {
-                        if (ji is IPlayByTimeAsync play)
+                        if (material is IPlayByTimeAsync play)
                         {
                             await play.PlayAsync(value);
                         }
@@ -477,8 +477,8 @@ namespace VALNOTEC.Client.Views
                     return;
                 }
 
-                var xd = dataAccessor.CurrentEbsx.Worker;
-                var pcase = xd.GetSingle<PatientcaseDto>();
+                var worker = dataAccessor.CurrentEbsx.Worker;
+                var pcase = worker.GetSingle<PatientcaseDto>();
 
                 if (pcase.Background is not null)
                 {
@@ -487,17 +487,17 @@ namespace VALNOTEC.Client.Views
                 }
 
                 // Pins are ordered by time here, and GetNeedJumpThumbtack depends on that order.
-                var thumbtacks = xd.GetMany<ThumbtackDetailDto>()
+                var thumbtacks = worker.GetMany<ThumbtackDetailDto>()
                                    .OrderBy(dd => dd.Time)
                                    .Select(dd => new ThumbtackRack(dd));
                 Thumbtacks.AddRange(thumbtacks);
 
-                var ms = xd.GetMany<MaterialDto>().ToArray();
-                var mosaics = ms.OfType<MosaicMaterial>();
+                var allMaterials = worker.GetMany<MaterialDto>().ToArray();
+                var mosaics = allMaterials.OfType<MosaicMaterial>();
                 // Each non-mosaic material is paired with every mosaic whose ForeignMaterialId
                 // equals its Id. A material with no mosaic gets a single null pairing. A material
                 // with two mosaics yields two view models.
-                var materials = ms.Cast<MaterialDto>()
+                var materials = allMaterials
                                   .Where(dd => dd is not MosaicMaterial)
                                   .GroupJoin(mosaics, dd => dd.Id, mo => mo.ForeignMaterialId, (dd, ms) => (dd, ms))
                                   .SelectMany(c => c.ms.DefaultIfEmpty(), (c, mo)

@@ -252,15 +252,15 @@ public class WorkViewModel : Conductor<IScreen>.Collection.AllActive, IShellModu
     #region ChangeSelectDatetimeMsg
     public async Task HandleAsync(ChangeSelectDatetimeMsg message, CancellationToken cancellationToken)
     {
-        var testTime = message.NewTime;
+        var newTime = message.NewTime;
         // The running timer stops first so it cannot move the timebar while a new time is being
         // set.
         this.DestroyAutoUpdateTimer();
         //分界线
-        this.DashboardScreen?.Timebar?.SetShowTime(testTime);
-        await this.UpdateRealtimeMaterialsAsync(testTime);
+        this.DashboardScreen?.Timebar?.SetShowTime(newTime);
+        await this.UpdateRealtimeMaterialsAsync(newTime);
         //并联线
-        this.ResetTimeBarUpdateObserver(testTime);
+        this.ResetTimeBarUpdateObserver(newTime);
     }
 
     #endregion
@@ -290,22 +290,22 @@ public class WorkViewModel : Conductor<IScreen>.Collection.AllActive, IShellModu
             return;
         }
         this.DestroyAutoUpdateTimer();
-        var cs = this.SceneScreen;
-        if (cs is not null)
+        var scene = this.SceneScreen;
+        if (scene is not null)
         {
-            var rvm = this.RealtimeScreen;
-            if (rvm is not null)
+            var realtime = this.RealtimeScreen;
+            if (realtime is not null)
             {
-                var tvm = this.DashboardScreen;
-                if (tvm is not null)
+                var dashboard = this.DashboardScreen;
+                if (dashboard is not null)
                 {
                     // Recorded before playback moves so the timer does not jump to the same
                     // bookmark again.
                     this.currentThumbtack = thumbtack;
-                    tvm.Timebar?.SetShowTime(playTime);
-                    await rvm.UpdateMaterialsThumbtackAsync(thumbtack);
-                    await rvm.EnsureAllRealplayingAsync();
-                    await rvm.ResetAllPlaybackAsync(playTime);
+                    dashboard.Timebar?.SetShowTime(playTime);
+                    await realtime.UpdateMaterialsThumbtackAsync(thumbtack);
+                    await realtime.EnsureAllRealplayingAsync();
+                    await realtime.ResetAllPlaybackAsync(playTime);
                 }
             }
         }
@@ -372,7 +372,7 @@ public class WorkViewModel : Conductor<IScreen>.Collection.AllActive, IShellModu
     /// Moves the shown time forward by the wall-clock time elapsed since start; starting at
     /// 10:00:00, five seconds later it shows 10:00:05.
     /// </summary>
-    private void ResetTimeBarUpdateObserver(DateTime thumbtackTime)
+    private void ResetTimeBarUpdateObserver(DateTime fromTime)
     {
         //分界线
         this.DestroyAutoUpdateTimer();
@@ -380,7 +380,7 @@ public class WorkViewModel : Conductor<IScreen>.Collection.AllActive, IShellModu
         var startTime = DateTime.Now;
         // Ticks once a second, so the timebar and bookmark checks update at most once a second.
         this.timeBarUpdateObserver = Observable.Interval(TimeSpan.FromSeconds(1))
-            .Select(_ => thumbtackTime + (DateTime.Now - startTime))
+            .Select(_ => fromTime + (DateTime.Now - startTime))
             .Where(tt => tt.Year > 1753)
             .ObserveOnDispatcher()
             .Subscribe(async tt =>
@@ -389,11 +389,11 @@ public class WorkViewModel : Conductor<IScreen>.Collection.AllActive, IShellModu
                 {
                     if (this.DashboardScreen is not null)
                     {
-                        if (this.DashboardScreen.Timebar is TimeBar bar2)
+                        if (this.DashboardScreen.Timebar is TimeBar timebar)
                         {
                             this.OnUIThread(() =>
                             {
-                                bar2.SetShowTime(tt);
+                                timebar.SetShowTime(tt);
                             });
                         }
                     }
@@ -438,21 +438,21 @@ public class WorkViewModel : Conductor<IScreen>.Collection.AllActive, IShellModu
 
     private async Task UpdateRealtimeMaterialsAsync(DateTime playTime)
     {
-        var cs = this.SceneScreen;
-        if (cs is not null)
+        var scene = this.SceneScreen;
+        if (scene is not null)
         {
-            var rvm = this.RealtimeScreen;
-            if (rvm is not null)
+            var realtime = this.RealtimeScreen;
+            if (realtime is not null)
             {
                 // The bookmark is only re-applied when it changes; playback is reset to the time
                 // on every call.
-                if (cs.GetNeedJumpThumbtack(playTime, out var thumbtack) && this.currentThumbtack != thumbtack)
+                if (scene.GetNeedJumpThumbtack(playTime, out var thumbtack) && this.currentThumbtack != thumbtack)
                 {
                     this.currentThumbtack = thumbtack;
-                    await rvm.UpdateMaterialsThumbtackAsync(thumbtack);
+                    await realtime.UpdateMaterialsThumbtackAsync(thumbtack);
                 }
-                await rvm.EnsureAllRealplayingAsync();
-                await rvm.ResetAllPlaybackAsync(playTime);
+                await realtime.EnsureAllRealplayingAsync();
+                await realtime.ResetAllPlaybackAsync(playTime);
             }
         }
     }
@@ -462,14 +462,14 @@ public class WorkViewModel : Conductor<IScreen>.Collection.AllActive, IShellModu
     /// </summary>
     private bool TryGetTimebarDisplayTime(out DateTime? displayTime)
     {
-        if (DashboardScreen?.Timebar is TimeBar tb)
+        if (DashboardScreen?.Timebar is TimeBar timebar)
         {
-            var ttime = default(DateTime);
+            var shownTime = default(DateTime);
             this.OnUIThread(() =>
             {
-                ttime = tb.GetShowTime();
+                shownTime = timebar.GetShowTime();
             });
-            displayTime = ttime;
+            displayTime = shownTime;
             return true;
         }
         displayTime = null;
