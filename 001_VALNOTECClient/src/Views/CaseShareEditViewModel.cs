@@ -202,13 +202,13 @@ public class CaseShareEditViewModel : Screen
             // leaves objects under the same keys, so retrying overwrites them.
             IsBusy = true;
             await PushFileAsync();
-            var videoPath = cosAccessor.GetAbsoluteUrl(videoKey);
+            var videoUrl = cosAccessor.GetAbsoluteUrl(videoKey);
             // The cover URL is sent even when no cover was uploaded, so it may point to a missing
             // object.
-            var thumbPath = cosAccessor.GetAbsoluteUrl(thumbKey);
+            var thumbUrl = cosAccessor.GetAbsoluteUrl(thumbKey);
             // The upload has to finish before this call, because the moment refers to the uploaded
             // objects by URL.
-            await httpAccessor.CreateMomentAsync(videoPath, CaseTitle!, Description!, RecordFile!, thumbPath, null);
+            await httpAccessor.CreateMomentAsync(videoUrl, CaseTitle!, Description!, RecordFile!, thumbUrl, null);
             await windowAccessor.AlertAsync("发布成功");
             await TryCloseAsync(true);
         }

@@ -99,14 +99,14 @@ namespace VALNOTEC.Client.Views
                 var port = Material.Port;
                 var login = Material.LoginName;
                 var pwd = Material.LoginPwd;
-                var cc = Material.Channel;
+                var channel = Material.Channel;
                 var module = lifetimeScope.Resolve<ObvoDex.HikLibrary.Wpf.IRealPlayModule>();
 
-                var logingResult = await hikAccount.TryLoginAsync(ip, port, login, pwd);
-                if (logingResult.Success)
+                var loginResult = await hikAccount.TryLoginAsync(ip, port, login, pwd);
+                if (loginResult.Success)
                 {
                     var result =
-                    await module.Start_RealPlay_V40((int)logingResult.Data, cc, UpdateVideoImageSource);
+                    await module.Start_RealPlay_V40((int)loginResult.Data, channel, UpdateVideoImageSource);
                     ErrorText = result.Success ? "" : result.Message;
                     // Module is set even when starting fails, so a later CloseAsync still releases
                     // it.
@@ -114,7 +114,7 @@ namespace VALNOTEC.Client.Views
                 }
                 else
                 {
-                    ErrorText = logingResult.Message;
+                    ErrorText = loginResult.Message;
                 }
             }
             catch (Exception ex) { logger.Error(ex); }

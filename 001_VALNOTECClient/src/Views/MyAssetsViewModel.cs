@@ -209,8 +209,8 @@ namespace VALNOTEC.Client.Views
         }
         private void CreateAssetFileResourceNode(List<AssetFileInfo> fileInfos)
         {
-            var ls = fileInfos?.Select(f => new AssetFileResourceNode(cosAccessor, f.Url, f.FileSize, f.ResourceId, f.DirectoryId, f.Name, (AssetResourceType)f.FileType, cosAccessor.CorrectAbsoluteUrl(f.Thumbnail)));
-            AssetResourceNodes = new BindableCollection<AssetResourceNode>(ls);
+            var nodes = fileInfos?.Select(f => new AssetFileResourceNode(cosAccessor, f.Url, f.FileSize, f.ResourceId, f.DirectoryId, f.Name, (AssetResourceType)f.FileType, cosAccessor.CorrectAbsoluteUrl(f.Thumbnail)));
+            AssetResourceNodes = new BindableCollection<AssetResourceNode>(nodes);
             AssetNavigates.RemoveTail(AssetNavigates.FirstOrDefault(), false);
         }
         /// <summary>
@@ -219,12 +219,12 @@ namespace VALNOTEC.Client.Views
         /// </summary>
         private void CreateSearchAssetType()
         {
-            var val = new BindableCollection<SearchAsset>();
-            val.Add(new SearchAsset() { Name = "全部", AssetResourceType = AssetResourceType.UnKnown });
-            val.Add(new SearchAsset() { Name = "图片", AssetResourceType = AssetResourceType.Image });
-            val.Add(new SearchAsset() { Name = "视频", AssetResourceType = AssetResourceType.Video });
-            val.Add(new SearchAsset() { Name = "DICOM", AssetResourceType = AssetResourceType.Dicom });
-            AssetResourceTypes = val;
+            var searchTypes = new BindableCollection<SearchAsset>();
+            searchTypes.Add(new SearchAsset() { Name = "全部", AssetResourceType = AssetResourceType.UnKnown });
+            searchTypes.Add(new SearchAsset() { Name = "图片", AssetResourceType = AssetResourceType.Image });
+            searchTypes.Add(new SearchAsset() { Name = "视频", AssetResourceType = AssetResourceType.Video });
+            searchTypes.Add(new SearchAsset() { Name = "DICOM", AssetResourceType = AssetResourceType.Dicom });
+            AssetResourceTypes = searchTypes;
         }
         public async Task SearchAssetResource(SearchAsset searchAsset)
         {

@@ -142,10 +142,10 @@ namespace VALNOTEC.Client.Views
             // logged in, it is created on the server in the folder at the end of the breadcrumb.
             bool isLocal = !this.httpAccessor.IsLogin;
             var title = isLocal ? "新建本地病例" : "新建云端病例";
-            var tvm = new NewCoursewareViewModel(this.lifetimeScope) { DisplayName = title };
-            tvm.SubmitTask = async () =>
+            var dialog = new NewCoursewareViewModel(this.lifetimeScope) { DisplayName = title };
+            dialog.SubmitTask = async () =>
             {
-                var pname = tvm.CoursewareName;
+                var pname = dialog.CoursewareName;
                 if (isLocal)
                 {
                     var pid = Guid.NewGuid();
@@ -172,7 +172,7 @@ namespace VALNOTEC.Client.Views
                 }
                 return true;
             };
-            await this.windowAccessor.ShowDialogAsync(tvm);
+            await this.windowAccessor.ShowDialogAsync(dialog);
         }
 
         public async Task PatientcaseListBoxItemMouseDoubleClick()
@@ -356,11 +356,11 @@ namespace VALNOTEC.Client.Views
                 PatientDirType.已完成 => RemoteDirType.Completed,
                 _ => throw new ArgumentOutOfRangeException(nameof(SelectedPatientDirType)),
             };
-            var lovm = this.lifetimeScope.Resolve<LocateCaseDirectoryViewModel>();
-            lovm.DirType = dirType;
-            if (true == await this.windowAccessor.ShowDialogAsync(lovm))
+            var locateDialog = this.lifetimeScope.Resolve<LocateCaseDirectoryViewModel>();
+            locateDialog.DirType = dirType;
+            if (true == await this.windowAccessor.ShowDialogAsync(locateDialog))
             {
-                var node = lovm.CheckedItem;
+                var node = locateDialog.CheckedItem;
                 if (node is not null)
                 {
                     var result = await this.httpAccessor.MovePatientDirAsync(item.Id, node.Id);

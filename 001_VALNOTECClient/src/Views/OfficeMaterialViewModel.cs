@@ -78,19 +78,19 @@ namespace VALNOTEC.Client.Views
                 if (officeFileProcess == null || officeFileProcess.HasExited)
                 {
                     // The shell opens the document with its associated application.
-                    var p = new Process();
-                    p.StartInfo.FileName = officeFile.FullName;
-                    p.StartInfo.UseShellExecute = true;
+                    var process = new Process();
+                    process.StartInfo.FileName = officeFile.FullName;
+                    process.StartInfo.UseShellExecute = true;
                     // Exited is only raised when EnableRaisingEvents is set; it is not set here,
                     // so a finished process is detected by checking HasExited.
-                    p.Exited += (ss, ee) =>
+                    process.Exited += (ss, ee) =>
                     {
                         officeFileProcess = null;
                     };
                     // Start gives false when the document went to an application already
                     // running; no process is kept then, so the next open starts again.
                     officeFileProcess?.Dispose();
-                    officeFileProcess = p.Start() ? p : null;
+                    officeFileProcess = process.Start() ? process : null;
                 }
                 else
                 {
@@ -145,9 +145,9 @@ namespace VALNOTEC.Client.Views
 
         public string GetFileName()
         {
-            if (Material.Urls.TryGetElement(0, out var cc))
+            if (Material.Urls.TryGetElement(0, out var firstUrl))
             {
-                return Path.GetFileName(cc);
+                return Path.GetFileName(firstUrl);
             }
             return "";
         }
@@ -182,20 +182,20 @@ namespace VALNOTEC.Client.Views
         /// The value is stored as the material URL. An existing local path updates the thumbnail;
         /// any other value is loaded as an asset.
         /// </summary>
-        internal async Task TryChangeFileAsync(string jfile)
+        internal async Task TryChangeFileAsync(string file)
         {
-            FileCollection.Reset(new[] { jfile });
+            FileCollection.Reset(new[] { file });
 
-            DisplayName = Material.Name ?? Path.GetFileNameWithoutExtension(jfile);
+            DisplayName = Material.Name ?? Path.GetFileNameWithoutExtension(file);
 
-            if (File.Exists(jfile))
+            if (File.Exists(file))
             {
-                SetMaterialUrls(jfile);
+                SetMaterialUrls(file);
                 TryLoadImageSource(0);
             }
             else
             {
-                SetMaterialUrls(jfile);
+                SetMaterialUrls(file);
                 TryLoad(fromAsset: true);
             }
             await Task.CompletedTask;

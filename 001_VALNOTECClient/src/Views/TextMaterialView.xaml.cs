@@ -27,10 +27,10 @@ namespace VALNOTEC.Client.Views
         /// </summary>
         private void TbxInput_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            var lt = this.FindAncestor<ListBoxItem>();
-            if (lt != null)
+            var listBoxItem = this.FindAncestor<ListBoxItem>();
+            if (listBoxItem != null)
             {
-                lt.IsSelected = true;
+                listBoxItem.IsSelected = true;
             }
         }
     }

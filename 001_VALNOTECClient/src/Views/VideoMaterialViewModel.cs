@@ -287,7 +287,7 @@ namespace VALNOTEC.Client.Views
             await CloseVideoAsync();
         }
 
-        public async Task SetPlayTime(TimeSpan dateTime)
+        public async Task SetPlayTime(TimeSpan position)
         {
             if (this.MediaElement == null)
             {
@@ -297,9 +297,9 @@ namespace VALNOTEC.Client.Views
             // PlaybackEndTime leaves playback where it is.
             if (await TryPlayAsync())
             {
-                if (this.MediaElement.PlaybackEndTime > dateTime)
+                if (this.MediaElement.PlaybackEndTime > position)
                 {
-                    this.MediaElement.Position = dateTime;
+                    this.MediaElement.Position = position;
                 }
             }
         }
