@@ -143,12 +143,12 @@ namespace VALNOTEC.Client.Views
                 SelectedTime = Time
             };
             // A null selection from the date window leaves Time unchanged.
-            windowModel.SelectDateCallBackEvent += async ee =>
+            windowModel.SelectDateCallBackEvent += async selectedTime =>
             {
                 await Task.CompletedTask;
-                if (ee.HasValue)
+                if (selectedTime.HasValue)
                 {
-                    Time = ee.Value;
+                    Time = selectedTime.Value;
                 }
             };
             await windowAccessor.ShowDialogAsync(windowModel);

@@ -141,11 +141,11 @@ namespace VALNOTEC.Client.Views
             var model = new SelectDateWinViewModel();
             // The chosen time is only published as a message; this view model does not seek here
             // itself.
-            model.SelectDateCallBackEvent += async delegate (DateTime? tt)
+            model.SelectDateCallBackEvent += async delegate (DateTime? selectedTime)
             {
-                if (tt != null)
+                if (selectedTime != null)
                 {
-                    await eventAggregator.PublishOnUIThreadAsync(new ChangeSelectDatetimeMsg(tt.Value));
+                    await eventAggregator.PublishOnUIThreadAsync(new ChangeSelectDatetimeMsg(selectedTime.Value));
                 }
             };
             await windowManager.ShowDialogAsync(model);

@@ -29,7 +29,7 @@ namespace VALNOTEC.Client.Views
         private readonly WindowAccessor windowAccessor;
         private readonly DataAccessor dataAccessor;
         private readonly IMapper mapper;
-        private IDisposable mergeDisposable;
+        private IDisposable viewSubscriptions;
         private ListBox? _listBox;
 
         private readonly string share_base_address = Client.Properties.Settings.Default.ShareVALNOTEC_Address;
@@ -522,14 +522,14 @@ namespace VALNOTEC.Client.Views
                 }
                 if (rdir.Patientcases.HaveItems())
                 {
-                    var pids = (await this.localPatientcases.Value)
+                    var synchronizedLocals = (await this.localPatientcases.Value)
                         .Where(dd => dd.IsSynchronized());
                     // Left join of the server's cases with the synchronized local ones on CaseId =
                     // Id. Each remote case yields exactly one node, flagged IsSynchronized when a
                     // matching local copy exists. Example: cases A and B on the server and a
                     // synchronized local A give A (true) and B (false).
                     var patientcases = rdir.Patientcases
-                        .GroupJoin(pids, dd => dd.CaseId, lo => lo.Id, (dd, temp) => new { dd, temp })
+                        .GroupJoin(synchronizedLocals, dd => dd.CaseId, lo => lo.Id, (dd, temp) => new { dd, temp })
                         .SelectMany(c => c.temp.DefaultIfEmpty(), (c, tt) => new RemotePatientcaseNode(c.dd) { IsSynchronized = tt != null });
                     this.nodesCache.AddOrUpdate(patientcases);
                 }
@@ -571,9 +571,9 @@ namespace VALNOTEC.Client.Views
                 // Only unsynchronized local cases are listed. Synchronized ones already appear as
                 // remote nodes, and since both would share an Id in the cache, one would replace
                 // the other.
-                var pps = patientcases.Where(dd => !dd.IsSynchronized())
+                var nodes = patientcases.Where(dd => !dd.IsSynchronized())
                     .Select(dd => new LocalPatientcaseNode(dd)).ToArray();
-                this.nodesCache.AddOrUpdate(pps);
+                this.nodesCache.AddOrUpdate(nodes);
             }
             catch (Exception ex)
             {
@@ -599,14 +599,14 @@ namespace VALNOTEC.Client.Views
                 var response = await this.httpAccessor.SearchPatientcase(this.SelectedPatientDirType, searchText);
                 if (response.StatusCode == ConstValue.SuccessCode)
                 {
-                    var pps = response.Data;
+                    var patientcases = response.Data;
                     // Clearing and refilling inside Edit lets the list receive the new search
                     // results as a single batch instead of an empty state followed by additions.
-                    this.nodesCache.Edit(cc =>
+                    this.nodesCache.Edit(cache =>
                     {
-                        cc.Clear();
-                        var nn = pps.Select(dd => new RemotePatientcaseNode(dd));
-                        cc.AddOrUpdate(nn);
+                        cache.Clear();
+                        var nodes = patientcases.Select(dd => new RemotePatientcaseNode(dd));
+                        cache.AddOrUpdate(nodes);
                     });
                 }
             }
@@ -622,39 +622,39 @@ namespace VALNOTEC.Client.Views
             await Task.CompletedTask;
         }
 
-        private IDisposable ConnectSignalCollection(object view)
+        private IDisposable ConnectSearchAndItems(object view)
         {
-            var vdisposable = new System.Reactive.Disposables.CompositeDisposable();
+            var subscriptions = new System.Reactive.Disposables.CompositeDisposable();
             if (view is MyPatientcasesView v)
             {
                 // Typing is throttled so a search starts only after 500 ms without a keystroke.
                 // Throttle emits on a timer thread, so results are moved back to the context
                 // captured here, the UI thread during OnViewLoaded, before the list and IsBusy are
                 // touched.
-                var ssub = System.Reactive.Linq.Observable.FromEventPattern(v.SearchText, "TextChanged")
+                var searchSubscription = System.Reactive.Linq.Observable.FromEventPattern(v.SearchText, "TextChanged")
                     .Select(_ => v.SearchText.Text)
                     .Throttle(TimeSpan.FromMilliseconds(500))
                     .ObserveOn(SynchronizationContext.Current!)
                     .Subscribe(this.FilterSearchAsync);
-                vdisposable.Add(ssub);
+                subscriptions.Add(searchSubscription);
             }
 
             // Every cache change is marshalled to the dispatcher before Items is updated, because
             // Items is bound to the view.
-            var localDisposable = this.nodesCache.Connect()
+            var itemsSubscription = this.nodesCache.Connect()
                 .ObserveOnDispatcher()
                 .Bind(this.Items)
                 .Subscribe();
-            vdisposable.Add(localDisposable);
+            subscriptions.Add(itemsSubscription);
 
-            return vdisposable;
+            return subscriptions;
         }
 
         protected override void OnViewLoaded(object view)
         {
             base.OnViewLoaded(view);
             this._listBox = (view as MyPatientcasesView).FindName("ItemsListBox") as ListBox;
-            this.mergeDisposable = this.ConnectSignalCollection(view);
+            this.viewSubscriptions = this.ConnectSearchAndItems(view);
             if (this.httpAccessor.IsLogin)
             {
                 // These loads are fire-and-forget. Both catch and log their own exceptions.
@@ -670,8 +670,8 @@ namespace VALNOTEC.Client.Views
         {
             // Subscriptions live only while the screen is active. OnViewLoaded builds a new set,
             // and nulling the field keeps a second deactivation from disposing twice.
-            this.mergeDisposable?.Dispose();
-            this.mergeDisposable = null;
+            this.viewSubscriptions?.Dispose();
+            this.viewSubscriptions = null;
             return base.OnDeactivateAsync(close, cancellationToken);
         }
     }
