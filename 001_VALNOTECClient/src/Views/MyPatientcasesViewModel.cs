@@ -29,7 +29,7 @@ namespace VALNOTEC.Client.Views
         private readonly WindowAccessor windowAccessor;
         private readonly DataAccessor dataAccessor;
         private readonly IMapper mapper;
-        private IDisposable mergeDisposable;
+        private IDisposable viewSubscriptions;
         private ListBox? _listBox;
 
         private readonly string share_base_address = Client.Properties.Settings.Default.ShareVALNOTEC_Address;
@@ -60,10 +60,10 @@ namespace VALNOTEC.Client.Views
 
         public PatientDirType[] PatientDirTypes { get; } = EnumExtension.ToArray<PatientDirType>();
 
-        private Func<Task<bool>>? dbn;
+        private Func<Task<bool>>? submitTask;
         public Func<Task<bool>>? SubmitTask
         {
-            get => dbn;
+            get => submitTask;
             set
             {
                 // Delegates compare equal only when they have the same target and method, so
@@ -73,55 +73,55 @@ namespace VALNOTEC.Client.Views
                     return;
                 }
 
-                dbn = value;
+                submitTask = value;
                 NotifyOfPropertyChange(() => SubmitTask);
             }
         }
-        private bool dbo;
+        private bool isBusy;
         public bool IsBusy
         {
-            get => dbo;
+            get => isBusy;
             set
             {
-                if (dbo == value)
+                if (isBusy == value)
                 {
                     return;
                 }
 
-                dbo = value;
+                isBusy = value;
                 NotifyOfPropertyChange(() => IsBusy);
             }
         }
-        private PatientDirType dbp;
+        private PatientDirType selectedPatientDirType;
         public PatientDirType SelectedPatientDirType
         {
-            get => dbp;
+            get => selectedPatientDirType;
             set
             {
-                if (dbp == value)
+                if (selectedPatientDirType == value)
                 {
                     return;
                 }
 
-                dbp = value;
+                selectedPatientDirType = value;
                 // Sharing depends on both the selection and the folder type, so both setters must
                 // raise this notification.
                 NotifyOfPropertyChange(() => CanSharePatientcase);
                 NotifyOfPropertyChange(() => SelectedPatientDirType);
             }
         }
-        private CaseDirNode? dbq;
+        private CaseDirNode? selectedItem;
         public CaseDirNode? SelectedItem
         {
-            get => dbq;
+            get => selectedItem;
             set
             {
-                if (Equals(dbq, value))
+                if (Equals(selectedItem, value))
                 {
                     return;
                 }
 
-                dbq = value;
+                selectedItem = value;
                 NotifyOfPropertyChange(() => CanDeletePatientcase);
                 NotifyOfPropertyChange(() => CanMovePatientcase);
                 NotifyOfPropertyChange(() => CanSharePatientcase);
@@ -142,10 +142,10 @@ namespace VALNOTEC.Client.Views
             // logged in, it is created on the server in the folder at the end of the breadcrumb.
             bool isLocal = !this.httpAccessor.IsLogin;
             var title = isLocal ? "新建本地病例" : "新建云端病例";
-            var tvm = new NewCoursewareViewModel(this.lifetimeScope) { DisplayName = title };
-            tvm.SubmitTask = async () =>
+            var dialog = new NewCoursewareViewModel(this.lifetimeScope) { DisplayName = title };
+            dialog.SubmitTask = async () =>
             {
-                var pname = tvm.CoursewareName;
+                var pname = dialog.CoursewareName;
                 if (isLocal)
                 {
                     var pid = Guid.NewGuid();
@@ -172,7 +172,7 @@ namespace VALNOTEC.Client.Views
                 }
                 return true;
             };
-            await this.windowAccessor.ShowDialogAsync(tvm);
+            await this.windowAccessor.ShowDialogAsync(dialog);
         }
 
         public async Task PatientcaseListBoxItemMouseDoubleClick()
@@ -218,7 +218,7 @@ namespace VALNOTEC.Client.Views
                         var response = await this.httpAccessor.DeletePatientcaseDirectory(rdir.Id);
                         // "000000" is the status code these server calls treat as success. Any
                         // other code leaves the list unchanged and shows the server's message.
-                        if (response.StatusCode == "000000")
+                        if (response.StatusCode == ConstValue.SuccessCode)
                         {
                             this.nodesCache.Remove(item);
                         }
@@ -233,7 +233,7 @@ namespace VALNOTEC.Client.Views
                     if (await this.windowAccessor.ConfirmAsync(rp.DisplayName + "\n此操作也会删除本地已存在的数据", "删除云端病例"))
                     {
                         var response = await this.httpAccessor.DeletePatientcaseAsync(rp.Id);
-                        if (response.StatusCode == "000000")
+                        if (response.StatusCode == ConstValue.SuccessCode)
                         {
                             this.nodesCache.Remove(item);
 
@@ -295,7 +295,7 @@ namespace VALNOTEC.Client.Views
                     if (item is RemotePatientcaseNode)
                     {
                         var result = await this.httpAccessor.CaseRenameAsync(item.Id, newName);
-                        if (result.StatusCode == "000000")
+                        if (result.StatusCode == ConstValue.SuccessCode)
                         {
                             dataAccessor.RenamePatientcase(item.Id, newName);
                         }
@@ -325,7 +325,7 @@ namespace VALNOTEC.Client.Views
                         }
                         clone_item.Name = vm.Text;
                         var result = await this.httpAccessor.UpdatePatientDirAsync(clone_item);
-                        if (result.StatusCode == "000000")
+                        if (result.StatusCode == ConstValue.SuccessCode)
                         {
                             rdir.PatientDir.Name = clone_item.Name;
                             item.DisplayName = clone_item.Name;
@@ -356,15 +356,15 @@ namespace VALNOTEC.Client.Views
                 PatientDirType.已完成 => RemoteDirType.Completed,
                 _ => throw new ArgumentOutOfRangeException(nameof(SelectedPatientDirType)),
             };
-            var lovm = this.lifetimeScope.Resolve<LocateCaseDirectoryViewModel>();
-            lovm.DirType = dirType;
-            if (true == await this.windowAccessor.ShowDialogAsync(lovm))
+            var locateDialog = this.lifetimeScope.Resolve<LocateCaseDirectoryViewModel>();
+            locateDialog.DirType = dirType;
+            if (true == await this.windowAccessor.ShowDialogAsync(locateDialog))
             {
-                var node = lovm.CheckedItem;
+                var node = locateDialog.CheckedItem;
                 if (node is not null)
                 {
                     var result = await this.httpAccessor.MovePatientDirAsync(item.Id, node.Id);
-                    if (result.StatusCode == "000000")
+                    if (result.StatusCode == ConstValue.SuccessCode)
                     {
                         await this.ReloadNodesAsync();
                     }
@@ -454,7 +454,7 @@ namespace VALNOTEC.Client.Views
                 if (true == await this.windowAccessor.ShowDialogAsync(entry))
                 {
                     var response = await this.httpAccessor.CreatePatientcaseDirectory(node.Id, entry.Text);
-                    if (response.StatusCode == "000000")
+                    if (response.StatusCode == ConstValue.SuccessCode)
                     {
                         var dt = response.Data;
                         this.nodesCache.AddOrUpdate(new RemoteFolderDirNode(dt));
@@ -522,14 +522,14 @@ namespace VALNOTEC.Client.Views
                 }
                 if (rdir.Patientcases.HaveItems())
                 {
-                    var pids = (await this.localPatientcases.Value)
+                    var synchronizedLocals = (await this.localPatientcases.Value)
                         .Where(dd => dd.IsSynchronized());
                     // Left join of the server's cases with the synchronized local ones on CaseId =
                     // Id. Each remote case yields exactly one node, flagged IsSynchronized when a
                     // matching local copy exists. Example: cases A and B on the server and a
                     // synchronized local A give A (true) and B (false).
                     var patientcases = rdir.Patientcases
-                        .GroupJoin(pids, dd => dd.CaseId, lo => lo.Id, (dd, temp) => new { dd, temp })
+                        .GroupJoin(synchronizedLocals, dd => dd.CaseId, lo => lo.Id, (dd, temp) => new { dd, temp })
                         .SelectMany(c => c.temp.DefaultIfEmpty(), (c, tt) => new RemotePatientcaseNode(c.dd) { IsSynchronized = tt != null });
                     this.nodesCache.AddOrUpdate(patientcases);
                 }
@@ -571,9 +571,9 @@ namespace VALNOTEC.Client.Views
                 // Only unsynchronized local cases are listed. Synchronized ones already appear as
                 // remote nodes, and since both would share an Id in the cache, one would replace
                 // the other.
-                var pps = patientcases.Where(dd => !dd.IsSynchronized())
+                var nodes = patientcases.Where(dd => !dd.IsSynchronized())
                     .Select(dd => new LocalPatientcaseNode(dd)).ToArray();
-                this.nodesCache.AddOrUpdate(pps);
+                this.nodesCache.AddOrUpdate(nodes);
             }
             catch (Exception ex)
             {
@@ -597,16 +597,16 @@ namespace VALNOTEC.Client.Views
                     return;
                 }
                 var response = await this.httpAccessor.SearchPatientcase(this.SelectedPatientDirType, searchText);
-                if (response.StatusCode == "000000")
+                if (response.StatusCode == ConstValue.SuccessCode)
                 {
-                    var pps = response.Data;
+                    var patientcases = response.Data;
                     // Clearing and refilling inside Edit lets the list receive the new search
                     // results as a single batch instead of an empty state followed by additions.
-                    this.nodesCache.Edit(cc =>
+                    this.nodesCache.Edit(cache =>
                     {
-                        cc.Clear();
-                        var nn = pps.Select(dd => new RemotePatientcaseNode(dd));
-                        cc.AddOrUpdate(nn);
+                        cache.Clear();
+                        var nodes = patientcases.Select(dd => new RemotePatientcaseNode(dd));
+                        cache.AddOrUpdate(nodes);
                     });
                 }
             }
@@ -622,39 +622,39 @@ namespace VALNOTEC.Client.Views
             await Task.CompletedTask;
         }
 
-        private IDisposable ConnectSignalCollection(object view)
+        private IDisposable ConnectSearchAndItems(object view)
         {
-            var vdisposable = new System.Reactive.Disposables.CompositeDisposable();
+            var subscriptions = new System.Reactive.Disposables.CompositeDisposable();
             if (view is MyPatientcasesView v)
             {
                 // Typing is throttled so a search starts only after 500 ms without a keystroke.
                 // Throttle emits on a timer thread, so results are moved back to the context
                 // captured here, the UI thread during OnViewLoaded, before the list and IsBusy are
                 // touched.
-                var ssub = System.Reactive.Linq.Observable.FromEventPattern(v.SearchText, "TextChanged")
+                var searchSubscription = System.Reactive.Linq.Observable.FromEventPattern(v.SearchText, "TextChanged")
                     .Select(_ => v.SearchText.Text)
                     .Throttle(TimeSpan.FromMilliseconds(500))
                     .ObserveOn(SynchronizationContext.Current!)
                     .Subscribe(this.FilterSearchAsync);
-                vdisposable.Add(ssub);
+                subscriptions.Add(searchSubscription);
             }
 
             // Every cache change is marshalled to the dispatcher before Items is updated, because
             // Items is bound to the view.
-            var localDisposable = this.nodesCache.Connect()
+            var itemsSubscription = this.nodesCache.Connect()
                 .ObserveOnDispatcher()
                 .Bind(this.Items)
                 .Subscribe();
-            vdisposable.Add(localDisposable);
+            subscriptions.Add(itemsSubscription);
 
-            return vdisposable;
+            return subscriptions;
         }
 
         protected override void OnViewLoaded(object view)
         {
             base.OnViewLoaded(view);
             this._listBox = (view as MyPatientcasesView).FindName("ItemsListBox") as ListBox;
-            this.mergeDisposable = this.ConnectSignalCollection(view);
+            this.viewSubscriptions = this.ConnectSearchAndItems(view);
             if (this.httpAccessor.IsLogin)
             {
                 // These loads are fire-and-forget. Both catch and log their own exceptions.
@@ -670,8 +670,8 @@ namespace VALNOTEC.Client.Views
         {
             // Subscriptions live only while the screen is active. OnViewLoaded builds a new set,
             // and nulling the field keeps a second deactivation from disposing twice.
-            this.mergeDisposable?.Dispose();
-            this.mergeDisposable = null;
+            this.viewSubscriptions?.Dispose();
+            this.viewSubscriptions = null;
             return base.OnDeactivateAsync(close, cancellationToken);
         }
     }
