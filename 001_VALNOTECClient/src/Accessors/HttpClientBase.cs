@@ -136,9 +136,9 @@ namespace VALNOTEC.Client.Accessors
                 response.EnsureSuccessStatusCode();
                 if (response.IsSuccessStatusCode)
                 {
-                    var hz = await response.Content.ReadAsAsync<ValnotecResponse<T>>(token).ConfigureAwait(false);
-                    hz.EnsureSuccessStatusCode();
-                    return hz.Data;
+                    var result = await response.Content.ReadAsAsync<ValnotecResponse<T>>(token).ConfigureAwait(false);
+                    result.EnsureSuccessStatusCode();
+                    return result.Data;
                 }
                 var errRes = await response.Content.ReadAsAsync<ValnotecBadResponseError>(token).ConfigureAwait(false);
                 throw new HttpResposeStatusException(errRes.StatusCode, errRes.StatusMessage);
@@ -157,9 +157,9 @@ namespace VALNOTEC.Client.Accessors
                 response.EnsureSuccessStatusCode();
                 if (response.IsSuccessStatusCode)
                 {
-                    var hz = await response.Content.ReadAsAsync<ValnotecResponse<T>>(token).ConfigureAwait(false);
-                    hz.EnsureSuccessStatusCode();
-                    return hz.Data;
+                    var result = await response.Content.ReadAsAsync<ValnotecResponse<T>>(token).ConfigureAwait(false);
+                    result.EnsureSuccessStatusCode();
+                    return result.Data;
                 }
                 var errRes = await response.Content.ReadAsAsync<ValnotecBadResponseError>(token).ConfigureAwait(false);
                 throw new HttpResposeStatusException(errRes.StatusCode, errRes.StatusMessage);

@@ -98,7 +98,7 @@ namespace VALNOTEC.Client.Views
             }
         }
 
-        internal async Task LoadCommetsAsync(Guid? thumbtackId)
+        internal async Task LoadCommentsAsync(Guid? thumbtackId)
         {
             try
             {

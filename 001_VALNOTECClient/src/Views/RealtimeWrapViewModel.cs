@@ -753,7 +753,7 @@ namespace VALNOTEC.Client.Views
         {
             try
             {
-                await this.MessageBoardScreen.LoadCommetsAsync(thumbtack?.Id);
+                await this.MessageBoardScreen.LoadCommentsAsync(thumbtack?.Id);
             }
             catch (Exception e)
             {

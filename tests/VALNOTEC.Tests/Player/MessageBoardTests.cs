@@ -27,11 +27,11 @@ namespace VALNOTEC.Tests.Player
             board.Patientcase = await http.InsertPatientcaseAsync("病例" + Guid.NewGuid().ToString("N"));
             var thumbtackId = Guid.NewGuid();
 
-            await board.LoadCommetsAsync(thumbtackId);
+            await board.LoadCommentsAsync(thumbtackId);
             Assert.Empty(board.Items);
             var posted = (await http.PostCaseCommentAsync(board.Patientcase.Id, "图钉留言", thumbtackId)).Data;
             (await http.PostCaseCommentAsync(board.Patientcase.Id, "别的图钉", Guid.NewGuid())).EnsureSuccessStatusCode();
-            await board.LoadCommetsAsync(thumbtackId);
+            await board.LoadCommentsAsync(thumbtackId);
 
             var shown = Assert.Single(board.Items);
             Assert.Equal((posted.Id, "图钉留言"), (shown.Id, shown.ContentText));
