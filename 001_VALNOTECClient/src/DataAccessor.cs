@@ -96,9 +96,9 @@ namespace VALNOTEC.Client
 			try
 			{
 				valnotecLocker.Wait();
-				using (var lw = new LocalMetaWorker(LocalMetaFile))
+				using (var metaWorker = new LocalMetaWorker(LocalMetaFile))
 				{
-					lw.DeleteLocalMetaCache(id);
+					metaWorker.DeleteLocalMetaCache(id);
 				}
 			}
 			finally
@@ -115,9 +115,9 @@ namespace VALNOTEC.Client
 			try
 			{
 				valnotecLocker.Wait();
-				using (var lw = new LocalMetaWorker(LocalMetaFile))
+				using (var metaWorker = new LocalMetaWorker(LocalMetaFile))
 				{
-					lw.UpsertLocalMetaCache(localMeta);
+					metaWorker.UpsertLocalMetaCache(localMeta);
 				}
 			}
 			finally
@@ -133,13 +133,13 @@ namespace VALNOTEC.Client
 			try
 			{
 				valnotecLocker.Wait();
-				using (var lw = new LocalMetaWorker(LocalMetaFile))
+				using (var metaWorker = new LocalMetaWorker(LocalMetaFile))
 				{
-					var meta = lw.GetLocalMetaCache(pcaseId);
+					var meta = metaWorker.GetLocalMetaCache(pcaseId);
 					if (meta != null)
 					{
 						meta.Name = name;
-						lw.UpsertLocalMetaCache(meta);
+						metaWorker.UpsertLocalMetaCache(meta);
 					}
 				}
 			}
@@ -157,9 +157,9 @@ namespace VALNOTEC.Client
 			try
 			{
 				valnotecLocker.Wait();
-				using (var lw = new LocalMetaWorker(LocalMetaFile))
+				using (var metaWorker = new LocalMetaWorker(LocalMetaFile))
 				{
-					var localMeta = lw.GetLocalMetaCache(pcaseId);
+					var localMeta = metaWorker.GetLocalMetaCache(pcaseId);
 					if (localMeta != null)
 					{
 						valnotecFilePath = localMeta.ValnotecPath;
@@ -209,7 +209,7 @@ namespace VALNOTEC.Client
                 worker.ResetSingle(ebsxInfo);
 
 				//更新一下本地缓存的元数据，方便检索
-				var remoteInfo = new LocalMetaCacheInfo()
+				var localMeta = new LocalMetaCacheInfo()
 				{
 					Id = id,
 					ValnotecPath = ebsxFile,
@@ -217,9 +217,9 @@ namespace VALNOTEC.Client
 				};
 				// The metadata index is written only after the archive and its case record exist,
 				// so a failure above leaves no index entry pointing at a missing file.
-				using (var lw = new LocalMetaWorker(LocalMetaFile))
+				using (var metaWorker = new LocalMetaWorker(LocalMetaFile))
 				{
-					lw.UpsertLocalMetaCache(remoteInfo);
+					metaWorker.UpsertLocalMetaCache(localMeta);
 					// The caller receives the worker, but it is not made current; LoadEbsx must
 					// still be called to open the case.
 					return worker;
@@ -256,11 +256,11 @@ namespace VALNOTEC.Client
 			if (this.MatchingValnotecFile(id, out var valnotecFilePath))
 			{
 				var worker = new EbsxWorker(valnotecFilePath);
-				if (worker.TryGetSingle<PatientcaseDto>(out var ebsx))
+				if (worker.TryGetSingle<PatientcaseDto>(out var patientcase))
 				{
-					ebsx.CaseName = newName;
-					ebsx.LastEditTime = DateTime.Now;
-					worker.ResetSingle(ebsx);
+					patientcase.CaseName = newName;
+					patientcase.LastEditTime = DateTime.Now;
+					worker.ResetSingle(patientcase);
                 }
 				// The index name is updated even when the archive holds no case record, so the two
 				// can disagree.
@@ -275,7 +275,7 @@ namespace VALNOTEC.Client
 		{
 			// Throws when no case is open, before any file is copied.
 			this.EnsureOpened();
-			var eworker = this.CurrentEbsx.Worker;
+			var worker = this.CurrentEbsx.Worker;
 			// An empty or null phone means not logged in. The key is still built and saved, but no
 			// file sync is queued.
 			var isLogin = !string.IsNullOrEmpty(userPhone);
@@ -283,17 +283,17 @@ namespace VALNOTEC.Client
 			// The picture is copied under a new GUID name before the record changes, so a failed
 			// copy leaves the background untouched.
 			var localFilePath = await CopyToMaterialFolderAsync(pictureFile);
-			var ebsx = eworker.GetSingle<PatientcaseDto>();
+			var patientcase = worker.GetSingle<PatientcaseDto>();
 			var localFileObjectKey = FileObjectKey.CombineFileObjectKey(userPhone, localFilePath);
-			ebsx.Background = localFileObjectKey;
-			ebsx.LastEditTime = DateTime.Now;
+			patientcase.Background = localFileObjectKey;
+			patientcase.LastEditTime = DateTime.Now;
 
-			eworker.Update(ebsx);
+			worker.Update(patientcase);
 			if (isLogin)
 			{
-				eworker.PutFileSyncIfNotExist(localFileObjectKey);
+				worker.PutFileSyncIfNotExist(localFileObjectKey);
 			}
-			return ebsx;
+			return patientcase;
 		}
 		#endregion
 
@@ -328,9 +328,9 @@ namespace VALNOTEC.Client
 				return;
 			}
 
-			foreach (var kname in fileObjectKeys)
+			foreach (var fileObjectKey in fileObjectKeys)
 			{
-				var fileName = Path.GetFileName(kname);
+				var fileName = Path.GetFileName(fileObjectKey);
 				// Unlike the single-key overload, this one has no existence check and no null-key
 				// check per item.
 				var localFile = Path.Combine(CurrentEbsx.MaterialsFolder, fileName);
@@ -396,8 +396,8 @@ namespace VALNOTEC.Client
 				return new string[] { };
 
 			var fileNames = fileObjectKeys.Select(dd => new { Object = dd, FileName = Path.GetFileName(dd) });
-			var filePathsArray = fileNames.Select(c => Path.Combine(CurrentEbsx.MaterialsFolder, c.FileName));
-			return filePathsArray;
+			var filePaths = fileNames.Select(c => Path.Combine(CurrentEbsx.MaterialsFolder, c.FileName));
+			return filePaths;
 		}
 
 		/// <summary>
@@ -432,10 +432,10 @@ namespace VALNOTEC.Client
 		{
 			// Only files directly in the folder are deleted. Subfolders and the folder itself
 			// remain.
-			var contaniner = new DirectoryInfo(CurrentEbsx.MaterialsFolder);
-			if (contaniner.Exists)
+			var container = new DirectoryInfo(CurrentEbsx.MaterialsFolder);
+			if (container.Exists)
 			{
-				var subFiles = contaniner.GetFiles();
+				var subFiles = container.GetFiles();
 				foreach (var item in subFiles)
 				{
 					item.Delete();
