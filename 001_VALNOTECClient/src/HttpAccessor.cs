@@ -219,9 +219,9 @@ namespace VALNOTEC.Client
         /// </summary>
         /// <param name="ancestorId">获取它下属一级的病例目录，为空则获取根目录下一级的病例目录</param>
         /// <returns></returns>
-        public async Task<ValnotecResponse<PatientDirDto>> GetPatientcaseDirectoryAsync(PatientDirType pd_type, Guid? ancestorId, CancellationToken token = default)
+        public async Task<ValnotecResponse<PatientDirDto>> GetPatientcaseDirectoryAsync(PatientDirType dirType, Guid? ancestorId, CancellationToken token = default)
         {
-            var casetype = (int)pd_type;
+            var casetype = (int)dirType;
             var directoryPath = $"/api/server/valnotec/patientcase/directory?caseType={casetype}";
             if(ancestorId != null)
             {
@@ -249,12 +249,12 @@ namespace VALNOTEC.Client
         /// <summary>
         /// 删除一个病例目录
         /// </summary>
-        /// <param name="pd_id"></param>
+        /// <param name="directoryId"></param>
         /// <returns></returns>
-        public async Task<ValnotecResponse> DeletePatientcaseDirectory(Guid pd_id, CancellationToken token = default)
+        public async Task<ValnotecResponse> DeletePatientcaseDirectory(Guid directoryId, CancellationToken token = default)
         {
 
-            var data = new { ids = new Guid[] { pd_id } };
+            var data = new { ids = new Guid[] { directoryId } };
 
             var path = "/api/server/valnotec/patientcase/directory/batchdelete";
 
