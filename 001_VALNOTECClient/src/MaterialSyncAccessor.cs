@@ -49,10 +49,10 @@ namespace VALNOTEC.Client
             // and duplicates are kept.
             List<string> links = new List<string>();
             EbsxWorker worker = dataAccessor.CurrentEbsx.Worker;
-            PatientcaseDto pat = worker.GetSingle<PatientcaseDto>();
-            if (pat != null)
+            PatientcaseDto patientcase = worker.GetSingle<PatientcaseDto>();
+            if (patientcase != null)
             {
-                links.Add(pat.Background);
+                links.Add(patientcase.Background);
             }
 
             IEnumerable<FileMaterial> materials = worker.GetMany<MaterialDto>().OfType<FileMaterial>();
@@ -68,14 +68,14 @@ namespace VALNOTEC.Client
         /// Uses the same sources as GetMaterialObjectKeys, but only file materials of type 音乐
         /// count. This narrower set is what the pull step downloads.
         /// </summary>
-        private IEnumerable<FileObjectKey> GetSpecialLocalLocalMaterialObjectKeys()
+        private IEnumerable<FileObjectKey> GetSpecialLocalMaterialObjectKeys()
         {
             List<string> links = new List<string>();
             EbsxWorker worker = dataAccessor.CurrentEbsx.Worker;
             // No background key is added when the case has no patient case record.
-            if (worker.TryGetSingle<PatientcaseDto>(out PatientcaseDto pat))
+            if (worker.TryGetSingle<PatientcaseDto>(out PatientcaseDto patientcase))
             {
-                links.Add(pat.Background);
+                links.Add(patientcase.Background);
             }
 
             IEnumerable<FileMaterial> materials = worker.GetMany<MaterialDto>()
@@ -96,66 +96,66 @@ namespace VALNOTEC.Client
         private async Task TryPushFileAsync(IEnumerable<FileObjectKey> objectKeys, IEnumerable<FileInfo> files)
         {
             // Only records in None or Sync are handled. Done records are never revisited.
-            EbsxWorker ework = dataAccessor.CurrentEbsx.Worker;
-            IEnumerable<FileSyncInfo> fileSyncInfos = ework.GetMany<FileSyncInfo>(dd => dd.State == FileSyncState.None || dd.State == FileSyncState.Sync);
+            EbsxWorker worker = dataAccessor.CurrentEbsx.Worker;
+            IEnumerable<FileSyncInfo> fileSyncInfos = worker.GetMany<FileSyncInfo>(dd => dd.State == FileSyncState.None || dd.State == FileSyncState.Sync);
             // Upload progress is not observed here.
             var emptyProgress = new Progress<double>();
-            foreach (var jsync in fileSyncInfos)
+            foreach (var syncInfo in fileSyncInfos)
             {
-                Trace.TraceInformation("即将同步文件。file = {0}", jsync.ObjectKey);
+                Trace.TraceInformation("即将同步文件。file = {0}", syncInfo.ObjectKey);
                 try
                 {
                     // A record is moved to Sync before its upload starts. If the upload fails, it
                     // stays in Sync and is retried on the next pass.
-                    if (jsync.State == FileSyncState.None)
+                    if (syncInfo.State == FileSyncState.None)
                     {
-                        jsync.State = FileSyncState.Sync;
-                        ework.Update(jsync);
+                        syncInfo.State = FileSyncState.Sync;
+                        worker.Update(syncInfo);
                     }
 
                     // A record is matched to a material link by object key, and then to a local
                     // file by that key's file name.
-                    FileObjectKey okey = objectKeys.FirstOrDefault(dd => dd.ObjectKey == jsync.ObjectKey);
-                    FileInfo info = files.FirstOrDefault(dd => dd.Name == okey?.FileName);
-                    if (okey != null && info != null)
+                    FileObjectKey objectKey = objectKeys.FirstOrDefault(dd => dd.ObjectKey == syncInfo.ObjectKey);
+                    FileInfo file = files.FirstOrDefault(dd => dd.Name == objectKey?.FileName);
+                    if (objectKey != null && file != null)
                     {
                         // If the object already exists remotely (HeadObject is not null), the
                         // record is marked Done without uploading.
-                        if (cosAccessor.HeadObject(okey.ObjectKey) == null)
+                        if (cosAccessor.HeadObject(objectKey.ObjectKey) == null)
                         {
                             // If the upload returns false, the state stays Sync.
-                            if (await cosAccessor.UploadObjectAsync(info.FullName, okey.ObjectKey, progress: emptyProgress))
+                            if (await cosAccessor.UploadObjectAsync(file.FullName, objectKey.ObjectKey, progress: emptyProgress))
                             {
-                                jsync.State = FileSyncState.Done;
-                                ework.Update(jsync);
+                                syncInfo.State = FileSyncState.Done;
+                                worker.Update(syncInfo);
                             }
                         }
                         else
                         {
-                            jsync.State = FileSyncState.Done;
-                            ework.Update(jsync);
+                            syncInfo.State = FileSyncState.Done;
+                            worker.Update(syncInfo);
                         }
 
-                        if (jsync.State == FileSyncState.Done)
+                        if (syncInfo.State == FileSyncState.Done)
                         {
                             // The completion message is published only for records that reached
                             // Done.
-                            await eventAggregator.PublishOnUIThreadAsync(new SyncPushFileComplateMsg(okey));
+                            await eventAggregator.PublishOnUIThreadAsync(new SyncPushFileComplateMsg(objectKey));
                         }
                     }
                     else
                     {
-                        if (okey == null)
+                        if (objectKey == null)
                         {
-                            Trace.TraceWarning("文件标识不存在：key = {0}", jsync.ObjectKey);
+                            Trace.TraceWarning("文件标识不存在：key = {0}", syncInfo.ObjectKey);
                         }
-                        if (info == null)
+                        if (file == null)
                         {
-                            Trace.TraceWarning("同步文件不存在。file = {0}", okey?.FileName);
+                            Trace.TraceWarning("同步文件不存在。file = {0}", objectKey?.FileName);
                         }
                         // A record with no matching link or local file is deleted, so it is never
                         // retried.
-                        ework.Delete<FileSyncInfo>(jsync.Id);
+                        worker.Delete<FileSyncInfo>(syncInfo.Id);
                     }
                 }
                 catch (Exception ex)
@@ -163,7 +163,7 @@ namespace VALNOTEC.Client
                     // An error on one file is logged, and the loop continues with the next record.
                     logger.Error(ex);
                 }
-                Trace.TraceInformation("结束同步文件。file = {0}, state = {1}", jsync.ObjectKey, jsync.State);
+                Trace.TraceInformation("结束同步文件。file = {0}, state = {1}", syncInfo.ObjectKey, syncInfo.State);
             }
         }
 
@@ -177,13 +177,11 @@ namespace VALNOTEC.Client
                 if (httpAccessor.UserInfo == null) { return; }
                 if (!dataAccessor.IsLoaded) { return; }
 
-                EbsxWorker ework = dataAccessor.CurrentEbsx.Worker;
-
-                var fkeys = GetMaterialObjectKeys();
-                var infos = dataAccessor.GetMaterialFileInfos();
+                var objectKeys = GetMaterialObjectKeys();
+                var files = dataAccessor.GetMaterialFileInfos();
                 // After this await, the rest of the method, including the IsBusy reset, may run
                 // off the UI thread.
-                await TryPushFileAsync(fkeys, infos).ConfigureAwait(false);
+                await TryPushFileAsync(objectKeys, files).ConfigureAwait(false);
             }
             catch (Exception ex)
             {
@@ -204,17 +202,17 @@ namespace VALNOTEC.Client
             try
             {
                 IsBusy = true;
-                var fkeys = GetSpecialLocalLocalMaterialObjectKeys();
-                var infos = dataAccessor.GetMaterialFileInfos();
-                foreach (var jfk in fkeys)
+                var objectKeys = GetSpecialLocalMaterialObjectKeys();
+                var files = dataAccessor.GetMaterialFileInfos();
+                foreach (var objectKey in objectKeys)
                 {
                     // Only files whose names are missing from the local material files are
                     // downloaded. Files already present are left alone.
-                    if (!infos.Any(dd => dd.Name == jfk.FileName))
+                    if (!files.Any(dd => dd.Name == objectKey.FileName))
                     {
                         // An exception here ends the loop through the catch, and the remaining
                         // keys wait for a later call.
-                        await cosAccessor.DownloadObjectAsync(jfk.ObjectKey, dataAccessor.CurrentEbsx.MaterialsFolder, jfk.FileName);
+                        await cosAccessor.DownloadObjectAsync(objectKey.ObjectKey, dataAccessor.CurrentEbsx.MaterialsFolder, objectKey.FileName);
                     }
                 }
             }
