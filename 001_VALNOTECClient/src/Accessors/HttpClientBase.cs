@@ -70,7 +70,7 @@ namespace VALNOTEC.Client.Accessors
             {
                 using (var client = new HttpClient() { BaseAddress = DataApiAddress })
                 {
-                    BuildClientHerder(client);
+                    BuildClientHeader(client);
                     var response = await client.PostAsJsonAsync(url, request, token).ConfigureAwait(false);
                     if (response.IsSuccessStatusCode)
                     {
@@ -100,7 +100,7 @@ namespace VALNOTEC.Client.Accessors
             {
                 using (var client = new HttpClient() { BaseAddress = DataApiAddress })
                 {
-                    BuildClientHerder(client);
+                    BuildClientHeader(client);
                     var response = await client.GetAsync(url, token).ConfigureAwait(false);
                     if (response.IsSuccessStatusCode)
                     {
@@ -129,7 +129,7 @@ namespace VALNOTEC.Client.Accessors
         {
             using (var client = new HttpClient() { BaseAddress = DataApiAddress })
             {
-                BuildClientHerder(client);
+                BuildClientHeader(client);
                 var response = await client.GetAsync(url, token).ConfigureAwait(false);
                 // A failed status throws here, so the error body read after this block is not
                 // reached.
@@ -152,7 +152,7 @@ namespace VALNOTEC.Client.Accessors
         {
             using (var client = new HttpClient() { BaseAddress = DataApiAddress })
             {
-                BuildClientHerder(client);
+                BuildClientHeader(client);
                 var response = await client.PostAsJsonAsync(url, body, token).ConfigureAwait(false);
                 response.EnsureSuccessStatusCode();
                 if (response.IsSuccessStatusCode)
@@ -174,7 +174,7 @@ namespace VALNOTEC.Client.Accessors
         {
             using (var client = new HttpClient() { BaseAddress = DataApiAddress })
             {
-                BuildClientHerder(client);
+                BuildClientHeader(client);
                 // Other processes may still write or delete the file while it is read.
                 using (var fileStream = new FileStream(localFilePath, FileMode.Open, FileAccess.Read, FileShare.Read | FileShare.Write | FileShare.Delete))
                 using (var fileContent = new StreamContent(fileStream))
@@ -196,7 +196,7 @@ namespace VALNOTEC.Client.Accessors
         /// Each call gets a new HttpClient, so headers are added fresh every time without
         /// duplicates.
         /// </summary>
-        private void BuildClientHerder(HttpClient client)
+        private void BuildClientHeader(HttpClient client)
         {
             var accessToken = LoginAccount?.AccessToken;
             if (accessToken != null)
