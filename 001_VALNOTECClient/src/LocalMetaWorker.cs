@@ -33,12 +33,12 @@ namespace VALNOTEC.Client
             // Only the first matching case file in each direct subfolder is indexed; deeper
             // folders are not searched.
             var ebsx_file_search_pattern = "*"+ Resources.valnotec_file_extension;
-            var valnotec_dirs = Directory.GetDirectories(this.WorkFolder)
+            var ebsxFiles = Directory.GetDirectories(this.WorkFolder)
                             .Select(dd => new { dir = dd, ebsx = Directory.GetFiles(dd, ebsx_file_search_pattern).FirstOrDefault() })
                             .Where(c => c.ebsx != null)
                             .Select(c => c.ebsx);
 
-            foreach (var ebsx in valnotec_dirs)
+            foreach (var ebsx in ebsxFiles)
             {
                 // A file that fails to open or read is skipped silently, so one bad case does not
                 // stop indexing of the rest.
