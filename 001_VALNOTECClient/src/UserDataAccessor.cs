@@ -163,7 +163,6 @@ namespace VALNOTEC.Client
             using (var db = new LiteDatabase(userDbConnection))
             {
                 var col = db.GetCollection<HistoryInfo>();
-                col.Find(dd => dd.Id == patientcaseId);
                 col.DeleteMany(dd => dd.Id == patientcaseId);
                 var info = new HistoryInfo()
                 {
