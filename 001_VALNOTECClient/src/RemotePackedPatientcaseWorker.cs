@@ -42,27 +42,28 @@ namespace VALNOTEC.Client
             // Any other status code makes PullAsync return an empty string and write nothing.
             if (data.StatusCode == ConstValue.SuccessCode)
             {
-                var pdata = data.Data;
+                var patientcaseDetail = data.Data;
 
-                string folder = Path.Combine(valnotec_folder, pdata.Id.ToString());
+                string folder = Path.Combine(valnotec_folder, patientcaseDetail.Id.ToString());
 
                 // CombineInFolder throws if the case name would put the path outside the case
                 // folder.
-                string material_folder = CombineInFolder(folder, pdata.CaseName);
+                string material_folder = CombineInFolder(folder, patientcaseDetail.CaseName);
                 Directory.CreateDirectory(material_folder);
-                // pdata is already used above, so this null check does not protect folder.
-                if (pdata != null && pdata.Materials != null)
+                // patientcaseDetail is already used above, so this null check does not protect
+                // folder.
+                if (patientcaseDetail != null && patientcaseDetail.Materials != null)
                 {
                     // Only disease materials that are file materials are downloaded.
-                    var fileMaterials = pdata.Materials.Where(needDownloadMaterialFiles)
+                    var fileMaterials = patientcaseDetail.Materials.Where(needDownloadMaterialFiles)
                         .OfType<FileMaterial>();//没有监控素材名称路径这些
-                    foreach (var jm in fileMaterials)
+                    foreach (var material in fileMaterials)
                     {
-                        await DownloadMaterialFileAsync(material_folder, jm);
+                        await DownloadMaterialFileAsync(material_folder, material);
                     }
                 }
 
-                return DownloadEbsx(folder, pdata);
+                return DownloadEbsx(folder, patientcaseDetail);
             }
 
             return "";
@@ -97,11 +98,11 @@ namespace VALNOTEC.Client
             }
         }
 
-        private async Task DownloadMaterialFileAsync(string folder, FileMaterial jm)
+        private async Task DownloadMaterialFileAsync(string folder, FileMaterial material)
         {
-            if (jm.Urls.HaveItems())
+            if (material.Urls.HaveItems())
             {
-                foreach (var item in jm.Urls)
+                foreach (var item in material.Urls)
                 {
                     //此为相对路径
                     var name = Path.GetFileName(item);
