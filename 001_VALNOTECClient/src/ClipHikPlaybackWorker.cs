@@ -59,7 +59,7 @@ namespace VALNOTEC.Client
         private async Task<string> DownloadHikPlaybackAsync()
         {
             var temppath = Path.GetTempFileName();
-            var lst = new List<VideoBackPlayMaterial>
+            var materials = new List<VideoBackPlayMaterial>
             {
                 new VideoBackPlayMaterial()
                 {
@@ -73,7 +73,7 @@ namespace VALNOTEC.Client
                     LoginName=Material.LoginName
                 }
             };
-            var screen = lifetimeScope.Resolve<CircularProgressBarViewModel>(new NamedParameter("videoBackPlayMaterials", lst), new NamedParameter("folderPath", Path.GetDirectoryName(temppath)), new NamedParameter("needLoginOut", false));
+            var screen = lifetimeScope.Resolve<CircularProgressBarViewModel>(new NamedParameter("videoBackPlayMaterials", materials), new NamedParameter("folderPath", Path.GetDirectoryName(temppath)), new NamedParameter("needLoginOut", false));
             await windowAccessor.ShowDialogAsync(screen);
             // The temp path is returned however the dialog was closed.
             return temppath;
@@ -124,13 +124,13 @@ namespace VALNOTEC.Client
         {
             bool result = false;
             // Null means no name was confirmed; nothing is downloaded in that case.
-            var fpath = await BrowseSaveFileAsync();
-            if (fpath != null)
+            var destFile = await BrowseSaveFileAsync();
+            if (destFile != null)
             {
                 var sourceFile = await DownloadHikPlaybackAsync();
                 try
                 {
-                    await ConvertH264Async(sourceFile, fpath);
+                    await ConvertH264Async(sourceFile, destFile);
                     result = true;
                 }
                 finally
