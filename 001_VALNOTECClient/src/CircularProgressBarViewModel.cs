@@ -134,28 +134,28 @@ namespace VALNOTEC.Client
             for (int i = 0; i < totalCount; i++)
             {
                 var item = VideoBackPlayMaterials[i];
-                var loginresult = await _hikAccountService.TryLoginAsync(item.IPAddress, item.Port, item.LoginName, item.LoginPwd);
+                var loginResult = await _hikAccountService.TryLoginAsync(item.IPAddress, item.Port, item.LoginName, item.LoginPwd);
 
-                if (loginresult.Success)
+                if (loginResult.Success)
                 {
-                    curHikInfo.userId = (int)loginresult.Data;
+                    curHikInfo.userId = (int)loginResult.Data;
                     // Each item is saved as its first URL under FolderPath.
-                    var _download = await _remoteBackPlayModule.DownloadFileByTimeAsync(curHikInfo.userId, (uint)item.Channel, Path.Combine(FolderPath, item.Urls[0]), item.StartTime, item.EndTime);
+                    var downloadResult = await _remoteBackPlayModule.DownloadFileByTimeAsync(curHikInfo.userId, (uint)item.Channel, Path.Combine(FolderPath, item.Urls[0]), item.StartTime, item.EndTime);
 
-                    if (_download.Success)
+                    if (downloadResult.Success)
                     {
-                        curHikInfo.remoteHandle = (int)_download.Data;
+                        curHikInfo.remoteHandle = (int)downloadResult.Data;
                         HikDoResult posResult = await GetDownLoadPos(curHikInfo.remoteHandle, totalCount, this.tempProcess);
                         // Stop and logout happen only when not cancelled; after a cancel,
                         // OnDeactivateAsync releases the handles that curHikInfo still holds.
                         if (cancellationTokenSource != null && !cancellationTokenSource.IsCancellationRequested)
                         {
-                            await _remoteBackPlayModule.StopDownloadFileAsync((int)_download.Data);
+                            await _remoteBackPlayModule.StopDownloadFileAsync((int)downloadResult.Data);
                             curHikInfo.remoteHandle = -1;
 
                             if (this.NeedLoginOut)
                             {
-                                await _hikAccountService.TryLoginOutAsync((int)loginresult.Data);
+                                await _hikAccountService.TryLoginOutAsync((int)loginResult.Data);
                                 curHikInfo.userId = -1;
                             }
 
@@ -184,13 +184,13 @@ namespace VALNOTEC.Client
                             await _hikAccountService.TryLoginOutAsync(curHikInfo.userId);
                         }
                         downResult = PublicPackStatus.Fail;
-                        this._windowAccessor.Toast("下载失败:" + _download.Message);
+                        this._windowAccessor.Toast("下载失败:" + downloadResult.Message);
                     }
                 }
                 else
                 {
-                    logger.Warn("登录设备失败:" + loginresult.Message);
-                    this._windowAccessor.Toast("登录设备失败:" + loginresult.Message);
+                    logger.Warn("登录设备失败:" + loginResult.Message);
+                    this._windowAccessor.Toast("登录设备失败:" + loginResult.Message);
                     downResult = PublicPackStatus.Fail;
                 }
                 // The next item's progress starts from what has been reached so far.
