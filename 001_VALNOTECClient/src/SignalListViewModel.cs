@@ -140,7 +140,7 @@ namespace VALNOTEC.Client
             {
                 if (string.IsNullOrEmpty(searchText))
                 {
-                    return (trade) => true;
+                    return t => true;
                 }
 
                 return t => t.DisplayName.IndexOf(searchText, StringComparison.OrdinalIgnoreCase) >= 0;
