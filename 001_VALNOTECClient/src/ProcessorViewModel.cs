@@ -195,10 +195,10 @@ namespace VALNOTEC.Client
                 this._windowAccessor.Toast("本地文件已删除");
                 return;
             }
-            string dicName = Path.GetDirectoryName(progressItem.SavePath);
-            if (!string.IsNullOrEmpty(dicName) && Directory.Exists(dicName))
+            string folder = Path.GetDirectoryName(progressItem.SavePath);
+            if (!string.IsNullOrEmpty(folder) && Directory.Exists(folder))
             {
-                FileDialogExtension.OpenFolder(dicName);
+                FileDialogExtension.OpenFolder(folder);
                 return;
             }
             this._windowAccessor.Toast("不存在该文件");
