@@ -49,9 +49,9 @@ namespace VALNOTEC.Client
 
             this.Material.Urls ??= new List<string>();
             var tempImageIndex = ImageIndex;
-            var ework = dataAccessor.CurrentEbsx.Worker;
-            var targetHandles = await dataAccessor.CopyToMaterialFolderAsync(filePaths);
-            foreach (var item in targetHandles)
+            var worker = dataAccessor.CurrentEbsx.Worker;
+            var copiedFiles = await dataAccessor.CopyToMaterialFolderAsync(filePaths);
+            foreach (var item in copiedFiles)
             {
                 // Clamps the insertion point when ImageIndex lies past the end, e.g. 2 files and
                 // index 5 gives index 1, so the insert lands at position 2, the end of the list.
@@ -72,7 +72,7 @@ namespace VALNOTEC.Client
                 {
                     // Upload is queued only for a logged-in session, matching the key form chosen
                     // above.
-                    ework.PutFileSyncIfNotExist(netFileKey);
+                    worker.PutFileSyncIfNotExist(netFileKey);
                 }
 
             }
@@ -130,12 +130,12 @@ namespace VALNOTEC.Client
         
         internal void RefreshCurrentImage()
         {
-            var currId = this.ImageIndex;
+            var currentIndex = this.ImageIndex;
             // If the index now points past the end, it is pulled back to the last image, or to 0
             // when nothing is left.
-            if (currId < FileCollection.Count)
+            if (currentIndex < FileCollection.Count)
             {
-                TryLoadImageSource(currId);
+                TryLoadImageSource(currentIndex);
             }
             else
             {
