@@ -129,7 +129,6 @@ namespace VALNOTEC.Client.ViewModels
                 {
                     await this.TryCloseAsync(true);
                 }
-                return;
             }
             catch (Exception ex)
             {
@@ -142,7 +141,6 @@ namespace VALNOTEC.Client.ViewModels
                 // threw.
                 IsBusy = false;
             }
-            return;
         }
 
         #endregion
