@@ -69,7 +69,7 @@ namespace Caliburn.Micro
         /// Shared by all instances for the process lifetime; null means the folder dialog opens at
         /// its default location.
         /// </summary>
-        static string last_FolderBrowserDialog = null;
+        static string lastBrowsedFolder = null;
 
         public Task<Nullable<bool>> ConfirmAsync(string messageBoxText, string caption, MessageBoxButton buttons, MessageBoxImage image = MessageBoxImage.None, Window ownerWindow = null)
         {
@@ -140,12 +140,12 @@ namespace Caliburn.Micro
         public bool FolderBrowserDialog(out string folder)
         {
             var dlg = new FolderBrowserDialog();
-            if(!string.IsNullOrEmpty(last_FolderBrowserDialog))
+            if(!string.IsNullOrEmpty(lastBrowsedFolder))
             {
                 // The preselected path only takes effect when it lies under the root folder, so
                 // the root is widened to the whole computer.
                 dlg.RootFolder = Environment.SpecialFolder.MyComputer;
-                dlg.SelectedPath = last_FolderBrowserDialog;
+                dlg.SelectedPath = lastBrowsedFolder;
             }
             var dialogResult = dlg.ShowDialog();
             // Yes is treated the same as OK.
@@ -153,7 +153,7 @@ namespace Caliburn.Micro
             if (OK)
             {
                 folder = dlg.SelectedPath;
-                last_FolderBrowserDialog = folder;
+                lastBrowsedFolder = folder;
                 return OK;
             }
             else
