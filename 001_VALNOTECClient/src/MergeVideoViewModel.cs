@@ -99,11 +99,11 @@ namespace VALNOTEC.Client
         /// <summary>
         /// Toggles the tick on the selected row; a null grid or an empty selection does nothing.
         /// </summary>
-        public void GetCurrentVideo(DataGrid megerVideoRack)
+        public void GetCurrentVideo(DataGrid videoGrid)
         {
-            if (megerVideoRack == null)
+            if (videoGrid == null)
                 return;
-            var rack = megerVideoRack.SelectedItem as MegerVideoRack;
+            var rack = videoGrid.SelectedItem as MegerVideoRack;
             if (rack != null)
             {
                 rack.IsChecked = !rack.IsChecked;
@@ -150,16 +150,16 @@ namespace VALNOTEC.Client
         /// <summary>
         /// 删除
         /// </summary>
-        public void Delete(MegerVideoRack Rack)
+        public void Delete(MegerVideoRack rack)
         {
             // Only racks in the list are removed; the file delete is logged on failure and not
             // retried, so the row disappears even if the file stays.
-            if (VideoRacks.Contains(Rack))
+            if (VideoRacks.Contains(rack))
             {
-                VideoRacks.Remove(Rack);
+                VideoRacks.Remove(rack);
                 try
                 {
-                    File.Delete(Rack.FilePath);
+                    File.Delete(rack.FilePath);
                 }
                 catch (Exception ex)
                 {
