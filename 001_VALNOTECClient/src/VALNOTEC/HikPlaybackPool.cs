@@ -28,8 +28,8 @@ namespace VALNOTEC
             lock (items)
             {
                 var item = items.GetOrAdd(key, CreateItem(key));
-                var x = item.InnerGet();
-                System.Diagnostics.Trace.TraceInformation("HikPlaybackPool.Get(). count = {0}, add = {1}", x.ToString(), key.Address);
+                var count = item.InnerGet();
+                System.Diagnostics.Trace.TraceInformation("HikPlaybackPool.Get(). count = {0}, add = {1}", count.ToString(), key.Address);
                 return item;
             }
         }

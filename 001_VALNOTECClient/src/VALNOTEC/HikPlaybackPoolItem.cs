@@ -84,17 +84,17 @@ namespace VALNOTEC
                 // keeps its previous value.
                 if (this.module == null || needReLogin)
                 {
-                    var lr = await this.hikAccount.TryLoginAsync(this.DeviceKey.Address, this.DeviceKey.Port,
+                    var loginResult = await this.hikAccount.TryLoginAsync(this.DeviceKey.Address, this.DeviceKey.Port,
                         this.DeviceKey.LoginUser, this.DeviceKey.LoginPwd);
-                    if (lr.Success)
+                    if (loginResult.Success)
                     {
-                        this.loginId = (int)lr.Data;
+                        this.loginId = (int)loginResult.Data;
                         this.UpdateLastError(null);
                     }
                     else
                     {
-                        System.Diagnostics.Trace.TraceError("error: hik.Login(). code = {0}, msg = {1}", lr.Data, lr.Message);
-                        this.UpdateLastError(lr.Message);
+                        System.Diagnostics.Trace.TraceError("error: hik.Login(). code = {0}, msg = {1}", loginResult.Data, loginResult.Message);
+                        this.UpdateLastError(loginResult.Message);
                         return;
                     }
                 }
