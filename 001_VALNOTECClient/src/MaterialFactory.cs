@@ -22,42 +22,42 @@ namespace VALNOTEC.Client
             {
                 throw new System.ArgumentNullException(nameof(material));
             }
-            MaterialViewModel ViewModel;
+            MaterialViewModel viewModel;
             switch (material.Type)
             {
                 case MaterialType.HikRealplay:
-                    ViewModel = this.lifetimeScope.Resolve<HikRealplayMaterialViewModel>();
+                    viewModel = this.lifetimeScope.Resolve<HikRealplayMaterialViewModel>();
                     break;
                 case MaterialType.HikPlayback:
-                    ViewModel = this.lifetimeScope.Resolve<HikPlaybackMaterialViewModel>();
+                    viewModel = this.lifetimeScope.Resolve<HikPlaybackMaterialViewModel>();
                     break;
                 case MaterialType.LocalVideo:
                 case MaterialType.离线回放:
                 case MaterialType.VideoBack:
-                    ViewModel = this.lifetimeScope.Resolve<LocalPlaybackMaterialViewModel>();
+                    viewModel = this.lifetimeScope.Resolve<LocalPlaybackMaterialViewModel>();
                     break;
                 case MaterialType.Text:
                 case MaterialType.TextMaterial:
-                    ViewModel = this.lifetimeScope.Resolve<TextMaterialViewModel>();
+                    viewModel = this.lifetimeScope.Resolve<TextMaterialViewModel>();
                     break;
                 case MaterialType.Image:
-                    ViewModel = this.lifetimeScope.Resolve<ImageMaterialViewModel>();
+                    viewModel = this.lifetimeScope.Resolve<ImageMaterialViewModel>();
                     break;
                 case MaterialType.PACS:
                 case MaterialType.DICOM:
-                    ViewModel = this.lifetimeScope.Resolve<DicomMaterialViewModel>();
+                    viewModel = this.lifetimeScope.Resolve<DicomMaterialViewModel>();
                     break;
                 case MaterialType.StreamMedia:
                 case MaterialType.视频:
                 case MaterialType.音乐:
                 case MaterialType.Disease:
-                    ViewModel = this.lifetimeScope.Resolve<VideoMaterialViewModel>();
+                    viewModel = this.lifetimeScope.Resolve<VideoMaterialViewModel>();
                     break;
                 case MaterialType.Office:
                 case MaterialType.Word:
                 case MaterialType.PPT:
                 case MaterialType.Excel:
-                    ViewModel = this.lifetimeScope.Resolve<OfficeMaterialViewModel>();
+                    viewModel = this.lifetimeScope.Resolve<OfficeMaterialViewModel>();
                     break;
                 default:
                     // Any type not listed here, new ones included, throws; add a case when adding
@@ -66,9 +66,9 @@ namespace VALNOTEC.Client
             }
             // Material is assigned after resolution, so constructor defaults such as
             // ImageMaterialViewModel's empty FileMaterial are replaced.
-            ViewModel.Material = material;
-            if (mosaic != null) { ViewModel.SetMosicMaterial(mosaic); }
-            return ViewModel;
+            viewModel.Material = material;
+            if (mosaic != null) { viewModel.SetMosicMaterial(mosaic); }
+            return viewModel;
         }
     }
 }
