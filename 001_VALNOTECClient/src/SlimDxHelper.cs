@@ -50,19 +50,19 @@ namespace VALNOTEC.Client
         /// </summary>
         private static bool CheckDepend()
         {
-            string uninstallkeypath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UserData\S-1-5-18\Products";
+            string productsKeyPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UserData\S-1-5-18\Products";
             // Registry64 reads the 64-bit view even from a 32-bit process.
             using RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-            using RegistryKey uninstallKey_Win = baseKey.OpenSubKey(uninstallkeypath);
+            using RegistryKey productsKey = baseKey.OpenSubKey(productsKeyPath);
 
-            foreach (var item in uninstallKey_Win.GetSubKeyNames())
+            foreach (var item in productsKey.GetSubKeyNames())
             {
                 object displayNameVal = null;
-                using RegistryKey SubKey = uninstallKey_Win.OpenSubKey(item);
+                using RegistryKey productKey = productsKey.OpenSubKey(item);
 
-                foreach (var subitem in SubKey.GetSubKeyNames())
+                foreach (var subitem in productKey.GetSubKeyNames())
                 {
-                    using RegistryKey key = SubKey.OpenSubKey(subitem);
+                    using RegistryKey key = productKey.OpenSubKey(subitem);
                      displayNameVal = key.GetValue("DisplayName");
 
                     if (displayNameVal != null && displayNameVal.ToString().Contains("SlimDX Runtime .NET 4.0 x86"))
