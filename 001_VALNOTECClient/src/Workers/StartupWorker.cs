@@ -70,7 +70,6 @@ internal class StartupWorker
                     // The process ends here so the updater can replace its files; nothing after
                     // this runs.
                     Environment.Exit(Environment.ExitCode);
-                    GC.Collect();
                 }
             }
         }
