@@ -31,7 +31,7 @@ namespace VALNOTEC.Client
         public static T DeepCopy<T>(this T objectToCopy)
         {
             if (objectToCopy == null) { return default(T); }
-            var JsonSerializerSettings = new JsonSerializerSettings
+            var deserializeSettings = new JsonSerializerSettings
             {
                 //始终创建新对象替换现有值
                 ObjectCreationHandling = ObjectCreationHandling.Replace
@@ -41,7 +41,7 @@ namespace VALNOTEC.Client
             {
                 ReferenceLoopHandling = ReferenceLoopHandling.Ignore
             };
-            return JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(objectToCopy, settings), JsonSerializerSettings);
+            return JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(objectToCopy, settings), deserializeSettings);
         }
     }
 }
