@@ -36,7 +36,6 @@ namespace VALNOTEC.Client
         {
             var result = MessageBox.Show(message.Content, message.Caption, MessageBoxButton.YesNo);
             await message.ContinueWith(result == MessageBoxResult.Yes);
-            await Task.CompletedTask;
         }
         public async Task HandleAsync(ToastMsg message, CancellationToken token)
         {
