@@ -36,17 +36,17 @@ namespace VALNOTEC.Client
         /// <returns></returns>
         internal Tuple<int, int, int, int> GetRecordArea()
         {
-            var _current = this.top_grid.PointToScreen(new Point(0, 0));
+            var origin = this.top_grid.PointToScreen(new Point(0, 0));
 
             // The origin comes from PointToScreen, but the size is ActualWidth/ActualHeight scaled
             // by the DPI rates.
-            Point _bottomRight = new Point(this.top_grid.ActualWidth * NativeMethods.DpiXRate, this.top_grid.ActualHeight * NativeMethods.DpiYRate);
+            Point size = new Point(this.top_grid.ActualWidth * NativeMethods.DpiXRate, this.top_grid.ActualHeight * NativeMethods.DpiYRate);
 
             // Odd values step down by one so all four stay even, e.g. X 101.7 truncates to 101,
             // then becomes 100. The last two items are the scaled width and height, not a corner
             // position.
-            return Tuple.Create((int)_current.X % 2 == 0 ? (int)_current.X : (int)_current.X - 1, (int)_current.Y % 2 == 0 ? (int)_current.Y : (int)_current.Y - 1,
-                        (int)_bottomRight.X % 2 == 0 ? (int)_bottomRight.X : (int)_bottomRight.X - 1, (int)_bottomRight.Y % 2 == 0 ? (int)_bottomRight.Y : (int)_bottomRight.Y - 1);
+            return Tuple.Create((int)origin.X % 2 == 0 ? (int)origin.X : (int)origin.X - 1, (int)origin.Y % 2 == 0 ? (int)origin.Y : (int)origin.Y - 1,
+                        (int)size.X % 2 == 0 ? (int)size.X : (int)size.X - 1, (int)size.Y % 2 == 0 ? (int)size.Y : (int)size.Y - 1);
         }
 
 
@@ -55,9 +55,9 @@ namespace VALNOTEC.Client
         /// </summary>
         private void MarkPanel_Loaded(object sender, RoutedEventArgs e)
         {
-            if (this.DataContext is RealtimeViewModel _owner)
+            if (this.DataContext is RealtimeViewModel viewModel)
             {
-                _owner.MarkPanel = this.mark_panel;
+                viewModel.MarkPanel = this.mark_panel;
             }
         }
 
@@ -71,9 +71,9 @@ namespace VALNOTEC.Client
         private void PastMaterialItem_Execute(object sender, ExecutedRoutedEventArgs e)
         {
             // The paste is ignored unless the DataContext is a RealtimeViewModel.
-            if (this.DataContext is RealtimeViewModel _owner)
+            if (this.DataContext is RealtimeViewModel viewModel)
             {
-                _owner.PastMaterialCommand();
+                viewModel.PastMaterialCommand();
             }
         }
     }
