@@ -45,9 +45,9 @@ namespace VALNOTEC.Client
     public class CancelDownloadMp4Msg : IMessenger
     {
         public Guid TaskId { get; set; }
-        public CancelDownloadMp4Msg(Guid guid)
+        public CancelDownloadMp4Msg(Guid taskId)
         {
-            this.TaskId = guid;
+            this.TaskId = taskId;
         }
     }
 
