@@ -112,9 +112,9 @@ namespace VALNOTEC.Client.Helpers
 
             // The window handle comes from the running show, so the show must start before the
             // handle exists.
-            SlideShowWindow mPPTWin = settings.Run();
+            SlideShowWindow showWindow = settings.Run();
             OSlideShowView = objPrs.SlideShowWindow.View;
-            return (IntPtr)mPPTWin.HWND;
+            return (IntPtr)showWindow.HWND;
         }
     }
 }
