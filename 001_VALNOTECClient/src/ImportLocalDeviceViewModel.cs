@@ -96,12 +96,12 @@ namespace VALNOTEC.Client
                 ProcessWaitMessage = "数据导入中...";
                 // File reading and parsing run off the UI thread; property changes and the toast
                 // happen after the await.
-                var ImportResult = await Task.Run(() =>
+                var importResult = await Task.Run(() =>
                 {
                     var signalArr = File.ReadAllLines(ConfigSignalPath);
                     if (signalArr.Length == 0)
                         return new System.Tuple<bool, string>(false, "文件没有内容");
-                    StringBuilder Tips = new StringBuilder();
+                    StringBuilder tips = new StringBuilder();
                     List<LocalDeviceInfo> cachedList = new List<LocalDeviceInfo>();
                     for (int i = 0; i < signalArr.Length; i++)
                     {
@@ -118,9 +118,9 @@ namespace VALNOTEC.Client
                             if (contentArr.Length != 7 || !int.TryParse(contentArr[3], out var port) || !int.TryParse(contentArr[4], out var channel))
                             {
                                 // Failures are collected with 1-based line numbers, e.g. the third
-                                // line gives 3, but Tips is never shown, so bad lines are silently
+                                // line gives 3, but tips is never shown, so bad lines are silently
                                 // dropped.
-                                Tips.Append(string.Format("{0}条数据导入失败", i + 1));
+                                tips.Append(string.Format("{0}条数据导入失败", i + 1));
                                 continue;
                             }
                             LocalDeviceInfo localDeviceInfo = new LocalDeviceInfo
@@ -144,11 +144,11 @@ namespace VALNOTEC.Client
                     dataAccessor.UserData.Post(cachedList);
                     return new System.Tuple<bool, string>(true, "导入成功");
                 });
-                await eventAggregator.PublishOnUIThreadAsync(new ToastMsg(ImportResult.Item2));
+                await eventAggregator.PublishOnUIThreadAsync(new ToastMsg(importResult.Item2));
                 ProcessWaitMessage = "";
                 // On failure the path and callback are kept so the user can retry without choosing
                 // the file again.
-                if (ImportResult.Item1)
+                if (importResult.Item1)
                 {
                     ImportResultCallBack?.Invoke();
                     ImportResultCallBack = null;
