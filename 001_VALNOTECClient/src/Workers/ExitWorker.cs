@@ -70,10 +70,10 @@ internal class ExitWorker
         {
             var httpAccessor = this.lifetimeScope.Resolve<HttpAccessor>();
             var captureFile = new FileInfo(Bag.AppDataCaptureFile);
-            var upload_AppDataCaputure_FileSize = Properties.Settings.Default.Upload_AppDataCaputure_FileSize;
+            var uploadFileSize = Properties.Settings.Default.Upload_AppDataCaputure_FileSize;
             // The file is uploaded only once it grows past the configured size, and deleted only
             // after the upload returns without throwing.
-            if (captureFile.Exists && captureFile.Length > upload_AppDataCaputure_FileSize)
+            if (captureFile.Exists && captureFile.Length > uploadFileSize)
             {
                 AsyncHelper.RunSync(() => httpAccessor.UploadDataCaptureFile());
                 captureFile.Delete();
