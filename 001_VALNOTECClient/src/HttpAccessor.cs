@@ -342,8 +342,8 @@ namespace VALNOTEC.Client
         /// <returns></returns>
         public async Task<ValnotecResponse<VALNOTEC.Client.Models.RemoteDirNodeResponse>> GetRemoteDirectoryAsync(RemoteDirType dirType)
         {
-            var rtype = (int)dirType;
-            var path = $"/api/server/valnotec/file/directory/all?directoryType={rtype}";
+            var directoryType = (int)dirType;
+            var path = $"/api/server/valnotec/file/directory/all?directoryType={directoryType}";
             return await this.GetDataAsync<Client.Models.RemoteDirNodeResponse>(path);
         }
 
